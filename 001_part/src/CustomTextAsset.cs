@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Plain name/data pair.
+/// </summary>
+public class CustomTextAsset {
+	public string name;
+	public string data;
+}
