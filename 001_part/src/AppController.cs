@@ -59,7 +59,7 @@ public class AppController : MonoBehaviour, IParticipant {
 		ParseHelper.Init ();
 		LocalNotificationManager.Init ();
 
-		if (GameManager.instance._targetMarket == Market.Cafebazaar) {
+		if (GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar) {
 			StartCoroutine (GetIPAddress ());
 		} else {		
 			Instantiate(GameManager.instance.adjustObject);

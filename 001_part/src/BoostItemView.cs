@@ -91,7 +91,7 @@ public class BoostItemView : MonoBehaviour
         {
             GUIManager.instance._alertView.Open(errorType.ToString(), null);
         }
-        else if (errorType == DaysJumpErrorTypes.NotEnoughGold)
+        else if (errorType == DaysJumpErrorTypes.NotEnoughGem)
         {
             GUIManager.instance.NotEnoughShemshDialog(null);
         }

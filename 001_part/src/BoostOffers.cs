@@ -187,7 +187,7 @@ public class BoostOffers : BaseView
 		if(_boostOffersDataSafe.boostCardDatasSafe[index].countSafe <= 0)
 			return;
 
-		if(_boostOffersDataSafe.boostCardDatasSafe[index].targetType != BaseUpgrade.TargetType.City)
+		if(_boostOffersDataSafe.boostCardDatasSafe[index].targetType != BaseUpgrade.TargetType.ALL)
 		{
 			if(!GameManager.instance.HasPlayerThisFactory(_boostOffersDataSafe.boostCardDatasSafe[index].targetNameSafe))
 			{
@@ -232,7 +232,7 @@ public class BoostOffers : BaseView
 		// the current cards.
 		BoostCardDataSafe boostCardDataSafe = _boostOffersDataSafe.boostCardDatasSafe[boostResult.index];
 		Boost newBoost = BoostBuilder.Instantiate(boostCardDataSafe);
-		ChatRoom.Chat(new ChatEventArgs(ChatType.NeedBoost) { boostValue = newBoost } );
+		ChatRoom.Chat(new ChatEventArgs(ChatType.BoostHappened) { boostValue = newBoost } );
 		// The stock is lowered only after the server confirms, after the boost has been sent out.
 		boostCardDataSafe.countSafe--;
 		_guiManager._limitedBoostOffersView.OnBoostBuySuccessfuly(boostCardDataSafe, boostCardDataSafe.countSafe);

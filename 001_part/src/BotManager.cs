@@ -392,7 +392,7 @@ public class BotManager : MonoBehaviour
                 }
             }
 
-            if (factories[i].GetFactoryState() == FactoryState.UnAvailable)
+            if (factories[i].GetFactoryState() == Factory.State.forSale)
             {
                 if (factories[i].GetFactoryRequirementPopulation() <= currentCity.GetPopulation())
                 {
@@ -449,7 +449,7 @@ public class BotManager : MonoBehaviour
         {
             if (upgradeList[i].GetTargetType() == BaseUpgrade.TargetType.FACTORY)
             {
-                if (currentCity.GetFactoryObjectWithName(upgradeList[i].GetTargetName()).GetFactoryState() == FactoryState.UnAvailable)
+                if (currentCity.GetFactoryObjectWithName(upgradeList[i].GetTargetName()).GetFactoryState() == Factory.State.forSale)
                 {
                     continue;
                 }

@@ -35,7 +35,7 @@ public class CinemaBuilding : IParticipant
 
 	internal void VideoWatched ()
 	{
-		ChatRoom.Chat(new ChatEventArgs(ChatType.VideoWatchedSuccesfully));
+		ChatRoom.Chat(new ChatEventArgs(ChatType.BoostHappened) { boostValue = BoostBuilder.Instantiate(BoostType.CinemaBoost) });
 	}
 
 	internal void NoVideoToWatch()

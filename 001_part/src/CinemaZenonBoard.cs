@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Cinema sign sprites; the multiple sprites have a second version for markets other than
-/// HomeMarket.Iran.
+/// TargetMarket.CafeBazaar.
 /// </summary>
 public class CinemaZenonBoard : MonoBehaviour {
     [SerializeField]
@@ -43,11 +43,11 @@ public class CinemaZenonBoard : MonoBehaviour {
             case BOARD_STATUS.MULTIPLE_ON:
                 // The market is read on every change, so a market switch takes effect on the next
                 // status update.
-                _board.sprite = GameManager.instance._targetMarket == GameManager.HomeMarket.Iran ?
+                _board.sprite = GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar ?
                     _multipleOnSprite : _multipleOnSprite_En;
                 break;
             case BOARD_STATUS.MULTIPLE_OFF:
-                _board.sprite = GameManager.instance._targetMarket == GameManager.HomeMarket.Iran ?
+                _board.sprite = GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar ?
                     _multipleOffSprite : _multipleOffSprite_En ;
                 break;
         }

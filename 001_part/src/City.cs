@@ -224,7 +224,7 @@ public class City : IParticipant
 
 		foreach (Factory factory in factories.Values)
 		{
-			if (factory.GetFactoryState () != FactoryState.Locked)
+			if (factory.GetFactoryState () != Factory.State.forSale)
 			{
 				retList.Add(factory);	
 			}
@@ -377,7 +377,7 @@ public class City : IParticipant
 		foreach (Factory theFactory in factories.Values)
 		{
 			
-			if(theFactory.GetFactoryState() == FactoryState.Locked)
+			if(theFactory.GetFactoryState() == Factory.State.forSale)
 			{
 				double FactoryRequirementPopulation = theFactory.GetFactoryRequirementPopulation();
 				

@@ -36,7 +36,7 @@ public class CustomEventHandler {
         if (Application.isEditor)
             return;   
 
-        if (GameManager.instance._targetMarket == AppConfig.Market.CAFEBAZAAR)
+        if (GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar)
         {
         GUIManager.instance._newVersionView.Open("ValidatingPurchase", true);
         
@@ -108,7 +108,7 @@ public class CustomEventHandler {
     }
     
     public void onItemPurchased(PurchasableVirtualItem pvi, string payload) {
-        if (GameManager.instance._targetMarket != AppConfig.Market.CAFEBAZAAR)
+        if (GameManager.instance._targetMarket != GameManager.TargetMarket.CafeBazaar)
         {
             if (pvi.ItemId != CustomIStoreAsset.offer_PACK.ItemId)
             {

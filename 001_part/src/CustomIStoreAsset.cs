@@ -69,12 +69,12 @@ public class CustomIStoreAsset : IStoreAssets {
 	/// Product ids depend on the target market, so Cafebazaar builds and other builds use different
 	/// store SKUs for the same pack.
 	/// </summary>
-	public static string  PACK_PRODUCT_ID_1 { get { return GameManager.instance._targetMarket == Market.Cafebazaar ? "pack_1" : "kow_pack1"; } }
-	public static string  PACK_PRODUCT_ID_2 { get { return GameManager.instance._targetMarket == Market.Cafebazaar ? "pack_2" : "kow_pack2"; } }
-	public static string  PACK_PRODUCT_ID_3 { get { return GameManager.instance._targetMarket == Market.Cafebazaar ? "pack_3" : "kow_pack3"; } }
-	public static string  PACK_PRODUCT_ID_4 { get { return GameManager.instance._targetMarket == Market.Cafebazaar ? "pack_4" : "kow_pack4"; } }
-	public static string  PACK_PRODUCT_ID_5 { get { return GameManager.instance._targetMarket == Market.Cafebazaar ? "pack_5" : "kow_pack5"; } }
-	public static string  OFFER_PACK 		{ get { return GameManager.instance._targetMarket == Market.Cafebazaar ? "offer_pack" : "kow_offerpack"; } }
+	public static string  PACK_PRODUCT_ID_1 { get { return GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar ? "pack_1" : "kow_pack1"; } }
+	public static string  PACK_PRODUCT_ID_2 { get { return GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar ? "pack_2" : "kow_pack2"; } }
+	public static string  PACK_PRODUCT_ID_3 { get { return GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar ? "pack_3" : "kow_pack3"; } }
+	public static string  PACK_PRODUCT_ID_4 { get { return GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar ? "pack_4" : "kow_pack4"; } }
+	public static string  PACK_PRODUCT_ID_5 { get { return GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar ? "pack_5" : "kow_pack5"; } }
+	public static string  OFFER_PACK 		{ get { return GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar ? "offer_pack" : "kow_offerpack"; } }
 
 
 	public static void SetOfferPack(WGemPack offerPack){

@@ -173,7 +173,7 @@ public class FactoryShopItemView : BaseView
             // markets use the reverse order.
             switch (GameManager.instance._targetMarket)
             {
-                case TargetMarket.Iran:
+                case GameManager.TargetMarket.CafeBazaar:
                     _buyButtonLabel.SetText(false, string.Format("{0}  {1}", _shemshPrice, LocalizationManager.instance.GetString("gem")));
                     break;
 
@@ -218,7 +218,7 @@ public class FactoryShopItemView : BaseView
 
     private bool IsBuildingAvailable()
     {
-        if (_factory.GetFactoryState() != Factory.State.notYetStarted)
+        if (_factory.GetFactoryState() != Factory.State.forSale)
         {
             return false;
         }

@@ -53,6 +53,8 @@ public class GameManager : MonoBehaviour, IParticipant
         CafeBazaar,
         AppStore,
         GooglePlay,
+        Myket,
+        Developer,
     }
 
     public class Cache
@@ -140,8 +142,8 @@ public class GameManager : MonoBehaviour, IParticipant
         if (_cityTypesList == null)
         {
             _cityTypesList = new CityType[3];
-            _cityTypesList[0] = _targetMarket == TargetMarket.CafeBazaar ? CityType.Tehran : CityType.UK;
-            _cityTypesList[1] = _targetMarket == TargetMarket.CafeBazaar ? CityType.UK : CityType.Tehran;
+            _cityTypesList[0] = _targetMarket == TargetMarket.CafeBazaar ? CityType.Iran : CityType.Heaven;
+            _cityTypesList[1] = _targetMarket == TargetMarket.CafeBazaar ? CityType.Heaven : CityType.Iran;
             _cityTypesList[2] = CityType.Hell;
         }
         return _cityTypesList;
@@ -159,7 +161,7 @@ public class GameManager : MonoBehaviour, IParticipant
 
     public void ResetCurrentCityWithData(Dictionary<string, string> data)
     {
-        _player.ResetCurrentCity(datas: data);
+        _player.ResetCurrentCity(data: data);
     }
 
     private PlayerData LoadGeneralData()

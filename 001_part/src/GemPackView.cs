@@ -50,7 +50,7 @@ public class GemPackView : MonoBehaviour
             _discountLabel.text = string.Format("+{0} %", discount);
         }
         ///////////
-        if (GameManager.instance._targetMarket == Market.Bazaar)
+        if (GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar)
         {
             // Bazaar prices get thousands grouping, e.g. 25000 shows as "25,000".
             _pricLabel.SetText(false, string.Format("{0:0,0}", price));

@@ -31,7 +31,7 @@ public class IdCardView : BaseView
     {
         // For this language, titles and fields are right-aligned and moved to the helper objects'
         // x position, keeping their own y.
-        if (GameManager.instance.defualtLanguage == SystemLanguage.Afrikaans)
+        if (GameManager.instance.defualtLanguage == LocalizationManager.Languages.fa)
         {
             for (int i=0; i<_txtTitles.Length; i++)
             {

@@ -1,4 +1,3 @@
-using ServerClientCommon;
 using UnityEngine;
 using UnityEngine.UI;
 

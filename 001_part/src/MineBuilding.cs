@@ -1,4 +1,4 @@
-using CodeStage.AntiCheat;
+using ObscuredTypes = CodeStage.AntiCheat.ObscuredTypes;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;

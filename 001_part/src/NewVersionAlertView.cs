@@ -21,7 +21,7 @@ public class NewVersionAlertView : BaseWindow
 		});
 	}
 	
-	public void Open(string textKey, bool forceAlert, Action clickAction)
+	public void Open(string textKey, bool forceAlert, Action clickAction = null)
 	{
 		base.Open();
 		this.forceAlert = forceAlert;

@@ -15,7 +15,7 @@ public class PlayerDataBuilder
 		if (data == null)
 		{
 			data = new PlayerData();
-            if (GameManager.instance._targetMarket == TargetMarket._Bazaar)
+            if (GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar)
             {
 				data.currentCity = CityType.Iran;
 			}

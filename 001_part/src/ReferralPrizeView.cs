@@ -32,7 +32,7 @@ public class ReferralPrizeView : BaseWindow
 	private ReferralReward _refReward;
 	private States _currentState;
 
-	public void Open(string prizeInfo, int numberOfNewFollowers , ReferralReward refReward,ReferralReward bonusReward,int numberOfBonusReached)
+	public void Open(string prizeInfo, int numberOfNewFollowers , ReferralReward refReward,ReferralReward bonusReward,int numberOfBonusReached = 0)
 	{
         base.Open();
 		

@@ -46,7 +46,7 @@ public class SelectionMenuView : BaseWindow {
         Open(textKey, dismiss, okAction, cancelAction, args);
     }
 
-    public void Open(string textKey, bool dismiss, Action okAction, Action cancelAction, params object[] args){
+    public void Open(string textKey, bool dismiss, Action okAction, Action cancelAction = null, params object[] args){
         base.Open();
         // The close button follows dismiss, so a non-dismissable dialog can only be left through
         // its two buttons.

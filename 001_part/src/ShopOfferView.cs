@@ -61,7 +61,7 @@ public class ShopOfferView : BaseWindow
         {
             // Purchase runs only when the target market is CAFEBAZAAR; on any other market the
             // button does nothing.
-            if (GameManager.instance._targetMarket == BazaarManager.TargetMarket.CAFEBAZAAR)
+            if (GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar)
             {
                 Soomla.Store.StoreInventory.BuyItem(offerID);
             }
@@ -99,7 +99,7 @@ public class ShopOfferView : BaseWindow
 
         // Persian titles go through PersianFixer so the letters join and read right to left in
         // Unity text.
-        _title.text = GameManager.instance.defualtLanguage == StringManager.Language.Persian ?
+        _title.text = GameManager.instance.defualtLanguage == LocalizationManager.Languages.fa ?
                       UnityPersianSupport.PersianFixer.FixText(offerData.title.ToString()) : offerData.title.ToString();
 
         UpdateTime((float)offerData.time);

@@ -82,7 +82,7 @@ public class SlotView : BaseView {
         // The first entry of this list is the factory the build-sign notification checks against.
         _categoryFactories = _city.GetFactoryListForIndex(_slot.index);
 
-        if(_slot.lockState == Slot.LockState.Open) {
+        if(_slot.lockState == Slot.LockState.Unlocked) {
             _lockSignView.gameObject.SetActive(false);
         } else {
             _buildSign.SetActive(false);
@@ -122,7 +122,7 @@ public class SlotView : BaseView {
     private void SetInfo(bool loadWhileCityLoad) {
         // Unloaded floors stay hidden, except the one directly above the highest occupied floor,
         // which shows its build sign.
-        if(_slot.slotState == Slot.SlotState.Unloaded) {
+        if(_slot.slotState == Slot.SlotState.Empty) {
             if(_slot.index != GUIManager.instance.lastOccupiedFloorIndex + 1) {
                 gameObject.SetActive(false);
             }else{ 
@@ -224,7 +224,7 @@ public class SlotView : BaseView {
         }
 
         // Once the factory has been bought, this floor stops listening for money changes.
-        if (_categoryFactories[0].GetFactoryState() != Factory.FactoryState.Unbought) {
+        if (_categoryFactories[0].GetFactoryState() != Factory.State.forSale) {
             ChatRoom.UnRegister(this, ChatType.MoneyChanged);
             StopNotifingForNewFactory();
             return;
@@ -322,7 +322,7 @@ public class SlotView : BaseView {
         }
 
         // Money updates are listened to again only when the first factory is not unbought.
-        if (_categoryFactories[0].GetFactoryState() != Factory.FactoryState.Unbought) {
+        if (_categoryFactories[0].GetFactoryState() != Factory.State.forSale) {
             ChatRoom.Register(this, ChatType.MoneyChanged);
         }
     }
@@ -336,7 +336,7 @@ public class SlotView : BaseView {
     private void FactoryMenuClosed() {
         menuOpened = false;
         // The lock screen and decoration come back only if the floor has no factory yet.
-        if(_slot.slotState == Slot.SlotState.Unloaded) {
+        if(_slot.slotState == Slot.SlotState.Empty) {
             _lockScreen.SetActive(true);
             _decoration.SetActive(true);
         }

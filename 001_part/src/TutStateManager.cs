@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -242,7 +241,7 @@ public class TutStateManager : TutorialState {
 			Running();
 		} else if (receivedArgs.chatType == ChatType.FactoryMenuOpened) {
 			// Only the manager menu counts. Other factory menus opening are ignored.
-			if (receivedArgs.selectedMenu == Menu.ManagerMenu) {
+			if (receivedArgs.selectedMenu == FactorMenu.ManagersList) {
 				managerViewOpened = true;
 				Running();
 			}

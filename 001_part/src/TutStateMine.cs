@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Step machine for the mine tutorial. Only the mine click comes from a chat event. Every other

@@ -208,7 +208,7 @@ public class TutStateSignUp : TutorialState
 
 				// Only the Bazaar and GooglePlay markets go through the sign-up button step; other
 				// markets go straight to the password dialog.
-				if(GameManager.instance._targetMarket == GameManager.TargetMarket.Bazaar || GameManager.instance._targetMarket == GameManager.TargetMarket.GooglePlay)
+				if(GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar || GameManager.instance._targetMarket == GameManager.TargetMarket.GooglePlay)
 					ChangeStep(Steps.ShowSignUpButton_Init);
 				else
 					ChangeStep(Steps.DialogPassword_Init);

@@ -182,7 +182,7 @@ public class TutorialManager : MonoBehaviour, IParticipant {
 		// steps start later on AgreementFinished.
 		if (!agreementDone) {
 			_blackScreen.SetActive(true);
-			if (GameManager.instance._targetMarket == StoreManager.StoreTypes.myket) {
+			if (GameManager.instance._targetMarket == GameManager.TargetMarket.Myket) {
 					PlayingVideo.PlayVideo (VideoType.Intro_Jiringland, FullScreenMovieScalingMode.AspectFit);
 			}
 			else {
@@ -217,11 +217,11 @@ public class TutorialManager : MonoBehaviour, IParticipant {
 			}
 			// CanSave runs in both tests and the two state checks are exclusive, so the cinema
 			// step is either readied or marked done, never both.
-			if(CanSave() && GameManager.instance.GetCurrentCityFactoryObject(thirdFactoryName).GetFactoryState() == State.LOCKED){
+			if(CanSave() && GameManager.instance.GetCurrentCityFactoryObject(thirdFactoryName).GetFactoryState() == Factory.State.forSale){
 				TutStateCinema cinemaState = FindState(StateType.Cinema) as TutStateCinema;
 				cinemaState.MakeReady();
 			} 
-			if(CanSave() && GameManager.instance.GetCurrentCityFactoryObject(thirdFactoryName).GetFactoryState() != State.LOCKED){
+			if(CanSave() && GameManager.instance.GetCurrentCityFactoryObject(thirdFactoryName).GetFactoryState() != Factory.State.forSale){
 				(FindState(StateType.Cinema) as TutStateCinema).DoneBefore();
 			} 
 		}
@@ -321,7 +321,7 @@ public class TutorialManager : MonoBehaviour, IParticipant {
 		Factory GochaFactory = GameManager.instance.GetCurrentCityFactoryObject (secondFactoryName);
 		// Uses the current population with >=, unlike the potential population with > used on
 		// level up.
-		if (GochaFactory.GetFactoryState () == State.LOCKED && GameManager.instance.GetCurrentCityPopulation () >= numberOfPopulation && !FindState(StateType.PopulatedFactory).isFinished) {
+		if (GochaFactory.GetFactoryState () == Factory.State.forSale && GameManager.instance.GetCurrentCityPopulation () >= numberOfPopulation && !FindState(StateType.PopulatedFactory).isFinished) {
 			ProccessRequest (StateType.PopulatedFactory);
 			ChatRoom.UnRegister (this, ChatType.FactoryShopOpened);
 		}

@@ -54,7 +54,7 @@ public class UpgradeItemTemplate : BaseView {
     /// </summary>
     internal bool Appear(System.Action<Upgrade, UpgradeItemTemplate> OnUpgradeBuy) {
 
-        if(upgrade.GetTargetType() == Upgrade.TargetType.FACTORY && GameManager.instance.GetCurrentCityFactoryObject(upgrade.GetTargetName()).GetFactoryState() == Factory.FactoryState.Unbought) {
+        if(upgrade.GetTargetType() == Upgrade.TargetType.FACTORY && GameManager.instance.GetCurrentCityFactoryObject(upgrade.GetTargetName()).GetFactoryState() == Factory.State.forSale) {
             return false;
         }
 
@@ -63,7 +63,7 @@ public class UpgradeItemTemplate : BaseView {
         target.SetText(false, string.Format("{0} {1}  {2}x ", LocalizationManager.instance.GetString(upgrade.GetTargetEffect().ToString())
        , LocalizationManager.instance.GetString(GameManager.instance.GetCurrentCityType() + "_" + upgrade.GetTargetName()), upgrade.GetMultiplier()));
 
-        if(upgrade.GetTargetType() == Upgrade.TargetType.ALL_FACTORIES) {
+        if(upgrade.GetTargetType() == Upgrade.TargetType.ALL) {
             pic.sprite = SpriteProvider.instance.allFactories;
         } else if(upgrade.GetTargetType() == Upgrade.TargetType.FACTORY) {
             pic.sprite = SpriteProvider.instance.GetFactoriesIconWithName(upgrade.GetTargetName());

@@ -138,7 +138,7 @@ public class UpgradeView : BaseWindow {
             Upgrade selectedUpgrade = upgrades[currentIndexOfItems];
             currentIndexOfItems++;
             if(!(selectedUpgrade.boughtYet)) {
-                if(selectedUpgrade.GetTargetType() == Upgrade.TargetType.FACTORY && GameManager.instance.GetCurrentCityFactoryObject(selectedUpgrade.GetTargetName()).GetFactoryState() == Factory.FactoryState.Unbought) {
+                if(selectedUpgrade.GetTargetType() == Upgrade.TargetType.FACTORY && GameManager.instance.GetCurrentCityFactoryObject(selectedUpgrade.GetTargetName()).GetFactoryState() == Factory.State.forSale) {
                     continue;
                 }
 

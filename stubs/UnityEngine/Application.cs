@@ -42,6 +42,10 @@ namespace UnityEngine
         // Stand-in only.
         public static void SetDataPath(string path) { s_DataPath = path; }
 
+        // Player settings of the build
+        public static string productName => "IdleCity";
+        public static string identifier => "com.example.idlecity";
+
         public static bool isEditor => false;
         public static bool isMobilePlatform => true;
 

@@ -1,0 +1,5 @@
+public enum BackGroundMusicType
+{
+	City_Iran,
+	Casino,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Backs a serialized field, so it is stored by position.
+/// </summary>
+public enum FloorType
+{
+	general,
+	BezanBesaz,
+}

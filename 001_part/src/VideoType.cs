@@ -1,0 +1,6 @@
+public enum VideoType
+{
+	Splash,
+	Intro_Jiringland,
+	Intro_KingOfWealth,
+}
