@@ -66,6 +66,7 @@ public enum ChatType
 	MineClicked,
 	MoneyChanged,
 	MoneyNeedBalabaran,
+	NeedBoost,
 	NeedStopDynamicLogic,
 	NeedTutorial,
 	NextInFactoryShopClicked,
@@ -102,6 +103,7 @@ public enum ChatType
 	TutorialCinemaFinished,
 	UpdateChatProcessed,
 	VideoAvailablityStatus,
+	VideoWatchedSuccesfully,
 	gocha,
 	playerRegisterStatus,
 }

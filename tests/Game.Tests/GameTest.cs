@@ -1,0 +1,65 @@
+// Starts the game through the host's own scenes, each test as a fresh process on its own
+// temporary device and server folders.
+using System;
+using System.IO;
+using CodeStage.AntiCheat.ObscuredTypes;
+using Host;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    public abstract class GameTest : IDisposable
+    {
+        public static readonly string[] Tutorials =
+        {
+            "Agreement", "BackStory", "BeginOfTheGame", "NewFactory", "Manager", "ComeBack", "Cinema", "Mine",
+            "SignUp", "Population", "PopulatedFactory", "Gocha", "Rate", "ShemshGenerator"
+        };
+
+        protected readonly string Root = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        protected string DataDir => Path.Combine(Root, "device");
+        protected string ServerDir => Path.Combine(Root, "server");
+        protected GameHost Game;
+
+        protected GameTest()
+        {
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            Ads.AdNetwork.VideoAvailable = false;
+        }
+
+        /// <summary>Writes saved values on the device before the game starts, as an earlier run would have.</summary>
+        protected void Saved(string key, string value, string dataDir = null)
+        {
+            Application.SetPersistentDataPath(dataDir ?? DataDir);
+            Directory.CreateDirectory(dataDir ?? DataDir);
+            Engine.Reset();
+            ObscuredPrefs.SetString(key, value);
+        }
+
+        /// <summary>Marks tutorials as done on the device (all of them when none is named).</summary>
+        protected void TutorialsDone(params string[] names)
+        {
+            foreach (string name in names.Length == 0 ? Tutorials : names) Saved("Tutorial_" + name, "True");
+            Saved("IsBackStoryFinished", "True");
+        }
+
+        protected GameHost Start(string dataDir = null)
+        {
+            Game = GameHost.Start(dataDir ?? DataDir, ServerDir);
+            Game.Output = TextWriter.Null;
+            return Game;
+        }
+
+        protected static GameManager Manager => GameManager.instance;
+        protected static City City => GameManager.instance.GetCurrentCityOnlyForBotTest();
+
+        public void Dispose()
+        {
+            Ads.AdNetwork.VideoAvailable = false;
+            try { Directory.Delete(Root, true); } catch (Exception) { }
+        }
+    }
+}
