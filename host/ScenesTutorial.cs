@@ -1,0 +1,93 @@
+// MainScene2's tutorial parts: each floor's factory shop rows (the new-factory tutorial buys from
+// the second floor's), the floor buttons and signs the tutorial states point at, and the objects
+// tagged for TutorialFinder (the static factory's level-up sign, the cinema and its center).
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.SceneKit;
+
+namespace Host
+{
+    public static class ScenesTutorial
+    {
+        public static void Build(SlotView[] slots, List<TutorialState> states, CinemaBuildingView cinema, PrefabProvider prefabs)
+        {
+            var shops = new FactoryShopView[slots.Length];
+            for (int i = 0; i < slots.Length; i++)
+            {
+                SlotMenusView menus = Get<SlotMenusView>(slots[i], "_menusView");
+                shops[i] = Get<FactoryShopView>(menus, "_factoryShopView");
+                if (shops[i] != null) continue;
+                shops[i] = Add<FactoryShopView>("FactoryShop", menus.gameObject, false);
+                Set(shops[i], "_closeButton", Add<Button>("CloseButton", shops[i].gameObject));
+                var items = new FactoryShopItemView[4];
+                for (int j = 0; j < items.Length; j++) items[j] = ShopItem("Item" + (j + 1), shops[i].gameObject);
+                Set(shops[i], "_factoryShopItem", items);
+                Set(menus, "_factoryShopView", shops[i]);
+            }
+
+            Button firstLock = Get<Button>(slots[1], "_slotButton");
+            Button secondLock = Get<Button>(slots[2], "_slotButton");
+            var shop = Get<FactoryShopItemView[]>(shops[1], "_factoryShopItem");
+            foreach (TutorialState state in states)
+            {
+                SetIf(state, "firstLockButton", firstLock);
+                SetIf(state, "secondLockButton", secondLock);
+                SetIf(state, "signOfThirdFloor", secondLock);
+                SetIf(state, "buySecondFactoryButton", Get<Button>(shop[0], "_buyButton"));
+                SetIf(state, "closeFactoryShop", Get<Button>(shops[1], "_closeButton"));
+                SetIf(state, "signObject", firstLock.transform.parent.gameObject);
+                SetIf(state, "signObjectCenter", firstLock.transform.parent);
+                SetIf(state, "cinemaFloorObject", cinema.gameObject);
+            }
+
+            // The cinema's button is what its tutorial leaves tappable; the center is where the arrow points.
+            Tag(Get<Button>(cinema, "cinemaButton").gameObject, TutorialFinder.Tags.CinemaBuilding);
+            Tag(Obj("Center", cinema.gameObject), TutorialFinder.Tags.CinemaBuildingCenter);
+            // The static (first) factory of each city carries the level-up sign the new-factory tutorial locks.
+            foreach (string field in new[] { "iranFactories", "heavenFactories" })
+            {
+                GameObject[] list = Get<GameObject[]>(prefabs, field);
+                if (list != null && list.Length > 0)
+                    Tag(Get<Button>(list[0].GetComponent<FactoryView>(), "_levelupButton").gameObject, TutorialFinder.Tags.LabooSign);
+            }
+        }
+
+        static void SetIf(object target, string field, object value)
+        {
+            if (target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null)
+                Set(target, field, value);
+        }
+
+        static void Tag(GameObject go, TutorialFinder.Tags tag)
+        {
+            Set(go.AddComponent<TutorialFinder>(), "_tutorialTag", tag);
+        }
+
+        /// <summary>A shop row: the building's picture, name, price or population lock, and the buy button.</summary>
+        static FactoryShopItemView ShopItem(string name, GameObject shop)
+        {
+            FactoryShopItemView item = Add<FactoryShopItemView>(name, shop, false);
+            GameObject go = item.gameObject;
+            Set(item, "_buildingAvatar", Add<Image>("Avatar", go));
+            Set(item, "_factoryNameLabel", Label("Name", go));
+            GameObject money = Obj("MoneyRequirement", go);
+            Set(item, "_moneyReqObject", money);
+            Set(item, "_moneyLabel", Add<MoneyView>("Price", money));
+            GameObject population = Obj("PopulationRequirement", go);
+            Set(item, "_populationReqObject", population);
+            Set(item, "_populationLabel", Add<MoneyView>("Population", population));
+            Set(item, "_lockImage", Obj("Lock", go));
+            Button buy = Add<Button>("BuyButton", go);
+            Set(item, "_buyButton", buy);
+            Set(item, "_buyButtonLabel", Label("Label", buy.gameObject));
+            return item;
+        }
+
+        static TextLocalization Label(string name, GameObject parent)
+        {
+            return Add<Text>(name, parent).gameObject.AddComponent<TextLocalization>();
+        }
+    }
+}
