@@ -34,8 +34,9 @@ namespace Host
             return host;
         }
 
-        /// <summary>Everything Start does but running frames: the program runs them in real time.</summary>
-        internal void Boot(string dataDir, string serverDir)
+        /// <summary>Everything Start does but running frames: the program runs them in real time.
+        /// A scene name starts that scene of the host's (ScenesTools) instead of the splash.</summary>
+        internal void Boot(string dataDir, string serverDir, string scene = null)
         {
             if (dataDir != null)
             {
@@ -52,7 +53,8 @@ namespace Host
             if (s_booted) ResetGameStatics();
             s_booted = true;
             Scenes.Register();
-            Engine.LoadScene(0);
+            if (scene == null) Engine.LoadScene(0);
+            else Engine.LoadScene(scene);
         }
 
         static bool s_booted;
@@ -76,19 +78,32 @@ namespace Host
                     try { f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null); }
                     catch (Exception) { }
                 }
-                try { type.TypeInitializer?.Invoke(null, null); }
+                try { RunInitializer(type); }
                 catch (Exception) { s_initAfterLoad.Add(type); }
             }
         }
 
-        static void InitAfterLoad()
+        internal static void InitAfterLoad()
         {
             foreach (Type type in s_initAfterLoad)
             {
-                try { type.TypeInitializer.Invoke(null, null); }
+                try { RunInitializer(type); }
                 catch (Exception e) { Console.Error.WriteLine("host: static initialiser of " + type.Name + ": " + (e.InnerException ?? e).Message); }
             }
             s_initAfterLoad.Clear();
+        }
+
+        // Runs a type's static initialiser again. Reflection's Invoke of a type initializer does
+        // nothing once it has run (.NET 8 and later), so a small method calls it instead.
+        static void RunInitializer(Type type)
+        {
+            ConstructorInfo cctor = type.TypeInitializer;
+            if (cctor == null) return;
+            var method = new System.Reflection.Emit.DynamicMethod("rerun_" + type.Name, null, System.Type.EmptyTypes, type.Module, true);
+            var il = method.GetILGenerator();
+            il.Emit(System.Reflection.Emit.OpCodes.Call, cctor);
+            il.Emit(System.Reflection.Emit.OpCodes.Ret);
+            ((Action)method.CreateDelegate(typeof(Action)))();
         }
 
         /// <summary>MainScene2 is loaded, a city is loaded into it, and the loading view is hidden.</summary>

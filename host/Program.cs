@@ -1,5 +1,5 @@
 // The start: runs the game in real time at Application.targetFrameRate and takes one command a line
-// from standard input (tap, type, key, wait, show, pause, resume, quit), applied between frames.
+// from standard input (tap, type, key, wait, show, pause, resume, rotate, quit), applied between frames.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -23,7 +23,9 @@ namespace Host
         {
             Engine.Echo = true;
             var host = new GameHost();
-            host.Boot(Folder("GAME_DATA_DIR", "device"), Folder("GAME_SERVER_DIR", "server"));
+            // "bot" or "runner" starts that extra scene of the host's (ScenesTools) instead of the game.
+            string scene = args.Length == 0 ? null : args[0] == "bot" ? ScenesTools.BotName : args[0] == "runner" ? ScenesTools.RunnerName : null;
+            host.Boot(Folder("GAME_DATA_DIR", "device"), Folder("GAME_SERVER_DIR", "server"), scene);
 
             var commands = new BlockingCollection<string>();
             var reader = new Thread(() =>
@@ -98,11 +100,14 @@ namespace Host
                 case "resume":
                     host.Resume();
                     break;
+                case "rotate":
+                    ScenesTools.Rotate(rest, Console.Out);
+                    break;
                 case "quit":
                     host.Quit();
                     return false;
                 default:
-                    Console.WriteLine("commands: tap PATH | type PATH TEXT | key NAME | wait SECONDS | show | pause | resume | quit");
+                    Console.WriteLine("commands: tap PATH | type PATH TEXT | key NAME | wait SECONDS | show | pause | resume | rotate portrait|landscape | quit");
                     break;
             }
             Console.Out.Flush();

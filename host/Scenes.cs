@@ -21,6 +21,7 @@ namespace Host
         {
             Engine.RegisterScene(SplashName, 0, BuildSplash);
             Engine.RegisterScene(MainName, 1, BuildMain);
+            ScenesTools.Register();
         }
 
         // ------------------------------------------------------------------ splash (index 0)
@@ -179,6 +180,7 @@ namespace Host
                 });
             }
             Set(M<SlotManager>(), "_slotViews", slotViews);
+            ScenesCity.Build(slotViews, 2);
 
             ExtraSlot extra = Add<ExtraSlot>("ExtraFloor", city.gameObject);
             GameObject sign = Obj("Sign", extra.gameObject);
@@ -279,6 +281,7 @@ namespace Host
             SharedTypes.Add(typeof(IdCardView));
             SharedTypes.Add(typeof(LimitedBoostOffersView));
             ScenesBoost.Build(gui, cities[0].dayJumpers.Union(cities[1].dayJumpers).ToList());
+            ScenesCity.BuildWindows(gui, prefabs, money);
 
             // The main menu (slides up from MenuButton) with its buttons and the settings/contact buttons.
             var menu = (MainMenuView)Window(typeof(MainMenuView));
@@ -289,7 +292,12 @@ namespace Host
             Set(menu, "_populationButton", Add<Button>("PopulationButton", mg));
             Set(menu, "_leagueButton", Add<Button>("LeagueButton", mg));
             Set(menu, "_shopButton", Add<Button>("ShopButton", mg));
-            Set(menu, "_anim", mg.AddComponent<Animator>());
+            // The menu panel is always there, slid in by its animator's "open" bool.
+            mg.SetActive(true);
+            Animator menuAnim = mg.AddComponent<Animator>();
+            menuAnim.AddState("open", true, "Open");
+            menuAnim.AddState("open", false, "Idle");
+            Set(menu, "_anim", menuAnim);
             gui._contactUs = Add<Button>("ContactUsButton", mg);
             gui._contactAppStoreUs = Add<Button>("ContactUsAppStoreButton", mg);
             gui._creditsAppStoreUs = Add<Button>("CreditsButton", mg);
@@ -302,7 +310,9 @@ namespace Host
 
             BuildCasino((CasinoView)Window(typeof(CasinoView)));
             ScenesShop.Build(gui, userButton);
+            ScenesCasino.Build((CasinoView)Window(typeof(CasinoView)), casinoBuilding);
             ScenesAccount.Build(gui, menu);
+            ScenesTools.Rotation(M<CanvasManager>());
 
             // ---- tutorial
             TutorialManager tm = Add<TutorialManager>("Tutorial", ui.gameObject);
@@ -392,10 +402,15 @@ namespace Host
             Set(sp, "boostOffersValues", Enum.GetNames(typeof(BoostOffersValue)).Select(n => Sprite("BoostOffers_" + n))
                 .Concat(new[] { Sprite("ID_Card_Avatar_Default") }).ToArray());
 
+            ScenesTutorial.Build(slotViews, states, cinema, M<PrefabProvider>(), gui._PrizeButton);
+            ScenesServer.Build(gui, prefabs);
+
             // ---- every other sub-view a scene object holds: its own (windows: the one under Canvas/Windows)
             OwnViews(m.Values.Select(c => c.gameObject).Concat(new[] { cityCanvas.gameObject, ui.gameObject, prefabs }).ToList(), Window);
 
             AnimationEvents(new[] { ui.gameObject, cityCanvas.gameObject, prefabs });
+            // Static initialisers that read GameManager.instance (the store's items) run before any Awake of a later start.
+            GameHost.InitAfterLoad();
         }
 
         static TextLocalization Label(string name, GameObject parent, string key)
@@ -427,7 +442,16 @@ namespace Host
             Set(view, "_revenueLabel", Add<MoneyView>("Revenue", building));
             Set(view, "_levelUpPriceLabel", Add<MoneyView>("Price", levelUp));
             Set(view, "_levelUpAmountText", Label("Amount", levelUp, null));
-            Set(view, "_progressBar", Add<Slider>("Progress", building));
+            Slider progress = Add<Slider>("Progress", building);
+            progress.fillRect = (RectTransform)Add<Image>("Fill", progress.gameObject).transform;
+            Set(view, "_progressBar", progress);
+            // The bar's moving stripes (a boost colours them): one segment under the root.
+            ProgressBarAnimation stripes = Add<ProgressBarAnimation>("Stripes", building);
+            stripes.gameObject.AddComponent<Image>();
+            GameObject segments = Obj("Segments", stripes.gameObject);
+            Add<ProgressBarAnimatedItem>("Segment", segments).gameObject.AddComponent<Image>();
+            Set(stripes, "_animatedItemsRoot", segments.transform);
+            Set(view, "_progressAnimation", stripes);
             // The switch clip: both directions swap the panels and end the switch by animation events.
             Animator animator = view.gameObject.AddComponent<Animator>();
             animator.AddState("SwitchToLevelUp", true, "SwitchToLevelUpPanel");
@@ -458,8 +482,8 @@ namespace Host
                 Set(arcade, "minigameParent", Add(game, "Game", arcade.gameObject, false).gameObject);
                 return arcade;
             }
-            CasinoArcadeView tower = Arcade("Tower", typeof(CasinoTower), "CasinoTower");
-            CasinoArcadeView gun = Arcade("Gun", typeof(CasinoGun), "CasinoGun");
+            CasinoArcadeView tower = Arcade("Tower", typeof(CasinoTower), "CasinoTower_Info");
+            CasinoArcadeView gun = Arcade("Gun", typeof(CasinoGun), "CasinoGun_Info");
             Set(casino, "arcades", new[] { tower, gun });
 
             CasinoTower towerGame = Get<GameObject>(tower, "minigameParent").GetComponent<CasinoTower>();

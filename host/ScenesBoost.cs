@@ -27,6 +27,9 @@ namespace Host
             GameObject grid = Obj("Offers", offers.gameObject);
             Set(offers, "_OffersGrid", grid);
             Set(offers, "_header", Obj("Header", offers.gameObject));
+            GameObject error = Obj("Error", offers.gameObject, false);
+            Set(offers, "_errorDialog", error);
+            Set(offers, "_txt_error", Add<TextLocalization>("Text", error));
             GameObject dialog = Obj("Dialog", offers.gameObject, false);
             Set(offers, "_dialogPanel", dialog);
             Set(offers, "_btn_exitExtraPanel", Add<Button>("OkButton", dialog));

@@ -1,6 +1,6 @@
 // MainScene2's tutorial parts: each floor's factory shop rows (the new-factory tutorial buys from
 // the second floor's), the floor buttons and signs the tutorial states point at, and the objects
-// tagged for TutorialFinder (the static factory's level-up sign, the cinema and its center).
+// tagged for TutorialFinder (the static factory's sign, the cinema and its center).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -11,8 +11,14 @@ namespace Host
 {
     public static class ScenesTutorial
     {
-        public static void Build(SlotView[] slots, List<TutorialState> states, CinemaBuildingView cinema, PrefabProvider prefabs)
+        public static void Build(SlotView[] slots, List<TutorialState> states, CinemaBuildingView cinema, PrefabProvider prefabs, Button prizeButton)
         {
+            // The prize button pulses; the tutorial stops it until the cinema tutorial is done.
+            ScaleAnimator pulse = prizeButton.gameObject.AddComponent<ScaleAnimator>();
+            Set(pulse, "amount", 1.1f);
+            Set(pulse, "scaleTime", 1f);
+            Set(pulse, "delayTime", 2f);
+
             var shops = new FactoryShopView[slots.Length];
             for (int i = 0; i < slots.Length; i++)
             {
@@ -40,17 +46,26 @@ namespace Host
                 SetIf(state, "signObject", firstLock.transform.parent.gameObject);
                 SetIf(state, "signObjectCenter", firstLock.transform.parent);
                 SetIf(state, "cinemaFloorObject", cinema.gameObject);
+                SetIf(state, "ticketSection", prizeButton);
             }
+
+            // The rate dialog's answers sit in its own frame, shown with it.
+            TutorialState rate = states.Find(st => st is TutStateRate);
+            TutorialFrameView rateFrame = Add<TutorialFrameView>("Frame", rate.gameObject, false);
+            Set(rate, "tutorialFrameView", rateFrame);
+            GameObject answers = Get<GameObject>(rate, "panelOfButtons");
+            answers.transform.SetParent(rateFrame.transform, false);
+            answers.SetActive(true);
 
             // The cinema's button is what its tutorial leaves tappable; the center is where the arrow points.
             Tag(Get<Button>(cinema, "cinemaButton").gameObject, TutorialFinder.Tags.CinemaBuilding);
             Tag(Obj("Center", cinema.gameObject), TutorialFinder.Tags.CinemaBuildingCenter);
-            // The static (first) factory of each city carries the level-up sign the new-factory tutorial locks.
+            // The static (first) factory's sign (its action button) is what the new-factory tutorial locks while the shop is open.
             foreach (string field in new[] { "iranFactories", "heavenFactories" })
             {
                 GameObject[] list = Get<GameObject[]>(prefabs, field);
                 if (list != null && list.Length > 0)
-                    Tag(Get<Button>(list[0].GetComponent<FactoryView>(), "_levelupButton").gameObject, TutorialFinder.Tags.LabooSign);
+                    Tag(Get<Button>(list[0].GetComponent<FactoryView>(), "_actionButton").gameObject, TutorialFinder.Tags.LabooSign);
             }
         }
 

@@ -125,7 +125,7 @@ public class BotManager : MonoBehaviour
         {
             StreamWriter writer;
 
-            writer = new StreamWriter(UnityEngine.Application.dataPath + "\\Data-Files\\GemCounts.txt");
+            writer = new StreamWriter(UnityEngine.Application.dataPath + "/Data-Files/GemCounts.txt");
 
             for (int j = 1; j < 1200; j++)
             {
@@ -198,7 +198,7 @@ public class BotManager : MonoBehaviour
             endBefore = true;
             StreamWriter writer;
 
-            writer = new StreamWriter(UnityEngine.Application.dataPath + "\\Data-Files\\MoneyInDay.txt");
+            writer = new StreamWriter(UnityEngine.Application.dataPath + "/Data-Files/MoneyInDay.txt");
 
             foreach (double item in moneyInDays)
             {
@@ -206,7 +206,7 @@ public class BotManager : MonoBehaviour
             }
             writer.Close();
 
-            writer = new StreamWriter(UnityEngine.Application.dataPath + "\\Data-Files\\GemCounts.txt");
+            writer = new StreamWriter(UnityEngine.Application.dataPath + "/Data-Files/GemCounts.txt");
 
             foreach (int item in gemsInDays_gem)
             {

@@ -190,12 +190,12 @@ public class Factory : IParticipant
     }
 
     /// <summary>
-    /// A factory bought recently with Shemsh still sends a money chat of minus the purchase
-    /// requirement.
+    /// A factory just bought for money (the population allows it, or it was bought with Shemsh
+    /// before and is rebuilt) sends a money chat of minus the purchase requirement.
     /// </summary>
     public void LoadWithPopulation(double population, bool justBought)
     {
-        if (justBought && GameManager.instance.IsFactoryBoughtWithShemshRecently(factoryName))
+        if (justBought && (population >= purchaseRequirementPopulation || GameManager.instance.IsFactoryBoughtBefore(factoryName)))
         {
             SendMoneyChat(-purchaseRequirementMoney);
         }

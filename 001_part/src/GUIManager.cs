@@ -139,7 +139,7 @@ public class GUIManager : MonoBehaviour, IParticipant
 
         _levelUpMode.onClick.AddListener(() => { SwtichToLevelUpClicked(); });
 
-        logOutButton.onClick.AddListener(() => { Parse.ParseUser.LogOutAsync(); });
+        logOutButton.onClick.AddListener(() => { UserManager.instance.LogOut(false); });
 
         _PrizeButton.onClick.AddListener(() => { PrizeButtonClicked(); });
 

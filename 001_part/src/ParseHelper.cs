@@ -667,7 +667,8 @@ public class ParseHelper
 
         bool cheated = bool.Parse(data["cheated"]);
         playerData["owner"] = ParseUser.CurrentUser.Username;
-        playerData["shemsh"] = data["shemsh"];
+        if (data.ContainsKey("shemsh"))
+            playerData["shemsh"] = data["shemsh"];
         playerData["cheated"] = cheated;
         if (data.ContainsKey("UserBehaviourHistory"))
             playerData.AddToList("UserBehaviourHistory", data["UserBehaviourHistory"]);

@@ -6,8 +6,8 @@ public static class PlayingVideo {
 	private const string intro_KingOfWealth = "kingofwealth_trailer.mp4";
 
 	/// <summary>
-	/// Maps the video type to its bundled file name; an unlisted type leaves the name empty, and
-	/// the name is not used after the switch.
+	/// Maps the video type to its bundled file name (an unlisted type leaves the name empty) and
+	/// plays that file full screen with the given scaling mode.
 	/// </summary>
 	public static void PlayVideo(VideoType type, FullScreenMovieScalingMode aspectType = FullScreenMovieScalingMode.AspectFit) {
 		string videoName = string.Empty;
@@ -22,5 +22,6 @@ public static class PlayingVideo {
 			videoName = splash;
 			break;
 		}
+		Handheld.PlayFullScreenMovie(videoName, Color.black, FullScreenMovieControlMode.Hidden, aspectType);
 	}
 }

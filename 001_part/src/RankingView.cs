@@ -365,7 +365,8 @@ public class RankingView : BaseWindow {
 	{
 		// spentTime starts at -1, so the first Tick shows timeRemaining exactly; each further tick
 		// takes one more second off. Example: timeRemaining 3600, after three ticks shows 3598.
-		SetTime(leaderboardInfo.timeRemaining - (spentTime += 1));
+		if (leaderboardInfo != null)
+			SetTime(leaderboardInfo.timeRemaining - (spentTime += 1));
 	}
 
 	void Synced()

@@ -69,6 +69,18 @@ namespace Soomla.Store
             nextPurchasePaid = true;
         }
 
+        // The market's record of paid purchases, by receipt; the server stand-in checks a receipt here once.
+        private static readonly HashSet<string> paidReceipts = new HashSet<string>();
+
+        /// <summary>Stand-in only: the market's answer to a server's receipt check (true once per paid purchase).</summary>
+        public static bool ConsumeReceipt(string originalJson)
+        {
+            lock (paidReceipts)
+            {
+                return originalJson != null && paidReceipts.Remove(originalJson);
+            }
+        }
+
         internal static void BuyWithMarket(PurchasableVirtualItem item, string payload)
         {
             PurchaseWithMarket market = (PurchaseWithMarket)item.PurchaseType;
@@ -88,6 +100,10 @@ namespace Soomla.Store
                 + "\",\"purchaseToken\":\"" + Guid.NewGuid().ToString("N") + "\"}";
             Dictionary<string, string> extra = new Dictionary<string, string>();
             extra["originalJson"] = originalJson;
+            lock (paidReceipts)
+            {
+                paidReceipts.Add(originalJson);
+            }
             Engine.Log("Soomla market purchase \"" + market.ProductId + "\" paid (stand-in)");
             // Soomla credits the item before the purchase events reach the game.
             item.GiveOnPurchase();

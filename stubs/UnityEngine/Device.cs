@@ -45,12 +45,24 @@ namespace UnityEngine
     /// &lt;name&gt; &lt;args&gt;"); a call answers default(T), "" for a string, and a new proxy for an
     /// AndroidJavaObject, so chains go on being recorded. The Java side answers for real where the
     /// game needs it: java.util.Locale's getDefault().getLanguage() is the machine's language
-    /// (env GAME_DEVICE_LANGUAGE overrides it), and the Magnet ad facade has no ad to give.
+    /// (env GAME_DEVICE_LANGUAGE overrides it), android.content.Intent's constants are Android's,
+    /// and the Magnet ad facade has no ad to give unless a test sets Ads.AdNetwork.VideoAvailable.
     /// </summary>
     public class AndroidJavaObject : IDisposable
     {
         const string LocaleClass = "java.util.Locale";
         const string MagnetFacadeClass = "ir.magnet.facade.MagnetUnityFacade";
+
+        const string IntentClass = "android.content.Intent";
+
+        // android.content.Intent's constants the share intent reads (their values in Android).
+        static readonly Dictionary<string, string> IntentConstants = new Dictionary<string, string>
+        {
+            { "ACTION_SEND", "android.intent.action.SEND" },
+            { "EXTRA_TEXT", "android.intent.extra.TEXT" },
+            { "EXTRA_SUBJECT", "android.intent.extra.SUBJECT" },
+            { "EXTRA_STREAM", "android.intent.extra.STREAM" },
+        };
 
         static string s_MagnetListener;
 
@@ -110,6 +122,9 @@ namespace UnityEngine
         public FieldType GetStatic<FieldType>(string fieldName)
         {
             Record("GetStatic", fieldName, null);
+            string constant;
+            if (typeof(FieldType) == typeof(string) && m_ClassName == IntentClass && IntentConstants.TryGetValue(fieldName, out constant))
+                return (FieldType)(object)constant;
             return Answer<FieldType>(m_Label + "." + fieldName, null);
         }
 
@@ -139,7 +154,8 @@ namespace UnityEngine
             });
         }
 
-        // The Magnet facade: the listener set by setUnityAdListener hears that no ad loaded.
+        // The Magnet facade: the listener set by setUnityAdListener hears that the interstitial
+        // loaded when a test made ads available (Ads.AdNetwork.VideoAvailable), else that none did.
         static void MagnetFacade(string methodName, object[] args)
         {
             if (methodName == "setUnityAdListener" && args != null && args.Length > 1)
@@ -147,7 +163,8 @@ namespace UnityEngine
             else if (methodName == "LoadInterstitial" && s_MagnetListener != null)
             {
                 string adUnitId = args != null && args.Length > 1 ? args[1] as string : "";
-                UnitySendMessage(s_MagnetListener, "onMagnetEventReceived", "FAILED|" + adUnitId + "|no ad available");
+                UnitySendMessage(s_MagnetListener, "onMagnetEventReceived", Ads.AdNetwork.VideoAvailable
+                    ? "RECEIVED|" + adUnitId : "FAILED|" + adUnitId + "|no ad available");
             }
         }
 

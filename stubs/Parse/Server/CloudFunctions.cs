@@ -331,8 +331,8 @@ namespace Parse.Server
 
         private static JToken TransactionValidation(Store store, JObject parameters, string sessionToken)
         {
-            // No payment is ever made, so no receipt is valid.
-            return false;
+            // Valid only for a receipt the market (the billing stand-in) issued for a paid purchase, once.
+            return Soomla.Store.SoomlaStore.ConsumeReceipt((string)parameters["receipt"]);
         }
 
         private static JToken GetStoreInfo(Store store, JObject parameters, string sessionToken)

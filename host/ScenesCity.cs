@@ -1,0 +1,65 @@
+// MainScene2's parts for the idle economy, as the scene file carries them: each floor's factory
+// shop with its rows (one per factory a floor can hold: price or population lock, build button),
+// the upgrade window's grid and item template, and the money format switch on the header.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.SceneKit;
+
+namespace Host
+{
+    public static class ScenesCity
+    {
+        public static void Build(IEnumerable<SlotView> floors, int rowsPerShop)
+        {
+            foreach (SlotView floor in floors)
+            {
+                SlotMenusView menus = Get<SlotMenusView>(floor, "_menusView");
+                FactoryShopView shop = Add<FactoryShopView>("FactoryShop", menus.gameObject, false);
+                Set(menus, "_factoryShopView", shop);
+                var rows = new FactoryShopItemView[rowsPerShop];
+                for (int i = 0; i < rows.Length; i++)
+                {
+                    FactoryShopItemView row = Add<FactoryShopItemView>("Item" + (i + 1), shop.gameObject);
+                    GameObject go = row.gameObject;
+                    Set(row, "_buildingAvatar", Add<Image>("Avatar", go));
+                    Set(row, "_factoryNameLabel", Label("Name", go));
+                    Set(row, "_lockImage", Obj("Lock", go));
+                    GameObject money = Obj("MoneyRequirement", go);
+                    Set(row, "_moneyReqObject", money);
+                    Set(row, "_moneyLabel", Add<MoneyView>("Price", money));
+                    GameObject population = Obj("PopulationRequirement", go);
+                    Set(row, "_populationReqObject", population);
+                    Set(row, "_populationLabel", Add<MoneyView>("Population", population));
+                    Button buy = Add<Button>("BuyButton", go);
+                    Set(row, "_buyButton", buy);
+                    Set(row, "_buyButtonLabel", Label("Label", buy.gameObject));
+                    rows[i] = row;
+                }
+                Set(shop, "_factoryShopItem", rows);
+            }
+        }
+
+        public static void BuildWindows(GUIManager gui, GameObject prefabs, MoneyView headerMoney)
+        {
+            UpgradeView upgrades = gui._upgradeView;
+            Set(upgrades, "grid", Add<GridLayoutGroup>("Grid", upgrades.gameObject));
+            Set(upgrades, "upgradeCounts", Label("Count", upgrades.gameObject));
+            Set(upgrades, "numberOfItemsInGrid", 5);
+            UpgradeItemTemplate item = Add<UpgradeItemTemplate>("UpgradeItem", prefabs);
+            Set(item, "pic", Add<Image>("Picture", item.gameObject));
+            Set(item, "price", Add<MoneyView>("Price", item.gameObject));
+            Set(item, "target", Label("Target", item.gameObject));
+            Set(item, "buyButton", Add<Button>("BuyButton", item.gameObject));
+            Set(upgrades, "itemTemplate", item.gameObject);
+
+            SwitchMoneyFormat format = Add<SwitchMoneyFormat>("SwitchFormat", headerMoney.gameObject);
+            Set(format, "switchBtn", format.gameObject.AddComponent<Button>());
+        }
+
+        static TextLocalization Label(string name, GameObject parent)
+        {
+            return Add<Text>(name, parent).gameObject.AddComponent<TextLocalization>();
+        }
+    }
+}

@@ -1,0 +1,177 @@
+// Boosts: days jump, limited boost offers from the server, cinema, gem generator.
+using System;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    /// <summary>Counts the chats of one type (the game's message bus).</summary>
+    class Heard : IParticipant
+    {
+        readonly ChatType _type;
+        public int count;
+        public ChatEventArgs last;
+        public Heard(ChatType type) { _type = type; RegisterInChatRoom(); }
+        public string GetName() { return "Test"; }
+        public void RegisterInChatRoom() { ChatRoom.Register(this, _type); }
+        public void ReceivedChat(ChatEventArgs args) { count++; last = args; }
+    }
+
+    public class BoostTests : GameTest
+    {
+        const string BoostShop = "Canvas/Windows/BoostShop/";
+        const string Offers = BoostShop + "LimitedBoostOffers/";
+        const string Ok = "Canvas/Windows/SelectionMenu/_okButton";
+
+        readonly ITestOutputHelper _out;
+        public BoostTests(ITestOutputHelper o) { _out = o; }
+
+        /// <summary>Game time passes until the condition holds; the server answers on its own thread.</summary>
+        bool Until(Func<bool> done, float seconds = 10)
+        {
+            for (float t = 0; t < seconds && !done(); t += 0.1f)
+            {
+                Game.Step(0.1f);
+                Thread.Sleep(5);
+            }
+            return done();
+        }
+
+        string Screen()
+        {
+            string screen = Game.Show();
+            _out.WriteLine(screen);
+            return screen;
+        }
+
+        void Shemsh(int count)
+        {
+            ChatRoom.Chat(new ChatEventArgs(ChatType.ShemshCrafted) { intValue = count });
+        }
+
+        void SignUp()
+        {
+            UserManager.instance.SignUp("mayor", "secret");
+            var synced = new Heard(ChatType.DataSynced);
+            Assert.True(Until(() => synced.count > 0, 30));
+        }
+
+        static Factory F1 => Manager.GetCurrentCityFactoryObject("F1");
+
+        [Fact]
+        public void DaysJumpSpendsShemshForTheManagedFactoriesRevenue()
+        {
+            TutorialsDone();
+            Start();
+            ChatRoom.Chat(new ChatEventArgs(ChatType.RevenueGenerated) { doubleValue = 100 });
+            F1.BuyManager();
+            Shemsh(25);
+            Game.Step(1);
+            double before = Manager.GetCurrentCityMoney();
+
+            Assert.True(Game.Tap("Canvas/Bottom/Boost/BoostShopButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap(BoostShop + "OneDay/BuyButton"));
+            Game.Step(0.5f);
+            Assert.Contains("Spend 20 gold to jump 1 days ahead?", Screen());
+            Assert.True(Game.Tap(Ok));
+            Game.Step(0.5f);
+
+            Assert.Equal(5, Manager.GetShemshCount());
+            // F1 earns 1 a second with its manager: one day is 86400.
+            Assert.InRange(Manager.GetCurrentCityMoney() - before, 86400, 86400 + 5);
+            Assert.Contains("OfflineActivityResult/_offlineTime: 1:00:00:00", Screen());
+        }
+
+        [Fact]
+        public void DaysJumpRefusesWithoutManagerOrShemsh()
+        {
+            TutorialsDone();
+            Start();
+            Shemsh(25);
+            Game.Step(1);
+            Game.Tap("Canvas/Bottom/Boost/BoostShopButton");
+            Game.Step(0.5f);
+            Game.Tap(BoostShop + "OneDay/BuyButton");
+            Game.Step(0.5f);
+            Game.Tap(Ok);
+            Game.Step(0.5f);
+            Assert.Contains("Hire a manager first", Screen());
+            Assert.Equal(25, Manager.GetShemshCount());
+
+            Game.Tap("Canvas/Windows/Alert/_closeButton");
+            ChatRoom.Chat(new ChatEventArgs(ChatType.RevenueGenerated) { doubleValue = 100 });
+            F1.BuyManager();
+            double money = Manager.GetCurrentCityMoney();
+            Game.Tap(BoostShop + "OneWeek/BuyButton");
+            Game.Step(0.5f);
+            Game.Tap(Ok);
+            Game.Step(0.5f);
+            Assert.Contains("Not enough gold", Screen());
+            Assert.Equal(25, Manager.GetShemshCount());
+            Assert.InRange(Manager.GetCurrentCityMoney() - money, 0, 5);
+        }
+
+        [Fact]
+        public void BoughtBoostOfferReachesTheFactoryAndRunsOut()
+        {
+            TutorialsDone();
+            Start();
+            Shemsh(25);
+            SignUp();
+            Game.Tap("Canvas/Bottom/Boost/BoostShopButton");
+            Assert.True(Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 3")));
+            Assert.True(Game.Tap(Offers + "Offers/Card1/BuyButton"));
+            Game.Step(0.5f);
+            Assert.Contains("Buy boost 3 for 10 gold?", Screen());
+            Assert.True(Game.Tap(Ok));
+            Assert.True(Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 2")));
+            Assert.Contains("Boost activated!", Screen());
+            Assert.True(F1.HasBoostOffer());
+            // The first card: speed x2 for 1800 s.
+            Game.Step(1790);
+            Assert.True(F1.HasBoostOffer());
+            Game.Step(20);
+            Assert.False(F1.HasBoostOffer());
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            Shemsh(100);
+            ChatRoom.Chat(new ChatEventArgs(ChatType.RevenueGenerated) { doubleValue = 1e15 });
+            Game.Step(1);
+            for (int n = 2; n <= 8; n++)
+            {
+                string floor = "CityCanvas/City/Floors/Floor" + n + "/";
+                if (n >= 7) { _out.WriteLine("unlock " + Game.Tap(floor + "LockScreen/LockSign/UnlockButton")); Game.Step(1); }
+                _out.WriteLine("build " + Game.Tap(floor + "LockScreen/BuildSign/BuildButton"));
+                Game.Step(0.5f);
+                _out.WriteLine("buy " + Game.Tap(floor + "Menus/FactoryShop/Item1/BuyButton"));
+                Game.Step(1);
+            }
+            _out.WriteLine("sign " + Game.Tap("CityCanvas/City/ExtraFloor/Sign/BuildButton"));
+            Game.Step(1);
+            var gen = Manager.GetCurrentCityGemGenerator();
+            _out.WriteLine("gen " + gen?.remainingTime + " chips " + Manager.GetChipCount());
+            for (int k = 0; k < 25; k++) Game.Tap("CityCanvas/City/ExtraFloor/GemGenerator/TapButton");
+            Game.Step(1);
+            _out.WriteLine("gen " + gen?.remainingTime + " chips " + Manager.GetChipCount());
+            Screen();
+            Game.Step(3500);
+            _out.WriteLine("gen " + gen?.remainingTime + " chips " + Manager.GetChipCount());
+            Screen();
+            _out.WriteLine("prize " + Game.Tap("CityCanvas/City/ExtraFloor/GemGenerator/PrizeButton"));
+            Game.Step(1);
+            _out.WriteLine("gen " + gen?.remainingTime + " chips " + Manager.GetChipCount());
+            Screen();
+            _out.WriteLine("=====");
+            foreach (var l in Engine.Errors) if (!l.Contains("Casino") && !l.Contains("AppController") && !l.Contains("ManagerList")) _out.WriteLine("ERR " + l);
+        }
+    }
+}
