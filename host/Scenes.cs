@@ -206,6 +206,7 @@ namespace Host
             Set(board, "_buildingButton", Add<Button>("LeaderboardButton", board.gameObject));
             DynamicLogic dynamic = Add<DynamicLogic>("Dynamic", city.gameObject);
             dynamic.gameObject.AddComponent<DynamicObjectDensityInfo>();
+            ScenesDynamic.Build(dynamic, prefabs);
             foreach (Type t in new[] { typeof(CityView), typeof(ExtraSlot), typeof(GemGeneratorView), typeof(CinemaBuildingView),
                                        typeof(CasinoBuildingView), typeof(MineBuilding), typeof(LeaderboardBuilding), typeof(DynamicLogic) })
                 SharedTypes.Add(t);
@@ -309,9 +310,9 @@ namespace Host
             gui._versionLabel = Label("Version", mg, null);
 
             BuildCasino((CasinoView)Window(typeof(CasinoView)));
-            ScenesShop.Build(gui, userButton);
+            ScenesShop.Build(gui, userButton, cities[0].avatars.Union(cities[1].avatars).Select(n => Sprite(n)).ToArray());
             ScenesCasino.Build((CasinoView)Window(typeof(CasinoView)), casinoBuilding);
-            ScenesAccount.Build(gui, menu);
+            ScenesAccount.Build(gui, menu, cities[0].avatars.Union(cities[1].avatars).ToList());
             ScenesTools.Rotation(M<CanvasManager>());
 
             // ---- tutorial
@@ -402,7 +403,7 @@ namespace Host
             Set(sp, "boostOffersValues", Enum.GetNames(typeof(BoostOffersValue)).Select(n => Sprite("BoostOffers_" + n))
                 .Concat(new[] { Sprite("ID_Card_Avatar_Default") }).ToArray());
 
-            ScenesTutorial.Build(slotViews, states, cinema, M<PrefabProvider>(), gui._PrizeButton);
+            ScenesTutorial.Build(slotViews, states, cinema, mine, M<PrefabProvider>(), gui._PrizeButton);
             ScenesServer.Build(gui, prefabs);
 
             // ---- every other sub-view a scene object holds: its own (windows: the one under Canvas/Windows)

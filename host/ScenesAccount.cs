@@ -1,6 +1,7 @@
 // MainScene2's account parts (jobs J39 to J46): the settings window's sign-up panel and ID card,
-// the register window with its forgotten-password window, the e-mail window and the platform
-// sign-in button in the main menu, as the scene file carries them.
+// the register window with its forgotten-password window, the e-mail window, the platform sign-in
+// button in the main menu (App Store build) and the avatar shop's cells, as the scene file carries them.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -9,7 +10,7 @@ namespace Host
 {
     public static class ScenesAccount
     {
-        public static void Build(GUIManager gui, MainMenuView menu)
+        public static void Build(GUIManager gui, MainMenuView menu, List<string> avatars)
         {
             GameObject windows = gui._registerView.transform.parent.gameObject;
 
@@ -63,8 +64,10 @@ namespace Host
             Set(email, "_desc", PersianLabel("Description", eg));
             Set(card, "_emailAreaView", email);
 
-            // The platform (Game Center) sign-in button, in the main menu beside log out.
-            OpenIDView openId = Add<OpenIDView>("PlatformSignIn", menu.gameObject);
+            // The platform (Game Center) sign-in button, in the main menu beside log out. Only the App
+            // Store build shows it: it answers every failed sign-in by trying the platform's user, so
+            // beside the register window it would take over that window's refusals.
+            OpenIDView openId = Add<OpenIDView>("PlatformSignIn", menu.gameObject, false);
             Set(openId, "_gameCenterIDButton", Add<Button>("Button", openId.gameObject));
             LoadingObject loading = Add<LoadingObject>("Loading", openId.gameObject, false);
             Set(loading, "firstLayer", Obj("FirstLayer", loading.gameObject));
@@ -72,6 +75,28 @@ namespace Host
             Set(loading, "rotationTime", 1f);
             Set(loading, "secondTime", 1f);
             Set(openId, "_loadingObject", loading);
+
+            // The avatar shop the ID card's avatar button opens: one cell per avatar of the balance
+            // (unless the shop's own builder made them).
+            AvatarShopView shop = gui._avatarShopView;
+            if (Get<AvatarCellView[]>(shop, "_avatars") == null)
+            {
+                GridLayoutGroup grid = Add<GridLayoutGroup>("Grid", shop.gameObject);
+                var cells = new AvatarCellView[avatars.Count];
+                for (int i = 0; i < cells.Length; i++)
+                {
+                    AvatarCellView cell = Add<AvatarCellView>(avatars[i], grid.gameObject);
+                    cell._image = cell.gameObject.AddComponent<Image>();
+                    cell._image.sprite = Sprite(avatars[i]);
+                    Set(cell, "_selectButton", Add<Button>("Button", cell.gameObject));
+                    Set(cell, "_lockView", Obj("Lock", cell.gameObject));
+                    cells[i] = cell;
+                }
+                Set(shop, "_grid", grid);
+                Set(shop, "_avatars", cells);
+                Set(shop, "_buyAvatar", Add<Button>("BuyButton", shop.gameObject));
+                Set(shop, "_selectButton", Add<Button>("SelectButton", shop.gameObject));
+            }
         }
 
         /// <summary>A label whose TextLocalization.Clear needs a PersianText (a Text) beside it.</summary>

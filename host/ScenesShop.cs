@@ -1,5 +1,6 @@
 // MainScene2's shop parts: the gem shop's pack cards (one per store pack, each with its labels and
-// buy button), as the scene file carries them.
+// buy button) and the avatar shop's cells, as the scene file carries them.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -8,7 +9,7 @@ namespace Host
 {
     public static class ScenesShop
     {
-        public static void Build(GUIManager gui, Button userButton)
+        public static void Build(GUIManager gui, Button userButton, Sprite[] avatars)
         {
             GameObject shop = gui._gemShopView.gameObject;
             var packs = new GemPackView[5];
@@ -28,6 +29,22 @@ namespace Host
                 packs[i] = pack;
             }
             Set(gui._gemShopView, "_gemPacks", packs);
+
+            // The avatar shop: one cell per avatar sprite (its name is the avatar's), locked until owned.
+            GameObject avatarShop = gui._avatarShopView.gameObject;
+            GridLayoutGroup grid = Add<GridLayoutGroup>("Avatars", avatarShop);
+            Set(gui._avatarShopView, "_grid", grid);
+            var cells = new List<AvatarCellView>();
+            foreach (Sprite sprite in avatars)
+            {
+                AvatarCellView cell = Add<AvatarCellView>(sprite.name, grid.gameObject);
+                cell._image = cell.gameObject.AddComponent<Image>();
+                cell._image.sprite = sprite;
+                Set(cell, "_selectButton", Add<Button>("SelectButton", cell.gameObject));
+                Set(cell, "_lockView", Obj("Lock", cell.gameObject));
+                cells.Add(cell);
+            }
+            Set(gui._avatarShopView, "_avatars", cells.ToArray());
         }
 
         static TextLocalization Label(string name, GameObject parent)

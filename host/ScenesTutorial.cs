@@ -11,7 +11,7 @@ namespace Host
 {
     public static class ScenesTutorial
     {
-        public static void Build(SlotView[] slots, List<TutorialState> states, CinemaBuildingView cinema, PrefabProvider prefabs, Button prizeButton)
+        public static void Build(SlotView[] slots, List<TutorialState> states, CinemaBuildingView cinema, MineBuilding mine, PrefabProvider prefabs, Button prizeButton)
         {
             // The prize button pulses; the tutorial stops it until the cinema tutorial is done.
             ScaleAnimator pulse = prizeButton.gameObject.AddComponent<ScaleAnimator>();
@@ -56,6 +56,11 @@ namespace Host
             GameObject answers = Get<GameObject>(rate, "panelOfButtons");
             answers.transform.SetParent(rateFrame.transform, false);
             answers.SetActive(true);
+
+            // The mine tutorial's mine button is the building itself (it opens the building through it).
+            Button mineSelf = mine.gameObject.AddComponent<Button>();
+            mineSelf.onClick.AddListener(() => Get<Button>(mine, "_mineButton").onClick.Invoke());
+            Set(states.Find(st => st is TutStateMine), "mine", mineSelf);
 
             // The cinema's button is what its tutorial leaves tappable; the center is where the arrow points.
             Tag(Get<Button>(cinema, "cinemaButton").gameObject, TutorialFinder.Tags.CinemaBuilding);

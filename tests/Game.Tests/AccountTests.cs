@@ -55,7 +55,13 @@ namespace Game.Tests
             return go == null || !go.activeInHierarchy ? null : go.GetComponent<Text>().text;
         }
 
-        static string Say(string key) => LocalizationManager.instance.GetString(key);
+        /// <summary>The text the game shows for a localization key.</summary>
+        static string Say(string key)
+        {
+            string text = LocalizationManager.instance.GetString(key);
+            Assert.False(string.IsNullOrEmpty(text), "no text for " + key);
+            return text;
+        }
 
         static bool Active(string path)
         {
@@ -111,6 +117,13 @@ namespace Game.Tests
             ParseClient.Initialize(new ParseClient.Configuration { Server = "http://localhost/parse", ApplicationId = "idlecity-local", WindowsKey = "idlecity-local-key" });
             var user = new ParseUser { Username = name, Password = password, Email = email };
             user.SignUpAsync().Wait();
+        }
+
+        /// <summary>As the App Store build's scene: its main menu shows the platform (Game Center) sign-in.</summary>
+        void AppStoreBuild()
+        {
+            Engine.FindByPath("Canvas/Windows/MainMenu/PlatformSignIn").SetActive(true);
+            Game.Step(0.5f);
         }
 
         void OpenRegister(bool signIn)
@@ -267,12 +280,12 @@ namespace Game.Tests
             OpenRegister(true);
             Submit("mayor", "wrong");
             Until(() => TextAt(Register + "Message") != "", "the server's answer");
+            Read();
             Assert.Contains("Invalid username/password.", TextAt(Register + "Message"));
             Assert.Null(User);
             Assert.Equal(money, City.GetMoney(), 3);
 
             // The right password, but the account never synced a city: signed out again, a fresh city.
-            Read();
             Submit(null, "secret");
             Until(() => City.GetMoney() == 0, "the failed download");
             Assert.Null(User);
@@ -368,7 +381,7 @@ namespace Game.Tests
             const string Platform = "Canvas/Windows/MainMenu/PlatformSignIn/Button";
             TutorialsDone();
             Start();
-            Game.Step(1);
+            AppStoreBuild();
             Assert.True(Game.Tap(Platform));
             Until(() => User != null, "the platform sign-up");
             Assert.Equal(Social.localUser.userName, User.username);
@@ -378,7 +391,7 @@ namespace Game.Tests
 
             // The next start: that user exists now, so the sign-up is refused and it logs in.
             Start();
-            Game.Step(1);
+            AppStoreBuild();
             Assert.Null(User);
             Assert.True(Game.Tap(Platform));
             Until(() => User != null && UserManager.instance.isSynced, "the platform log-in");
@@ -388,16 +401,29 @@ namespace Game.Tests
         // ---------------------------------------------------------------- J45
 
         [Fact]
-        public void J45_IdCard_ChangesNameAndCityName()
+        public void J45_IdCard_ChangesNameCityNameAndAvatar()
         {
+            const string Shop = "Canvas/Windows/AvatarShop/";
             TutorialsDone();
             Start();
+            Manager.SetShemshCount(20);
             SignUp("mayor", "secret");
             Assert.True(Active(Card + "CityName"));
             Assert.False(Active(Card + "AcceptButton"));
 
             Assert.True(Game.Type(Card + "CityName", "Tehranopolis"));
             Assert.True(Game.Type(Card + "PlayerName", "Ali"));
+            // The avatar: bought with 20 shemsh in the avatar shop, then chosen.
+            Assert.True(Game.Tap(Card + "AvatarButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap(Shop + "Grid/ID_Card_Avatar_1/Button"));
+            Assert.True(Game.Tap(Shop + "BuyButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("Canvas/Windows/SelectionMenu/_okButton"));
+            Until(() => Active(Shop + "SelectButton"), "the avatar bought");
+            Assert.True(Game.Tap(Shop + "SelectButton"));
+            Game.Step(0.5f);
+
             Assert.True(Game.Tap(Card + "AcceptButton"));
             Game.Step(0.5f);
             Assert.True(Game.Tap("Canvas/Windows/SelectionMenu/_okButton"));
@@ -405,6 +431,7 @@ namespace Game.Tests
 
             JObject user = ServerUser("Tehranopolis");
             Assert.Equal("Ali", (string)user["realName"]);
+            Assert.Equal("ID_Card_Avatar_1", (string)user["avatar_name"]);
             Assert.True((bool)user["isUsernameChanged"]);
             Game.Step(0.5f);
             Assert.False(Engine.FindByPath(Card + "CityName").GetComponent<InputField>().interactable);

@@ -138,7 +138,35 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Explore()
+        public void CinemaVideoRunsTheCinemaBoostAndCountsDown()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            Ads.AdNetwork.VideoAvailable = true;
+            var time = new Heard(ChatType.CinemaTimeChanged);
+            Assert.True(Game.Tap("CityCanvas/City/Cinema/CinemaButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("Canvas/Windows/WatchVideo/_okButton"));
+            Assert.True(Until(() => time.count > 0, 60));
+            // The cinema boost doubles every factory's revenue for 7200 s.
+            Assert.Equal(2, F1.GetFactoryRevenue());
+            int left = time.last.intValue;
+            Assert.InRange(left, 7190, 7200);
+            Game.Step(10);
+            Assert.Equal(left - 10, time.last.intValue);
+
+            // While it runs, the cinema shows the time left instead of offering a video.
+            Game.Tap("Canvas/Windows/WatchVideoFinished/_closeButton");
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("CityCanvas/City/Cinema/CinemaButton"));
+            Game.Step(0.5f);
+            Assert.Contains("WatchVideoFinished/_remainingTimeLabel: 01:59:", Screen());
+            Assert.DoesNotContain("Canvas/Windows/WatchVideo/", Screen());
+        }
+
+        [Fact]
+        public void GemGeneratorOnTheExtraFloorGivesCasinoChips()
         {
             TutorialsDone();
             Start();
@@ -146,32 +174,37 @@ namespace Game.Tests
             Shemsh(100);
             ChatRoom.Chat(new ChatEventArgs(ChatType.RevenueGenerated) { doubleValue = 1e15 });
             Game.Step(1);
+            Assert.DoesNotContain("ExtraFloor", Screen());
+            // A factory on each floor up to the last category (floors 7 and 8 are unlocked first).
             for (int n = 2; n <= 8; n++)
             {
                 string floor = "CityCanvas/City/Floors/Floor" + n + "/";
-                if (n >= 7) { _out.WriteLine("unlock " + Game.Tap(floor + "LockScreen/LockSign/UnlockButton")); Game.Step(1); }
-                _out.WriteLine("build " + Game.Tap(floor + "LockScreen/BuildSign/BuildButton"));
+                if (n >= 7) Assert.True(Game.Tap(floor + "LockScreen/LockSign/UnlockButton"));
                 Game.Step(0.5f);
-                _out.WriteLine("buy " + Game.Tap(floor + "Menus/FactoryShop/Item1/BuyButton"));
-                Game.Step(1);
+                Assert.True(Game.Tap(floor + "LockScreen/BuildSign/BuildButton"));
+                Game.Step(0.5f);
+                Assert.True(Game.Tap(floor + "Menus/FactoryShop/Item1/BuyButton"));
+                Game.Step(0.5f);
             }
-            _out.WriteLine("sign " + Game.Tap("CityCanvas/City/ExtraFloor/Sign/BuildButton"));
+            Assert.True(Game.Tap("CityCanvas/City/ExtraFloor/Sign/BuildButton"));
             Game.Step(1);
-            var gen = Manager.GetCurrentCityGemGenerator();
-            _out.WriteLine("gen " + gen?.remainingTime + " chips " + Manager.GetChipCount());
-            for (int k = 0; k < 25; k++) Game.Tap("CityCanvas/City/ExtraFloor/GemGenerator/TapButton");
-            Game.Step(1);
-            _out.WriteLine("gen " + gen?.remainingTime + " chips " + Manager.GetChipCount());
-            Screen();
-            Game.Step(3500);
-            _out.WriteLine("gen " + gen?.remainingTime + " chips " + Manager.GetChipCount());
-            Screen();
-            _out.WriteLine("prize " + Game.Tap("CityCanvas/City/ExtraFloor/GemGenerator/PrizeButton"));
-            Game.Step(1);
-            _out.WriteLine("gen " + gen?.remainingTime + " chips " + Manager.GetChipCount());
-            Screen();
-            _out.WriteLine("=====");
-            foreach (var l in Engine.Errors) if (!l.Contains("Casino") && !l.Contains("AppController") && !l.Contains("ManagerList")) _out.WriteLine("ERR " + l);
+            GemGenerator generator = Manager.GetCurrentCityGemGenerator();
+            int before = generator.remainingTime;
+            Assert.InRange(before, 3590, 3600);
+            // Each tap takes 5 s off, up to 20 taps.
+            for (int k = 0; k < 25; k++)
+            {
+                Assert.True(Game.Tap("CityCanvas/City/ExtraFloor/GemGenerator/TapButton"));
+                Game.Step(0.1f);
+            }
+            Assert.InRange(before - generator.remainingTime, 100, 100 + 3);
+
+            int chips = Manager.GetChipCount();
+            Game.Step(generator.remainingTime + 1);
+            Assert.True(Game.Tap("CityCanvas/City/ExtraFloor/GemGenerator/PrizeButton"));
+            Game.Step(0.5f);
+            Assert.InRange(Manager.GetChipCount() - chips, 1, 5);
+            Assert.InRange(generator.remainingTime, 3590, 3600);
         }
     }
 }

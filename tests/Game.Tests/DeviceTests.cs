@@ -297,6 +297,30 @@ namespace Game.Tests
             Assert.DoesNotContain(id, PlayerPrefs.GetString("notificationIDs"));
         }
 
+        [Fact]
+        public void Notifications_ARunningCinema_AlsoRemindsOfItsEnd()
+        {
+            Ads.AdNetwork.VideoAvailable = true;
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            Assert.True(Game.Tap("CityCanvas/City/Cinema/CinemaButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("Canvas/Windows/WatchVideo/_okButton"));
+            Game.Step(4);
+            Game.Pause();
+            string[] set = Log("UnityNotificationManager CallStatic SetNotification");
+            Assert.Equal(2, set.Length);
+            string cinema = Assert.Single(set, l => l.Contains(" " + Application.productName + " " + Say("Local_Notification_Cinema")));
+            // Due when the film's two hours end (a few seconds of them have passed).
+            long delay = long.Parse(cinema.Split(' ')[5]);
+            Assert.InRange(delay, 7190 * 1000L, 7199 * 1000L);
+
+            Game.Resume();
+            Assert.Equal(2, Log("CancelNotification").Length);
+            Assert.Equal("{\"ID\":[]}", PlayerPrefs.GetString("notificationIDs"));
+        }
+
         // ---------------------------------------------------------------- J56
 
         [Fact]

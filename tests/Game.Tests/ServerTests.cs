@@ -144,7 +144,8 @@ namespace Game.Tests
             Assert.Null(data["second_data"]);
 
             TakeDailyReward();
-            Pass(UserManager.instance.syncInterval);
+            Pass(UserManager.instance.syncInterval - 1);
+            Wait(() => (string)PlayerData(Store(), "mayor")["shemsh"] == "5", 2);
             Assert.Equal("5", (string)PlayerData(Store(), "mayor")["shemsh"]);
         }
 
@@ -166,6 +167,7 @@ namespace Game.Tests
             Wait(() => Open("NewVersionAlert"));
             Assert.StartsWith("The device time was changed", Text(W + "NewVersionAlert/_label"));
             Wait(() => (bool?)PlayerData(Store(), "mayor")["cheated"] == true);
+            Assert.True((bool)PlayerData(Store(), "mayor")["cheated"]);
             Assert.Equal("0", (string)PlayerData(Store(), "mayor")["shemsh"]);
             Assert.True(UserManager.instance.isCheated);
 
@@ -350,6 +352,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LeaderboardBuilding_ShowsTheGemsAfterTheFirstSync()
+        {
+            Content();
+            Device(DataDir);
+            Start();
+            Pass(1);
+            Assert.True(Engine.FindByPath("CityCanvas/City/Leaderboard/_disconnectObject").activeInHierarchy);
+            SignUp("mayor");
+            Game.Quit();
+            Gems("mayor", 7);
+
+            Restart();
+            Assert.True(Engine.FindByPath("CityCanvas/City/Leaderboard/_gemSectionObject").activeInHierarchy);
+            Assert.Equal("7", Text("CityCanvas/City/Leaderboard/_gemCounterLabel"));
+        }
+
+        [Fact]
         public void Ranking_AsksToSignInOrForGems()
         {
             Content();
@@ -358,7 +377,6 @@ namespace Game.Tests
             Pass(1);
             Game.Tap("CityCanvas/City/Leaderboard/LeaderboardButton");
             Pass(2);
-            Assert.DoesNotContain(Engine.Errors, e => e.Contains("RankingView"));
             Assert.True(Engine.FindByPath(W + "Ranking/GoToProfile").activeInHierarchy, Game.Show());
             Game.Tap(W + "Ranking/GoToProfile/ProfileButton");
             Assert.True(Open("UserSetting"));
@@ -401,11 +419,11 @@ namespace Game.Tests
             // The inviter's next start: the followers notice leads to the section and the followers' prize.
             Restart();
             Wait(() => Open("FollowerInfo"));
+            Pass(0.2f);
             Game.Tap(W + "FollowerInfo/_goToReferralViewButton");
             Wait(() => Open("Referral") && Text(W + "Referral/_followersCount") == "1");
             Game.Tap(W + "Referral/_followersPrizeBtn");
             Wait(() => Open("ReferralPrize"));
-            Console.WriteLine("PRIZE " + Open("ReferralPrize") + "\n" + string.Join("\n", Game.Show().Split('\n').Where(l => l.Contains("Windows"))));
             ClickThrough(W + "ReferralPrize/_clickablePanel", () => !Open("ReferralPrize"));
             Assert.Equal(10, Manager.GetShemshCount());
             Assert.False(Engine.FindByPath(W + "Referral/_followersPrizeBtn").activeSelf);

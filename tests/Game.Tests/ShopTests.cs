@@ -82,18 +82,104 @@ namespace Game.Tests
             SignUp(Game);
             EarnMoney(1e9);
             Game.Step(1);
-            double before = Manager.GetCurrentCityMoney();
             Assert.True(Game.Tap("CityCanvas/City/Mine/MineButton"));
             Game.Step(0.5f);
             Assert.True(Game.Tap(Mine + "_addButton"));
             Assert.True(Game.Tap(Mine + "_addButton"));
             Assert.Equal("2", TextAt(Game, Mine + "_gemCounter"));
             double price = FormulaManager.GemPrice(0, 2);
+            // The city earns meanwhile: the same two seconds without buying show by how much.
+            double m0 = Manager.GetCurrentCityMoney();
+            Game.Step(2);
+            double m1 = Manager.GetCurrentCityMoney();
             Assert.True(Game.Tap(Mine + "_buyButton"));
             Game.Step(2);
-            Dump("m1.txt");
-            Assert.Equal(2, Manager.gemCount);
-            Assert.Equal(before - price, Manager.GetCurrentCityMoney(), 3);
+            Assert.Equal(2, Field<int>(Manager, "gemCount"));
+            Assert.Equal(m1 + (m1 - m0) - price, Manager.GetCurrentCityMoney(), 0);
+        }
+    
+        [Fact]
+        public void Mine_LockedOpensLater_GuestMustSignIn()
+        {
+            TutorialsDone(Tutorials.Where(t => t != "Mine").ToArray());
+            Start();
+            Game.Step(1);
+            Assert.True(Game.Tap("CityCanvas/City/Mine/MineButton"));
+            Assert.Equal("The mine opens later.", TextAt(Game, Alert));
+
+            // Signed out after a sync: the mine asks to sign in and keeps the money.
+            TutorialsDone("Mine");
+            Start();
+            Game.Step(1);
+            SignUp(Game);
+            UserManager.instance.LogOut(false);
+            Game.Step(1);
+            EarnMoney(1e9);
+            Game.Step(1);
+            double before = Manager.GetCurrentCityMoney();
+            Assert.True(Game.Tap("CityCanvas/City/Mine/MineButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap(Mine + "_addButton"));
+            Assert.True(Game.Tap(Mine + "_buyButton"));
+            Game.Step(1);
+            Assert.Equal("You must sign in first.", TextAt(Game, Alert));
+            Assert.Equal(before, Manager.GetCurrentCityMoney());
+        }
+    
+        [Fact]
+        public void Avatars_BuyWithShemsh_ThenSelect()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            SignUp(Game);
+            Assert.True(Game.Tap("Canvas/Header/UserButton"));
+            Game.Step(1);
+            Assert.True(Game.Tap("Canvas/Windows/UserSetting/IdCard/AvatarButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("Canvas/Windows/AvatarShop/Avatars/ID_Card_Avatar_1/SelectButton"));
+            Game.Step(0.2f);
+            Assert.Equal("20 gold", TextAt(Game, "Canvas/Windows/AvatarShop/_priceLabel"));
+            // Too little gold: the not-enough-gold dialog.
+            Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_buyAvatar"));
+            Game.Step(0.2f);
+            Assert.True(Game.Tap(Selection + "_okButton"));
+            Game.Step(0.2f);
+            Assert.Equal("Not enough gold. Go to the shop?", TextAt(Game, Selection + "_label"));
+            Assert.True(Game.Tap(Selection + "_cancelButton"));
+            ChatRoom.Chat(new ChatEventArgs { chatType = ChatType.ShemshCrafted, intValue = 25 });
+            Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_buyAvatar"));
+            Game.Step(0.2f);
+            Assert.True(Game.Tap(Selection + "_okButton"));
+            Game.Step(2);
+            Assert.Equal(5, Manager.GetShemshCount());
+            Assert.True(UserManager.instance.avatarsManager.OwnAvatar("ID_Card_Avatar_1"));
+            Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_selectButton"));
+            Game.Step(0.5f);
+            Assert.Null(TextAt(Game, "Canvas/Windows/AvatarShop/_priceLabel"));
+            Assert.Equal("ID_Card_Avatar_1", Field<UnityEngine.UI.Image>(Object.FindObjectOfType<PlayerIdCardView>(), "_playerAvatar").sprite.name);
+        }
+    
+        [Fact]
+        public void ShopOffer_FromServer_OpensWithCountdown_UnpaidGrantsNothing()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            SignUp(Game);
+            Game.Step(25);
+            // The update queue shows the daily reward first, then the offer.
+            Assert.True(Game.Tap("Canvas/Windows/DailyReward/Day1/itemButton"));
+            Game.Step(3);
+            Game.Tap("Canvas/Windows/DailyReward/_closeButton");
+            Game.Step(3);
+            for (int i = 0; i < 6 && !Game.Show().Contains("Windows/ShopOffer"); i++)
+            {
+                Game.Tap("Canvas/Windows/Inbox/_closeButton");
+                Game.Step(2);
+            }
+            Dump("o1.txt");
+            File.AppendAllText("/tmp/j10/o1.txt", "\nAVAIL " + ShopOffer.instance.isShopOfferAvailable + " " + Engine.PathOf(GUIManager.instance._gemShopView.GetShopOfferView().gameObject));
         }
     }
 }

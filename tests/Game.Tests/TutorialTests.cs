@@ -118,8 +118,6 @@ namespace Game.Tests
             Assert.DoesNotContain("Canvas/Tutorial/Frame", Info);
             Assert.NotEqual(Factory.State.forSale, F("F2").GetFactoryState());
         }
-    
-        void Dump(string name) { System.IO.File.WriteAllText("/tmp/j14-" + name + ".txt", Info); }
 
         /// <summary>Opens the managers list from the main menu and hires the manager of that floor.</summary>
         void HireManager(int floor)
@@ -223,17 +221,21 @@ namespace Game.Tests
             Tap("CityCanvas/City/Floors/Floor2/LockScreen/BuildSign/BuildButton");
             Game.Step(0.1f);
             Assert.True(InTutorial);
-            Dump("populated");
             Next();
             Next();
             AssertSavedAsDone("PopulatedFactory");
         }
 
-        /// <summary>Builds the first factory of each floor from the second up to that floor.</summary>
+        /// <summary>Builds the first factory of each floor from the second up to that floor (the last two are unlocked with gold first).</summary>
         void BuildFloorsUpTo(int floor)
         {
             for (int i = 2; i <= floor; i++)
             {
+                if (i >= 7)
+                {
+                    Tap("CityCanvas/City/Floors/Floor" + i + "/LockScreen/LockSign/UnlockButton");
+                    Game.Step(1);
+                }
                 Tap("CityCanvas/City/Floors/Floor" + i + "/LockScreen/BuildSign/BuildButton");
                 Game.Step(1);
                 Tap("CityCanvas/City/Floors/Floor" + i + "/Menus/FactoryShop/Item1/BuyButton");
@@ -257,7 +259,6 @@ namespace Game.Tests
             Assert.True(InTutorial);
             Next();
             Game.Step(2);
-            Dump("cinema");
             Tap("CityCanvas/City/Cinema/CinemaButton");
             Game.Step(1);
             AssertSavedAsDone("Cinema");
@@ -309,11 +310,9 @@ namespace Game.Tests
             Next();
             Tap("CityCanvas/City/Leaderboard/LeaderboardButton");
             Game.Step(1);
-            Dump("signup1");
-            Tap("Canvas/Windows/Ranking/_goToPlayerProfileButton");
+            Tap("Canvas/Windows/Ranking/GoToProfile/ProfileButton");
             Game.Step(1);
-            Dump("signup2");
-            Tap("Canvas/Windows/UserSetting/_signUpButton");
+            Tap("Canvas/Windows/UserSetting/SignUpPanel/SignUpButton");
             Game.Step(1);
             Next();
             AssertSavedAsDone("SignUp");
@@ -331,31 +330,37 @@ namespace Game.Tests
             Game.Step(1);
             Tap(MainMenu + "PopulationButton");
             Game.Step(1);
-            Dump("population1");
             Next();
             Next();
             Next();
             Tap("Canvas/Windows/Reset/resetButton");
             Game.Step(1);
-            Dump("population2");
             Tap("Canvas/Windows/ResetConfirmation/acceptButton");
             Game.Step(2);
             AssertSavedAsDone("Population");
         }
 
         [Fact]
-        public void RateRunsWhenTheSixthFactorysManagerIsHiredAndNotNowLeavesItForLater()
+        public void RateNotNowLeavesItForTheNextManagerAndOkOpensTheRatingPage()
         {
-            StartSaved(3e7, Upto("Gocha"));
-            BuildFloorsUpTo(6);
+            StartSaved(3e8, Upto("Gocha"), shemsh: 100);
+            BuildFloorsUpTo(7);
             HireManager(6);
-            Assert.True(InTutorial);
-            Dump("rate");
+            Assert.Contains("Canvas/Tutorial/Rate/Frame/Panel/NotNowButton", Info);
             Tap("Canvas/Tutorial/Rate/Frame/Panel/NotNowButton");
             Game.Step(1);
             Assert.DoesNotContain("NotNowButton", Info);
             Game.Quit();
             Assert.Equal("False", Flag("Rate"));
+
+            Start();
+            Game.Step(1);
+            int logged = Engine.DeviceLog.Count;
+            HireManager(7);
+            Tap("Canvas/Tutorial/Rate/Frame/Panel/OkButton");
+            Game.Step(1);
+            Assert.True(Engine.DeviceLog.Count > logged);
+            AssertSavedAsDone("Rate");
         }
 
         [Fact]
@@ -363,16 +368,7 @@ namespace Game.Tests
         {
             // The last two floors are unlocked with gold; the extra floor's sign shows once the last floor's factory loads.
             StartSaved(1e9, Upto("Rate"), shemsh: 100);
-            BuildFloorsUpTo(6);
-            foreach (int floor in new[] { 7, 8 })
-            {
-                Tap("CityCanvas/City/Floors/Floor" + floor + "/LockScreen/LockSign/UnlockButton");
-                Game.Step(1);
-                Tap("CityCanvas/City/Floors/Floor" + floor + "/LockScreen/BuildSign/BuildButton");
-                Game.Step(1);
-                Tap("CityCanvas/City/Floors/Floor" + floor + "/Menus/FactoryShop/Item1/BuyButton");
-                Game.Step(1);
-            }
+            BuildFloorsUpTo(8);
             Assert.False(InTutorial);
             Tap("CityCanvas/City/ExtraFloor/Sign/BuildButton");
             Game.Step(1);
@@ -385,5 +381,5 @@ namespace Game.Tests
             Next();
             AssertSavedAsDone("ShemshGenerator");
         }
-}
+    }
 }

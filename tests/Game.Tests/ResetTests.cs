@@ -1,0 +1,118 @@
+// Reset for population (prestige): free or with shemsh, and the refusals.
+using System;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    public class ResetTests : GameTest
+    {
+        const string Confirm = "Canvas/Windows/ResetConfirmation/";
+
+        readonly ITestOutputHelper _out;
+        public ResetTests(ITestOutputHelper o) { _out = o; }
+
+        string Screen()
+        {
+            string screen = Game.Show();
+            _out.WriteLine(screen);
+            return screen;
+        }
+
+        /// <summary>Menu, then the population window, then its reset button.</summary>
+        void TapReset()
+        {
+            Assert.True(Game.Tap("Canvas/Bottom/MenuButton"));
+            Game.Step(1);
+            Assert.True(Game.Tap("Canvas/Windows/MainMenu/PopulationButton"));
+            Game.Step(2);
+            Assert.True(Game.Tap("Canvas/Windows/Reset/resetButton"));
+            Game.Step(2);
+        }
+
+        void Earn(double money)
+        {
+            ChatRoom.Chat(new ChatEventArgs(ChatType.RevenueGenerated) { doubleValue = money });
+            Game.Step(1);
+        }
+
+        static Factory F1 => Manager.GetCurrentCityFactoryObject("F1");
+
+        [Fact]
+        public void FreeResetAddsThePotentialPopulationAndStartsOver()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            Earn(1e15);
+            // 150 * sqrt(1e15 / 1e15)
+            Assert.Equal(150, Manager.GetCurrentCityPotentialPopulation());
+            TapReset();
+            Assert.True(Game.Tap(Confirm + "acceptButton"));
+            Game.Step(3);
+
+            Assert.Equal(150, Manager.GetCurrentCityPopulation());
+            Assert.Equal(0, Manager.GetCurrentCityPotentialPopulation());
+            Assert.InRange(Manager.GetCurrentCityMoney(), 0, 10);
+            string screen = Screen();
+            Assert.Contains("Canvas/Windows/ResetResult/", screen);
+            // Each resident adds PopulationEffect % to revenue: F1 earns 1 * (1 + 150 * 2 / 100).
+            Assert.Equal(4, F1.GetFactoryRevenue());
+        }
+
+        [Fact]
+        public void ResetWithShemshKeepsLevelsAndMoney()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            ChatRoom.Chat(new ChatEventArgs(ChatType.ShemshCrafted) { intValue = 60 });
+            Earn(1e15);
+            F1.LevelUpCommand(5);
+            Game.Step(1);
+            double money = Manager.GetCurrentCityMoney();
+            TapReset();
+            Assert.True(Game.Tap(Confirm + "acceptWithShemsh"));
+            Game.Step(0.5f);
+            Assert.Contains("Canvas/Windows/SelectionMenu/_okButton", Screen());
+            Assert.True(Game.Tap("Canvas/Windows/SelectionMenu/_okButton"));
+            Game.Step(3);
+
+            Assert.Equal(150, Manager.GetCurrentCityPopulation());
+            Assert.Equal(10, Manager.GetShemshCount());
+            Assert.Equal(6, F1.GetFactoryLevel());
+            Assert.True(Manager.GetCurrentCityMoney() >= money);
+        }
+
+        [Fact]
+        public void ResetIsRefusedWithTooFewResidentsOrShemsh()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            TapReset();
+            Assert.Contains("No new residents yet", Screen());
+            Assert.True(Game.Tap("Canvas/Windows/Alert/_closeButton"));
+            Game.Step(1);
+
+            // 1e13 gives 150 * sqrt(0.01) = 15 residents: an empty city needs 50.
+            Earn(1e13);
+            Assert.Equal(15, Manager.GetCurrentCityPotentialPopulation());
+            Assert.True(Game.Tap("Canvas/Windows/Reset/resetButton"));
+            Game.Step(1);
+            Assert.Contains("Too few new residents", Screen());
+            Assert.True(Game.Tap("Canvas/Windows/Alert/_closeButton"));
+            Game.Step(1);
+
+            Earn(1e15);
+            Assert.True(Game.Tap("Canvas/Windows/Reset/resetButton"));
+            Game.Step(2);
+            Assert.True(Game.Tap(Confirm + "acceptWithShemsh"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("Canvas/Windows/SelectionMenu/_okButton"));
+            Game.Step(1);
+            Assert.Contains("Not enough gold", Screen());
+            Assert.Equal(0, Manager.GetCurrentCityPopulation());
+        }
+    }
+}
