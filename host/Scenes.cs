@@ -282,6 +282,7 @@ namespace Host
             SharedTypes.Add(typeof(IdCardView));
             SharedTypes.Add(typeof(LimitedBoostOffersView));
             ScenesBoost.Build(gui, cities[0].dayJumpers.Union(cities[1].dayJumpers).ToList());
+            ScenesReset.Build(gui);
             ScenesCity.BuildWindows(gui, prefabs, money);
 
             // The main menu (slides up from MenuButton) with its buttons and the settings/contact buttons.
@@ -312,7 +313,7 @@ namespace Host
             BuildCasino((CasinoView)Window(typeof(CasinoView)));
             ScenesShop.Build(gui, userButton, cities[0].avatars.Union(cities[1].avatars).Select(n => Sprite(n)).ToArray());
             ScenesCasino.Build((CasinoView)Window(typeof(CasinoView)), casinoBuilding);
-            ScenesAccount.Build(gui, menu, cities[0].avatars.Union(cities[1].avatars).ToList());
+            ScenesAccount.Build(gui, menu);
             ScenesTools.Rotation(M<CanvasManager>());
 
             // ---- tutorial
@@ -410,8 +411,6 @@ namespace Host
             OwnViews(m.Values.Select(c => c.gameObject).Concat(new[] { cityCanvas.gameObject, ui.gameObject, prefabs }).ToList(), Window);
 
             AnimationEvents(new[] { ui.gameObject, cityCanvas.gameObject, prefabs });
-            // Static initialisers that read GameManager.instance (the store's items) run before any Awake of a later start.
-            GameHost.InitAfterLoad();
         }
 
         static TextLocalization Label(string name, GameObject parent, string key)

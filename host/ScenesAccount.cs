@@ -1,7 +1,6 @@
 // MainScene2's account parts (jobs J39 to J46): the settings window's sign-up panel and ID card,
 // the register window with its forgotten-password window, the e-mail window, the platform sign-in
-// button in the main menu (App Store build) and the avatar shop's cells, as the scene file carries them.
-using System.Collections.Generic;
+// button in the main menu (App Store build), as the scene file carries them.
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -10,7 +9,7 @@ namespace Host
 {
     public static class ScenesAccount
     {
-        public static void Build(GUIManager gui, MainMenuView menu, List<string> avatars)
+        public static void Build(GUIManager gui, MainMenuView menu)
         {
             GameObject windows = gui._registerView.transform.parent.gameObject;
 
@@ -75,28 +74,6 @@ namespace Host
             Set(loading, "rotationTime", 1f);
             Set(loading, "secondTime", 1f);
             Set(openId, "_loadingObject", loading);
-
-            // The avatar shop the ID card's avatar button opens: one cell per avatar of the balance
-            // (unless the shop's own builder made them).
-            AvatarShopView shop = gui._avatarShopView;
-            if (Get<AvatarCellView[]>(shop, "_avatars") == null)
-            {
-                GridLayoutGroup grid = Add<GridLayoutGroup>("Grid", shop.gameObject);
-                var cells = new AvatarCellView[avatars.Count];
-                for (int i = 0; i < cells.Length; i++)
-                {
-                    AvatarCellView cell = Add<AvatarCellView>(avatars[i], grid.gameObject);
-                    cell._image = cell.gameObject.AddComponent<Image>();
-                    cell._image.sprite = Sprite(avatars[i]);
-                    Set(cell, "_selectButton", Add<Button>("Button", cell.gameObject));
-                    Set(cell, "_lockView", Obj("Lock", cell.gameObject));
-                    cells[i] = cell;
-                }
-                Set(shop, "_grid", grid);
-                Set(shop, "_avatars", cells);
-                Set(shop, "_buyAvatar", Add<Button>("BuyButton", shop.gameObject));
-                Set(shop, "_selectButton", Add<Button>("SelectButton", shop.gameObject));
-            }
         }
 
         /// <summary>A label whose TextLocalization.Clear needs a PersianText (a Text) beside it.</summary>

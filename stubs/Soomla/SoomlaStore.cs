@@ -3,7 +3,8 @@
 // purchase fires the purchase-started events, then OnMarketPurchaseCancelled, and grants nothing.
 // Only a test's own call to SoomlaStore.MarkNextPurchasePaid() (stand-in only) makes the next market
 // purchase succeed as Soomla reports one: the pack's currency is credited, then OnMarketPurchase (with
-// a receipt in extra["originalJson"]) and OnItemPurchased fire. State is cleared when the engine
+// a receipt in extra["originalJson"], which the market records and the server stand-in's receipt check
+// accepts once) and OnItemPurchased fire. State is cleared when the engine
 // stand-in resets (UnityEngine.Engine.ResetHook), as a new process would start.
 using System;
 using System.Collections.Generic;

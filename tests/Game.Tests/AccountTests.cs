@@ -416,12 +416,12 @@ namespace Game.Tests
             // The avatar: bought with 20 shemsh in the avatar shop, then chosen.
             Assert.True(Game.Tap(Card + "AvatarButton"));
             Game.Step(0.5f);
-            Assert.True(Game.Tap(Shop + "Grid/ID_Card_Avatar_1/Button"));
-            Assert.True(Game.Tap(Shop + "BuyButton"));
+            Assert.True(Game.Tap(Shop + "Avatars/ID_Card_Avatar_1/SelectButton"));
+            Assert.True(Game.Tap(Shop + "_buyAvatar"));
             Game.Step(0.5f);
             Assert.True(Game.Tap("Canvas/Windows/SelectionMenu/_okButton"));
-            Until(() => Active(Shop + "SelectButton"), "the avatar bought");
-            Assert.True(Game.Tap(Shop + "SelectButton"));
+            Until(() => Active(Shop + "_selectButton"), "the avatar bought");
+            Assert.True(Game.Tap(Shop + "_selectButton"));
             Game.Step(0.5f);
 
             Assert.True(Game.Tap(Card + "AcceptButton"));

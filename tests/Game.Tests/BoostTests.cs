@@ -7,23 +7,23 @@ using Xunit.Abstractions;
 
 namespace Game.Tests
 {
-    /// <summary>Counts the chats of one type (the game's message bus).</summary>
-    class Heard : IParticipant
-    {
-        readonly ChatType _type;
-        public int count;
-        public ChatEventArgs last;
-        public Heard(ChatType type) { _type = type; RegisterInChatRoom(); }
-        public string GetName() { return "Test"; }
-        public void RegisterInChatRoom() { ChatRoom.Register(this, _type); }
-        public void ReceivedChat(ChatEventArgs args) { count++; last = args; }
-    }
-
     public class BoostTests : GameTest
     {
         const string BoostShop = "Canvas/Windows/BoostShop/";
         const string Offers = BoostShop + "LimitedBoostOffers/";
         const string Ok = "Canvas/Windows/SelectionMenu/_okButton";
+
+        /// <summary>Counts the chats of one type (the game's message bus).</summary>
+        class Heard : IParticipant
+        {
+            readonly ChatType _type;
+            public int count;
+            public ChatEventArgs last;
+            public Heard(ChatType type) { _type = type; RegisterInChatRoom(); }
+            public string GetName() { return "Test"; }
+            public void RegisterInChatRoom() { ChatRoom.Register(this, _type); }
+            public void ReceivedChat(ChatEventArgs args) { count++; last = args; }
+        }
 
         readonly ITestOutputHelper _out;
         public BoostTests(ITestOutputHelper o) { _out = o; }
@@ -34,7 +34,7 @@ namespace Game.Tests
             for (float t = 0; t < seconds && !done(); t += 0.1f)
             {
                 Game.Step(0.1f);
-                Thread.Sleep(5);
+                Thread.Sleep(20);
             }
             return done();
         }
@@ -55,7 +55,7 @@ namespace Game.Tests
         {
             UserManager.instance.SignUp("mayor", "secret");
             var synced = new Heard(ChatType.DataSynced);
-            Assert.True(Until(() => synced.count > 0, 30));
+            Assert.True(Until(() => synced.count > 0, 60));
         }
 
         static Factory F1 => Manager.GetCurrentCityFactoryObject("F1");
@@ -120,9 +120,19 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Shemsh(25);
+            Game.Step(1);
+            Assert.True(Game.Tap("Canvas/Bottom/Boost/BoostShopButton"));
+            Game.Step(0.5f);
+            Assert.Contains(Offers + "Error/Text: Sign in to get special boosts.", Screen());
+            Assert.True(Game.Tap(BoostShop + "_closeButton"));
+            Game.Step(0.5f);
+
             SignUp();
-            Game.Tap("Canvas/Bottom/Boost/BoostShopButton");
+            GameObject badge = Engine.FindByPath("Canvas/Bottom/Boost/_notification");
+            Assert.True(Until(() => badge.activeSelf));
+            Assert.True(Game.Tap("Canvas/Bottom/Boost/BoostShopButton"));
             Assert.True(Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 3")));
+            Assert.False(badge.activeSelf);
             Assert.True(Game.Tap(Offers + "Offers/Card1/BuyButton"));
             Game.Step(0.5f);
             Assert.Contains("Buy boost 3 for 10 gold?", Screen());

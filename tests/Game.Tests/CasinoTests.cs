@@ -12,11 +12,21 @@ namespace Game.Tests
         const string Casino = "Canvas/Windows/Casino/";
         const string Alert = "Canvas/Windows/Alert/_label";
 
+        /// <summary>Steps game time (up to the limit) until the condition holds; server calls run on real threads, so it also lets them run.</summary>
+        internal static void Until(Host.GameHost game, System.Func<bool> condition, float seconds = 30)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.1f)
+            {
+                game.Step(0.1f);
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
         /// <summary>Registers through the game's UserManager, as RegisterView does, and waits for the first sync.</summary>
         internal static void SignUp(Host.GameHost game, string name = "player1")
         {
             UserManager.instance.SignUp(name, "secret1");
-            for (int i = 0; i < 60 && !(UserManager.instance.currentUser != null && UserManager.instance.isSynced); i++) game.Step(1);
+            Until(game, () => UserManager.instance.currentUser != null && UserManager.instance.isSynced, 60);
             Assert.True(UserManager.instance.isSynced, "not synced after sign-up");
         }
 
@@ -37,11 +47,6 @@ namespace Game.Tests
             SignUp(Game);
             Assert.True(Game.Tap("CityCanvas/City/Casino/CasinoButton"));
             Game.Step(1);
-        }
-
-        void Dump(string file)
-        {
-            File.WriteAllText("/tmp/j10/" + file, Game.Show() + "\n" + string.Join("\n", Engine.DeviceLog) + "\n" + string.Join("\n", Engine.Errors.Where(e => !e.Contains("Flash"))));
         }
 
         [Fact]
@@ -100,6 +105,8 @@ namespace Game.Tests
             Assert.Equal(score.ToString(), TextAt(Game, Casino + "Tower/Game/txtlGameOverBestScore"));
             Assert.True(Game.Tap(Casino + "Tower/Game/btnFinish"));
             Game.Step(1);
+            Until(Game, () => Directory.GetFiles(ServerDir, "*", SearchOption.AllDirectories)
+                .Any(f => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(f), "\"Tower\":\\s*" + score)), 5);
             // Balance: score 3 gives 1 chip, score 20 gives 10, rounded up between.
             Assert.Equal((100 + Mathf.CeilToInt(1 + (score - 3) / 17f * 9)).ToString(), TextAt(Game, Casino + "Chips"));
             Assert.Contains(Directory.GetFiles(ServerDir, "*", SearchOption.AllDirectories),

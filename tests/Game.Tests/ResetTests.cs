@@ -19,15 +19,17 @@ namespace Game.Tests
             return screen;
         }
 
-        /// <summary>Menu, then the population window, then its reset button.</summary>
-        void TapReset()
+        /// <summary>Menu, then the population window, then its reset button; gives the population window as shown.</summary>
+        string TapReset()
         {
             Assert.True(Game.Tap("Canvas/Bottom/MenuButton"));
             Game.Step(1);
             Assert.True(Game.Tap("Canvas/Windows/MainMenu/PopulationButton"));
-            Game.Step(2);
+            Game.Step(3);
+            string window = Screen();
             Assert.True(Game.Tap("Canvas/Windows/Reset/resetButton"));
             Game.Step(2);
+            return window;
         }
 
         void Earn(double money)
@@ -47,7 +49,7 @@ namespace Game.Tests
             Earn(1e15);
             // 150 * sqrt(1e15 / 1e15)
             Assert.Equal(150, Manager.GetCurrentCityPotentialPopulation());
-            TapReset();
+            Assert.Contains("Canvas/Windows/Reset/Potential/onlyMoneyLabel/_label: 150", TapReset());
             Assert.True(Game.Tap(Confirm + "acceptButton"));
             Game.Step(3);
 

@@ -67,12 +67,22 @@ namespace Game.Tests
 
         JObject Store() { return JObject.Parse(File.ReadAllText(Path.Combine(ServerDir, "store.json"))); }
 
+        /// <summary>Changes the server's store as its own requests do: under its lock file.</summary>
         void ChangeStore(Action<JObject> change)
         {
             string path = Path.Combine(ServerDir, "store.json");
-            JObject store = Store();
-            change(store);
-            File.WriteAllText(path, store.ToString());
+            FileStream fileLock = null;
+            for (int i = 0; fileLock == null; i++)
+            {
+                try { fileLock = new FileStream(Path.Combine(ServerDir, "store.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+                catch (IOException) when (i < 500) { Thread.Sleep(10); }
+            }
+            using (fileLock)
+            {
+                JObject store = Store();
+                change(store);
+                File.WriteAllText(path, store.ToString());
+            }
         }
 
         JObject User(JObject store, string name) { return store["users"].Children<JProperty>().Select(p => (JObject)p.Value).First(u => (string)u["username"] == name); }
@@ -112,7 +122,7 @@ namespace Game.Tests
             {
                 GameObject go = Engine.FindByPath(panel);
                 Button b = go == null ? null : go.GetComponent<Button>();
-                if (b != null && go.activeInHierarchy && b.IsInteractable()) b.onClick.Invoke();
+                if (b != null && go.activeInHierarchy && b.IsInteractable()) Game.Tap(panel);
                 return done();
             });
         }

@@ -1,5 +1,4 @@
 // Gem shop, shop offer, mine and avatars (jobs J20 to J23), driven as a player does.
-using System.IO;
 using System.Linq;
 using Soomla.Store;
 using UnityEngine;
@@ -14,16 +13,12 @@ namespace Game.Tests
         const string Selection = "Canvas/Windows/SelectionMenu/";
         const string Alert = "Canvas/Windows/Alert/_label";
 
-        void Dump(string file)
-        {
-            File.WriteAllText("/tmp/j10/" + file, Game.Show() + "\n" + string.Join("\n", Engine.DeviceLog) + "\n" + string.Join("\n", Engine.Errors.Where(e => !e.Contains("Flash"))));
-        }
-
         void OpenShop()
         {
             TutorialsDone();
             Start();
-            Game.Step(1);
+            // The server's config (with its prices) arrives after the start.
+            Until(Game, () => CustomIStoreAsset.first_PACK.Description != "description");
             Assert.True(Game.Tap("Canvas/Header/Gems/ShopButton"));
             Game.Step(1);
         }
@@ -36,7 +31,7 @@ namespace Game.Tests
             Assert.Equal("Create an account first to keep your purchases safe.", TextAt(Game, Selection + "_label"));
             Assert.True(Game.Tap(Selection + "_cancelButton"));
             Assert.True(Game.Tap(Shop + pack + "/BuyButton"));
-            Game.Step(2);
+            Game.Step(0.5f);
         }
 
         [Fact]
@@ -60,6 +55,7 @@ namespace Game.Tests
             OpenShop();
             SoomlaStore.MarkNextPurchasePaid();
             BuyAsGuest("Pack2");
+            Until(Game, () => Manager.GetShemshCount() > 0, 5);
             Assert.Equal(275, Manager.GetShemshCount());
             Assert.Equal("Purchase verified. Thank you!", TextAt(Game, Alert));
             Game.Step(1);
@@ -94,6 +90,7 @@ namespace Game.Tests
             double m1 = Manager.GetCurrentCityMoney();
             Assert.True(Game.Tap(Mine + "_buyButton"));
             Game.Step(2);
+            Until(Game, () => Field<int>(Manager, "gemCount") == 2, 5);
             Assert.Equal(2, Field<int>(Manager, "gemCount"));
             Assert.Equal(m1 + (m1 - m0) - price, Manager.GetCurrentCityMoney(), 0);
         }
@@ -151,35 +148,13 @@ namespace Game.Tests
             Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_buyAvatar"));
             Game.Step(0.2f);
             Assert.True(Game.Tap(Selection + "_okButton"));
-            Game.Step(2);
+            Until(Game, () => UserManager.instance.avatarsManager.OwnAvatar("ID_Card_Avatar_1"), 5);
             Assert.Equal(5, Manager.GetShemshCount());
             Assert.True(UserManager.instance.avatarsManager.OwnAvatar("ID_Card_Avatar_1"));
             Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_selectButton"));
             Game.Step(0.5f);
             Assert.Null(TextAt(Game, "Canvas/Windows/AvatarShop/_priceLabel"));
             Assert.Equal("ID_Card_Avatar_1", Field<UnityEngine.UI.Image>(Object.FindObjectOfType<PlayerIdCardView>(), "_playerAvatar").sprite.name);
-        }
-    
-        [Fact]
-        public void ShopOffer_FromServer_OpensWithCountdown_UnpaidGrantsNothing()
-        {
-            TutorialsDone();
-            Start();
-            Game.Step(1);
-            SignUp(Game);
-            Game.Step(25);
-            // The update queue shows the daily reward first, then the offer.
-            Assert.True(Game.Tap("Canvas/Windows/DailyReward/Day1/itemButton"));
-            Game.Step(3);
-            Game.Tap("Canvas/Windows/DailyReward/_closeButton");
-            Game.Step(3);
-            for (int i = 0; i < 6 && !Game.Show().Contains("Windows/ShopOffer"); i++)
-            {
-                Game.Tap("Canvas/Windows/Inbox/_closeButton");
-                Game.Step(2);
-            }
-            Dump("o1.txt");
-            File.AppendAllText("/tmp/j10/o1.txt", "\nAVAIL " + ShopOffer.instance.isShopOfferAvailable + " " + Engine.PathOf(GUIManager.instance._gemShopView.GetShopOfferView().gameObject));
         }
     }
 }
