@@ -101,6 +101,13 @@ namespace Game.Tests
             Wait(() => UserManager.instance.firstSynced);
         }
 
+        /// <summary>The player leaves; the server calls still under way answer before the next start.</summary>
+        void Quit()
+        {
+            Game.Quit();
+            Pass(1);
+        }
+
         /// <summary>The game started again on that device; the player signs in silently and syncs.</summary>
         void Restart(string dir = null)
         {
@@ -167,7 +174,7 @@ namespace Game.Tests
             Start();
             SignUp("mayor");
             TakeDailyReward();
-            Game.Quit();
+            Quit();
             Assert.Equal(5, Manager.GetShemshCount());
             // The device's clock was a day ahead when the game last cached it.
             double ahead = TimeManager.UnixTimeNow() + 86400;
@@ -236,7 +243,7 @@ namespace Game.Tests
             Start();
             SignUp("mayor");
             Wait(() => Open("DailyReward"));
-            Game.Quit();
+            Quit();
             // Yesterday was day two of the streak.
             ChangeStore(s => State(s, "mayor")["dailyReward"] = new JObject { ["lastDay"] = DateTime.UtcNow.Date.AddDays(-1).ToString("yyyy-MM-dd"), ["streak"] = 2 });
 
@@ -278,7 +285,7 @@ namespace Game.Tests
             Assert.Contains(Engine.DeviceLog, l => l.Contains("http://localhost/news"));
             Assert.True(Open("Inbox"));
             Game.Tap(W + "Inbox/_closeButton");
-            Game.Quit();
+            Quit();
 
             // A new letter with casino chips.
             ChangeContent(c => ((JArray)c["inbox"]).Add(new JObject { ["id"] = 2, ["title"] = "Chips", ["body"] = "Play.", ["link"] = "5", ["linkTitle"] = "GiveTicket" }));
@@ -299,18 +306,18 @@ namespace Game.Tests
             Device(Device2);
             Start(Device2);
             SignUp("rival");
-            Game.Quit();
+            Quit();
             Device(DataDir);
             Start();
             SignUp("mayor");
-            Game.Quit();
+            Quit();
             Gems("mayor", 5);
             Gems("rival", 3);
             // Each is seen in league F this week.
             Restart();
-            Game.Quit();
+            Quit();
             Restart(Device2);
-            Game.Quit();
+            Quit();
             Gems("mayor", mayorGems);
             Gems("rival", otherGems);
             if (weekPasses) ChangeContent(c => c["league"]["epochUnix"] = (double)c["league"]["epochUnix"] - (double)c["league"]["periodSeconds"]);
@@ -370,7 +377,7 @@ namespace Game.Tests
             Pass(1);
             Assert.True(Engine.FindByPath("CityCanvas/City/Leaderboard/_disconnectObject").activeInHierarchy);
             SignUp("mayor");
-            Game.Quit();
+            Quit();
             Gems("mayor", 7);
 
             Restart();
@@ -411,7 +418,7 @@ namespace Game.Tests
             Assert.Equal("0", Text(W + "Referral/_followersCount"));
             Game.Tap(W + "Referral/_shareBtn");
             Assert.Contains(Engine.DeviceLog, l => l.Contains("putExtra") && l.Contains(code));
-            Game.Quit();
+            Quit();
 
             Device(Device2);
             Start(Device2);
@@ -424,7 +431,7 @@ namespace Game.Tests
             ClickThrough(W + "ReferralPrize/_clickablePanel", () => !Open("ReferralPrize"));
             Assert.Equal(20, Manager.GetShemshCount());
             Assert.False(Engine.FindByPath(W + "Referral/_enterCodeBtn").activeSelf);
-            Game.Quit();
+            Quit();
 
             // The inviter's next start: the followers notice leads to the section and the followers' prize.
             Restart();
@@ -484,7 +491,7 @@ namespace Game.Tests
             UserManager.instance.SendEmail("mayor@example.com", () => sent = true, null);
             Wait(() => sent);
             Assert.True(Parse.Server.LocalServer.VerifyEmail("mayor@example.com"));
-            Game.Quit();
+            Quit();
             Restart();
             Game.Tap("Canvas/Bottom/MenuButton");
             Game.Tap(W + "MainMenu/PrizeButton");
