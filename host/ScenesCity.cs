@@ -17,6 +17,7 @@ namespace Host
                 SlotMenusView menus = Get<SlotMenusView>(floor, "_menusView");
                 FactoryShopView shop = Add<FactoryShopView>("FactoryShop", menus.gameObject, false);
                 Set(menus, "_factoryShopView", shop);
+                Set(shop, "_closeButton", Add<Button>("CloseButton", shop.gameObject));
                 var rows = new FactoryShopItemView[rowsPerShop];
                 for (int i = 0; i < rows.Length; i++)
                 {

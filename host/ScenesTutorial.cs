@@ -1,5 +1,4 @@
-// MainScene2's tutorial parts: each floor's factory shop rows (the new-factory tutorial buys from
-// the second floor's), the floor buttons and signs the tutorial states point at, and the objects
+// MainScene2's tutorial parts: the floor buttons and signs the tutorial states point at, and the objects
 // tagged for TutorialFinder (the static factory's sign, the cinema and its center).
 using System.Collections.Generic;
 using System.Linq;
@@ -24,13 +23,6 @@ namespace Host
             {
                 SlotMenusView menus = Get<SlotMenusView>(slots[i], "_menusView");
                 shops[i] = Get<FactoryShopView>(menus, "_factoryShopView");
-                if (shops[i] != null) continue;
-                shops[i] = Add<FactoryShopView>("FactoryShop", menus.gameObject, false);
-                Set(shops[i], "_closeButton", Add<Button>("CloseButton", shops[i].gameObject));
-                var items = new FactoryShopItemView[4];
-                for (int j = 0; j < items.Length; j++) items[j] = ShopItem("Item" + (j + 1), shops[i].gameObject);
-                Set(shops[i], "_factoryShopItem", items);
-                Set(menus, "_factoryShopView", shops[i]);
             }
 
             Button firstLock = Get<Button>(slots[1], "_slotButton");
@@ -83,31 +75,6 @@ namespace Host
         static void Tag(GameObject go, TutorialFinder.Tags tag)
         {
             Set(go.AddComponent<TutorialFinder>(), "_tutorialTag", tag);
-        }
-
-        /// <summary>A shop row: the building's picture, name, price or population lock, and the buy button.</summary>
-        static FactoryShopItemView ShopItem(string name, GameObject shop)
-        {
-            FactoryShopItemView item = Add<FactoryShopItemView>(name, shop, false);
-            GameObject go = item.gameObject;
-            Set(item, "_buildingAvatar", Add<Image>("Avatar", go));
-            Set(item, "_factoryNameLabel", Label("Name", go));
-            GameObject money = Obj("MoneyRequirement", go);
-            Set(item, "_moneyReqObject", money);
-            Set(item, "_moneyLabel", Add<MoneyView>("Price", money));
-            GameObject population = Obj("PopulationRequirement", go);
-            Set(item, "_populationReqObject", population);
-            Set(item, "_populationLabel", Add<MoneyView>("Population", population));
-            Set(item, "_lockImage", Obj("Lock", go));
-            Button buy = Add<Button>("BuyButton", go);
-            Set(item, "_buyButton", buy);
-            Set(item, "_buyButtonLabel", Label("Label", buy.gameObject));
-            return item;
-        }
-
-        static TextLocalization Label(string name, GameObject parent)
-        {
-            return Add<Text>(name, parent).gameObject.AddComponent<TextLocalization>();
         }
     }
 }
