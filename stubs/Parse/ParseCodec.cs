@@ -121,6 +121,25 @@ namespace Parse
             return (T)ConvertTo(value, typeof(T));
         }
 
+        /// <summary>The value under key converted to T, as the SDK's TryGetValue answers.</summary>
+        public static bool TryGetValue<T>(IDictionary<string, object> values, string key, out T result)
+        {
+            object value;
+            if (values.TryGetValue(key, out value))
+            {
+                try
+                {
+                    result = ConvertTo<T>(value);
+                    return true;
+                }
+                catch (InvalidCastException)
+                {
+                }
+            }
+            result = default(T);
+            return false;
+        }
+
         private static object ConvertTo(object value, Type type)
         {
             if (value == null)

@@ -29,20 +29,7 @@ namespace Parse
 
         public bool TryGetValue<T>(string key, out T result)
         {
-            object value;
-            if (properties.TryGetValue(key, out value))
-            {
-                try
-                {
-                    result = ParseCodec.ConvertTo<T>(value);
-                    return true;
-                }
-                catch (InvalidCastException)
-                {
-                }
-            }
-            result = default(T);
-            return false;
+            return ParseCodec.TryGetValue(properties, key, out result);
         }
     }
 }

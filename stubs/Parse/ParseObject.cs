@@ -70,20 +70,7 @@ namespace Parse
         {
             lock (mutex)
             {
-                object value;
-                if (data.TryGetValue(key, out value))
-                {
-                    try
-                    {
-                        result = ParseCodec.ConvertTo<T>(value);
-                        return true;
-                    }
-                    catch (InvalidCastException)
-                    {
-                    }
-                }
-                result = default(T);
-                return false;
+                return ParseCodec.TryGetValue(data, key, out result);
             }
         }
 
