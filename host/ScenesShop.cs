@@ -30,6 +30,15 @@ namespace Host
             }
             Set(gui._gemShopView, "_gemPacks", packs);
 
+            // The special offer: the window over the city and the gem shop's own panel (bought there). Each
+            // count label sits two levels below its grid cell, which the view hides for a zero count.
+            ShopOfferView inShop = Add<ShopOfferView>("ShopOffer", shop, false);
+            Set(inShop, "_isInShop", true);
+            Set(gui._gemShopView, "_shopOffer", inShop);
+            foreach (ShopOfferView offer in new[] { gui._shopOfferView, inShop })
+                foreach (string item in new[] { "Gem", "Shemsh", "People" })
+                    Set(offer, "_" + item.ToLower() + "Count", Label("Count", Obj("Frame", Obj(item, offer.gameObject))));
+
             // The avatar shop: one cell per avatar sprite (its name is the avatar's), locked until owned.
             GameObject avatarShop = gui._avatarShopView.gameObject;
             GridLayoutGroup grid = Add<GridLayoutGroup>("Avatars", avatarShop);

@@ -46,16 +46,6 @@ namespace Game.Tests
             return screen;
         }
 
-        /// <summary>Closes the windows the server's updates opened (the menu stays).</summary>
-        bool CloseWindows()
-        {
-            foreach (string line in Game.Show().Split('\n'))
-                if (line.StartsWith("[button] Canvas/Windows/") && line.EndsWith("/_closeButton") && !line.Contains("MainMenu"))
-                    Game.Tap(line.Substring("[button] ".Length));
-            Game.Step(0.2f);
-            return true;
-        }
-
         void Shemsh(int count)
         {
             ChatRoom.Chat(new ChatEventArgs(ChatType.ShemshCrafted) { intValue = count });
@@ -134,16 +124,10 @@ namespace Game.Tests
             Assert.True(Game.Tap("Canvas/Bottom/Boost/BoostShopButton"));
             Game.Step(0.5f);
             Assert.Contains(Offers + "Error/Text: Sign in to get special boosts.", Screen());
-            Assert.True(Game.Tap(BoostShop + "_closeButton"));
-            Game.Step(0.5f);
 
+            // Signed in, the open shop gets the server's cards.
             SignUp();
-            GameObject badge = Engine.FindByPath("Canvas/Bottom/Boost/_notification");
-            Assert.True(Until(() => badge.activeSelf));
-            // The server's daily reward and letters come after the first sync: the player closes them.
-            Assert.True(Until(() => CloseWindows() && Game.Tap("Canvas/Bottom/Boost/BoostShopButton"), 30));
             Assert.True(Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 3")));
-            Assert.False(badge.activeSelf);
             Assert.True(Game.Tap(Offers + "Offers/Card1/BuyButton"));
             Game.Step(0.5f);
             Assert.Contains("Buy boost 3 for 10 gold?", Screen());

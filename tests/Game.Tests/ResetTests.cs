@@ -49,7 +49,7 @@ namespace Game.Tests
             Earn(1e15);
             // 150 * sqrt(1e15 / 1e15)
             Assert.Equal(150, Manager.GetCurrentCityPotentialPopulation());
-            Assert.Contains("Canvas/Windows/Reset/Potential/onlyMoneyLabel/_label: 150", TapReset());
+            Assert.Contains("Start over now to multiply it by  4.00", TapReset());
             Assert.True(Game.Tap(Confirm + "acceptButton"));
             Game.Step(3);
 

@@ -61,6 +61,39 @@ namespace Game.Tests
             Game.Step(1);
             Assert.Null(TextAt(Game, "Canvas/Windows/NewVersionAlert/_label"));
         }
+
+        const string Offer = "Canvas/Windows/ShopOffer/";
+
+        [Fact]
+        public void ShopOffer_OpensFromUpdateQueueWithCountdown_UnpaidPurchaseGrantsNothing()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            SignUp(Game);
+            // The update queue hands out the daily reward and the letters first, then the server's offer.
+            Until(Game, () => Game.Tap("Canvas/Windows/DailyReward/_closeButton"), 10);
+            Until(Game, () => Game.Tap("Canvas/Windows/Inbox/_closeButton"), 10);
+            Until(Game, () => TextAt(Game, Offer + "_title") != null, 10);
+            Assert.Equal("Mayor's special offer", TextAt(Game, Offer + "_title"));
+            Assert.Equal("500", TextAt(Game, Offer + "Gem/Frame/Count"));
+            Assert.Equal("100", TextAt(Game, Offer + "Shemsh/Frame/Count"));
+            Assert.Null(TextAt(Game, Offer + "People/Frame/Count"));
+            // Two days from its first delivery, counting down each second.
+            string time = TextAt(Game, Offer + "_timer");
+            Game.Step(3);
+            Assert.StartsWith("1:23:59:5", TextAt(Game, Offer + "_timer"));
+            Assert.NotEqual(time, TextAt(Game, Offer + "_timer"));
+            // The offer links to the gem shop, whose own offer panel buys it: billing answers unpaid.
+            int shemsh = Manager.GetShemshCount();
+            Assert.True(Game.Tap(Offer + "_btn_shop"));
+            Game.Step(1);
+            Assert.Equal("Mayor's special offer", TextAt(Game, Shop + "ShopOffer/_title"));
+            Assert.True(Game.Tap(Shop + "ShopOffer/_btn_Buy"));
+            Game.Step(1);
+            Assert.Equal(shemsh, Manager.GetShemshCount());
+            Assert.Equal(0, Field<int>(Manager, "gemCount"));
+        }
     
         const string Mine = "Canvas/Windows/MineShop/";
 
