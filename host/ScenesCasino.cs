@@ -1,7 +1,8 @@
 // MainScene2's casino parts the games need: the building's flash sprites, the arcade list that
-// selects the arcades, the tower's block pool, and the wheel of fortune with its items (kinds,
-// amounts and chances summing to 100) around the wheel.
+// selects the arcades, the tower's block pool, the gun's cans and bullets, and the wheel of fortune
+// with its items (kinds, amounts and chances summing to 100) around the wheel.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static Host.SceneKit;
@@ -47,6 +48,42 @@ namespace Host
                 Set(block, "img", block.gameObject.GetComponent<Image>() ?? block.gameObject.AddComponent<Image>());
                 foreach (string look in new[] { "Ghost", "Normal_LightOff", "Normal_LightOn" })
                     Set(block, "sprs" + look, new List<Sprite> { Sprite("TowerBlock_" + look + "1"), Sprite("TowerBlock_" + look + "2") });
+            }
+
+            // The gun: five bullets shot up from below through three rows of five cans (big, medium, small;
+            // one of each type, the sprite lists indexed by type), each can a tagged Collider2D the size of its box.
+            CasinoGun gunGame = Get<GameObject>(gun, "minigameParent").GetComponent<CasinoGun>();
+            GameObject gg = gunGame.gameObject;
+            gunGame.objGun = Obj("Gun", gg);
+            gunGame.objGun.AddComponent<Animator>();
+            gunGame.bullet = Add<CasinoGunBullet>("Bullet", gg);
+            Set(gunGame.bullet, "rectTr", gunGame.bullet.transform);
+            gunGame.rctTrShootPos = (RectTransform)Obj("ShootPos", gg).transform;
+            gunGame.rctTrShootPos.anchoredPosition = new Vector2(0, -600);
+            gunGame.bulletIcons = new List<GameObject>();
+            for (int i = 0; i < 5; i++) gunGame.bulletIcons.Add(Obj("BulletIcon" + (i + 1), gg));
+            string[] canTypes = { "Red", "Green", "Blue", "Yellow", "Special" };
+            var rows = new[] { ("Big", gunGame.bigCans, 0f, 150f, 1), ("Medium", gunGame.mediumCans, 200f, 110f, 2), ("Small", gunGame.smallCans, 400f, 80f, 3) };
+            foreach (var (size, cans, y, width, score) in rows)
+            {
+                RectTransform rowPos = (RectTransform)Obj(size + "Pos", gg).transform;
+                rowPos.anchoredPosition = new Vector2(0, y);
+                Set(gunGame, "rctTr" + size + "Pos", rowPos);
+                for (int t = 0; t < canTypes.Length; t++)
+                {
+                    CasinoGunCan can = Add<CasinoGunCan>(size + "Can_" + canTypes[t], gg);
+                    can.gameObject.tag = CasinoGun.TAG__CAN;
+                    can.gameObject.AddComponent<Collider2D>();
+                    ((RectTransform)can.transform).sizeDelta = new Vector2(width, width);
+                    Set(can, "rectTr", can.transform);
+                    Set(can, "img", can.gameObject.AddComponent<Image>());
+                    Set(can, "canType", System.Enum.ToObject(Get<object>(can, "canType").GetType(), t));
+                    Set(can, "canSize", System.Enum.Parse(Get<object>(can, "canSize").GetType(), size));
+                    Set(can, "score", (CodeStage.AntiCheat.ObscuredTypes.ObscuredInt)score);
+                    Set(can, "sprsNormal", System.Array.ConvertAll(canTypes, n => Sprite("CasinoGunCan_" + n)).ToList());
+                    Set(can, "sprsDead", System.Array.ConvertAll(canTypes, n => Sprite("CasinoGunCan_" + n + "_Dead")).ToList());
+                    cans.Add(can);
+                }
             }
 
             WheelOfFortunePanelView panel = cg.GetComponentInChildren<WheelOfFortunePanelView>(true);

@@ -144,6 +144,42 @@ namespace Game.Tests
             Assert.Equal("Not enough chips.", TextAt(Game, Alert));
             Assert.Equal("5", TextAt(Game, Casino + "Chips"));
         }
+
+        [Fact]
+        public void GunArcade_ShotsHitCans_ScoreAndBestKept_HighScoreSent()
+        {
+            StartSignedInCasino();
+            Assert.True(Game.Tap(Casino + "Gun/PlayButton"));
+            Game.Step(1.5f);
+            var gun = Object.FindObjectOfType<CasinoGun>();
+            // Input is ignored while the gun loads (2 s).
+            Assert.True(Game.Tap(Casino + "Gun/Game/btnNext"));
+            Assert.Equal(5, gun.bulletIcons.Count(b => b.activeSelf));
+            Game.Step(2);
+            for (int left = 4; left >= 0; left--)
+            {
+                // Shoots when a standing big can is right above the gun.
+                Until(Game, () => gun.bigCans.Any(c => !c.IsDead && Mathf.Abs(c.RectTr.anchoredPosition.x) < 10), 20);
+                Assert.True(Game.Tap(Casino + "Gun/Game/btnNext"));
+                Game.Step(1.5f);
+                Assert.Equal(left, gun.bulletIcons.Count(b => b.activeSelf));
+            }
+            Assert.All(gun.bigCans, c => Assert.True(c.IsDead));
+            int score = gun.bigCans.Concat(gun.mediumCans).Concat(gun.smallCans).Where(c => c.IsDead).Sum(c => (int)c.Score);
+            Assert.Equal(score.ToString(), TextAt(Game, Casino + "Gun/Game/txtlScore"));
+            Assert.Equal(score.ToString(), TextAt(Game, Casino + "Gun/Game/txtlGameOverScore"));
+            Assert.Equal(score.ToString(), TextAt(Game, Casino + "Gun/Game/txtlGameOverBestScore"));
+            Assert.True(Game.Tap(Casino + "Gun/Game/btnFinish"));
+            // The server keeps the high score in its store (written whole by a file move).
+            bool Sent() => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(Path.Combine(ServerDir, "store.json")), "\"Gun\":\\s*" + score + "\\b");
+            Until(Game, Sent);
+            Assert.True(Sent());
+            // The next game starts from 0 and shows the kept best.
+            Assert.True(Game.Tap(Casino + "Gun/PlayButton"));
+            Game.Step(1.5f);
+            Assert.Equal("0", TextAt(Game, Casino + "Gun/Game/txtlScore"));
+            Assert.Equal(score.ToString(), TextAt(Game, Casino + "Gun/Game/txtlBestScore"));
+        }
     
         const string Selection = "Canvas/Windows/SelectionMenu/";
 

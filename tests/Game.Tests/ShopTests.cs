@@ -72,9 +72,9 @@ namespace Game.Tests
             Game.Step(1);
             SignUp(Game);
             // The update queue hands out the daily reward and the letters first, then the server's offer.
-            Until(Game, () => Game.Tap("Canvas/Windows/DailyReward/_closeButton"), 10);
-            Until(Game, () => Game.Tap("Canvas/Windows/Inbox/_closeButton"), 10);
-            Until(Game, () => TextAt(Game, Offer + "_title") != null, 10);
+            Until(Game, () => Game.Tap("Canvas/Windows/DailyReward/_closeButton"));
+            Until(Game, () => Game.Tap("Canvas/Windows/Inbox/_closeButton"));
+            Until(Game, () => TextAt(Game, Offer + "_title") != null);
             Assert.Equal("Mayor's special offer", TextAt(Game, Offer + "_title"));
             Assert.Equal("500", TextAt(Game, Offer + "Gem/Frame/Count"));
             Assert.Equal("100", TextAt(Game, Offer + "Shemsh/Frame/Count"));
@@ -87,7 +87,7 @@ namespace Game.Tests
             // The offer links to the gem shop, whose own offer panel buys it: billing answers unpaid.
             int shemsh = Manager.GetShemshCount();
             Assert.True(Game.Tap(Offer + "_btn_shop"));
-            Game.Step(1);
+            Until(Game, () => TextAt(Game, Shop + "ShopOffer/_title") != null);
             Assert.Equal("Mayor's special offer", TextAt(Game, Shop + "ShopOffer/_title"));
             Assert.True(Game.Tap(Shop + "ShopOffer/_btn_Buy"));
             Game.Step(1);
