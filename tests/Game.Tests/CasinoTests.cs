@@ -105,12 +105,11 @@ namespace Game.Tests
             Assert.Equal(score.ToString(), TextAt(Game, Casino + "Tower/Game/txtlGameOverBestScore"));
             Assert.True(Game.Tap(Casino + "Tower/Game/btnFinish"));
             Game.Step(1);
-            Until(Game, () => Directory.GetFiles(ServerDir, "*", SearchOption.AllDirectories)
-                .Any(f => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(f), "\"Tower\":\\s*" + score)), 5);
+            bool Sent() => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(Path.Combine(ServerDir, "store.json")), "\"Tower\":\\s*" + score + "\\b");
+            Until(Game, Sent, 5);
             // Balance: score 3 gives 1 chip, score 20 gives 10, rounded up between.
             Assert.Equal((100 + Mathf.CeilToInt(1 + (score - 3) / 17f * 9)).ToString(), TextAt(Game, Casino + "Chips"));
-            Assert.Contains(Directory.GetFiles(ServerDir, "*", SearchOption.AllDirectories),
-                f => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(f), "\"Tower\":\\s*" + score));
+            Assert.True(Sent());
         }
     
         [Fact]
