@@ -409,6 +409,14 @@ namespace Host
 
             // ---- every other sub-view a scene object holds: its own (windows: the one under Canvas/Windows)
             OwnViews(m.Values.Select(c => c.gameObject).Concat(new[] { cityCanvas.gameObject, ui.gameObject, prefabs }).ToList(), Window);
+            // A money view's labels: the number, its unit word, or (in the other format) the power of ten.
+            foreach (MoneyView view in new[] { cityCanvas.gameObject, ui.gameObject, prefabs }.SelectMany(r => r.GetComponentsInChildren<MoneyView>(true)))
+            {
+                Set(Get<CurrencyConverter>(view, "onlyMoneyLabel"), "_type", CurrencyConverter.showType.Number);
+                Set(Get<CurrencyConverter>(view, "onlyMoneyUnit"), "_type", CurrencyConverter.showType.Unit);
+                Set(Get<CurrencyConverter>(view, "moneyNumberLabel"), "_type", CurrencyConverter.showType.Number);
+                Set(Get<CurrencyConverter>(view, "moneyUnitLabel"), "_type", CurrencyConverter.showType.Zeros);
+            }
 
             AnimationEvents(new[] { ui.gameObject, cityCanvas.gameObject, prefabs });
         }
