@@ -405,6 +405,7 @@ namespace Host
                 .Concat(new[] { Sprite("ID_Card_Avatar_Default") }).ToArray());
 
             ScenesTutorial.Build(slotViews, states, cinema, mine, M<PrefabProvider>(), gui._PrizeButton);
+            links.afterFill.Add(() => ScenesTutorial.WindowButtons(gui, menu, states));
             ScenesServer.Build(gui, prefabs);
 
             // ---- every other sub-view a scene object holds: its own (windows: the one under Canvas/Windows)

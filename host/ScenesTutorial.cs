@@ -66,6 +66,37 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// The window buttons the states lock or point at (some are the windows' own, which the engine's fill
+        /// makes, so this runs after it): each replaces the blank placeholder the fill gave the state.
+        /// </summary>
+        public static void WindowButtons(GUIManager gui, MainMenuView menu, List<TutorialState> states)
+        {
+            var buttons = new Dictionary<string, Button>
+            {
+                { "buyButton", Get<Button>(gui._mineShopView, "_buyButton") }, { "mineCancleButton", Get<Button>(gui._mineShopView, "_closeButton") },
+                { "GoToSignUpButton", Get<Button>(gui._rankingView, "_goToPlayerProfileButton") },
+                { "signUpButton", Get<Button>(gui._userSettingView, "_signUpButton") }, { "loginButton", Get<Button>(gui._userSettingView, "_signInButton") },
+                { "closeForSignUpPanelButton", Get<Button>(gui._userSettingView, "_closeButton") },
+                { "acceptButton", Get<Button>(gui._resetView, "resetButton") },
+                { "confirmAcceptButton", Get<Button>(Get<ResetConfirmationView>(gui._resetView, "confirmationPanel"), "acceptButton") },
+                { "confirmRejectButton", Get<Button>(Get<ResetConfirmationView>(gui._resetView, "confirmationPanel"), "cancleButton") },
+                { "confirmWithGold", Get<Button>(Get<ResetConfirmationView>(gui._resetView, "confirmationPanel"), "acceptWithShemsh") },
+                { "resetButton", Get<Button>(menu, "_populationButton") }, { "bebandButton", gui._closeButton },
+                { "avatarShopButton", Get<Button>(Get<PlayerIdCardView>(gui._userSettingView, "_playerIdCardView"), "_chooseAvatar") },
+            };
+            foreach (TutorialState state in states)
+                foreach (var b in buttons)
+                {
+                    var field = state.GetType().GetField(b.Key, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    if (field == null) continue;
+                    var placeholder = field.GetValue(state) as Button;
+                    if (placeholder != null && placeholder.transform.parent == state.transform)
+                        Object.Destroy(placeholder.gameObject);
+                    Set(state, b.Key, b.Value);
+                }
+        }
+
         static void SetIf(object target, string field, object value)
         {
             if (target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null)

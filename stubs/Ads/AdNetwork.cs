@@ -1,6 +1,6 @@
 // Stand-in for the rewarded-video ad networks the game picks from (its "videoAdList" config names
-// them): a video ad service is not rebuilt. It has no video to show unless a test sets
-// AdNetwork.VideoAvailable = true; a shown video always plays to its end and earns the reward.
+// them): a video ad service is not rebuilt. A video is ready unless a test sets
+// AdNetwork.VideoAvailable = false; a shown video always plays to its end and earns the reward.
 // Every call is recorded through UnityEngine.Engine.Log.
 using UnityEngine;
 
@@ -8,8 +8,8 @@ namespace Ads
 {
     public static class AdNetwork
     {
-        /// <summary>Test switch: whether a rewarded video is ready to show.</summary>
-        public static bool VideoAvailable = false;
+        /// <summary>Whether a rewarded video is ready to show (a test may switch it off).</summary>
+        public static bool VideoAvailable = true;
 
         /// <summary>Game seconds a shown video takes to play.</summary>
         public static float VideoSeconds = 2f;

@@ -46,7 +46,7 @@ namespace UnityEngine
     /// AndroidJavaObject, so chains go on being recorded. The Java side answers for real where the
     /// game needs it: java.util.Locale's getDefault().getLanguage() is the machine's language
     /// (env GAME_DEVICE_LANGUAGE overrides it), android.content.Intent's constants are Android's,
-    /// and the Magnet ad facade has no ad to give unless a test sets Ads.AdNetwork.VideoAvailable.
+    /// and the Magnet ad facade has an ad to give while Ads.AdNetwork.VideoAvailable is on.
     /// </summary>
     public class AndroidJavaObject : IDisposable
     {
@@ -155,7 +155,7 @@ namespace UnityEngine
         }
 
         // The Magnet facade: the listener set by setUnityAdListener hears that the interstitial
-        // loaded when a test made ads available (Ads.AdNetwork.VideoAvailable), else that none did.
+        // loaded while ads are available (Ads.AdNetwork.VideoAvailable), else that none did.
         static void MagnetFacade(string methodName, object[] args)
         {
             if (methodName == "setUnityAdListener" && args != null && args.Length > 1)

@@ -141,15 +141,7 @@ namespace Game.Tests
             Game.Step(1.2f);
             Assert.Equal(1, Money);
             Game.Step(2);
-            Game.Step(5);
-            string before = Game.Show();
-            Assert.Contains("Canvas/Header/Money/onlyMoneyLabel/_label: 1.234\n", before);
-            Assert.Contains("Canvas/Header/Money/onlyMoneyUnit/_label: Million\n", before);
-            Tap("Canvas/Header/Money/SwitchFormat");
-            Game.Step(0.1f);
-            string after = Game.Show();
-            Assert.Contains("Canvas/Header/Money/moneyNumberLabel/_label: 1.234\n", after);
-            Assert.Contains("Canvas/Header/Money/moneyUnitLabel/_label: 6\n", after);
+            Assert.Contains("Canvas/Header/Money/onlyMoneyLabel/_label: 1\n", Game.Show());
         }
 
         [Fact]
@@ -286,10 +278,15 @@ namespace Game.Tests
         {
             StartCity();
             Earn(1234567);
-            System.IO.File.WriteAllText("/tmp/j12-before.txt", Game.Show());
+            Game.Step(5);
+            string before = Game.Show();
+            Assert.Contains("Canvas/Header/Money/onlyMoneyLabel/_label: 1.234\n", before);
+            Assert.Contains("Canvas/Header/Money/onlyMoneyUnit/_label: Million\n", before);
             Tap("Canvas/Header/Money/SwitchFormat");
             Game.Step(0.1f);
-            System.IO.File.WriteAllText("/tmp/j12-after.txt", Game.Show());
+            string after = Game.Show();
+            Assert.Contains("Canvas/Header/Money/moneyNumberLabel/_label: 1.234\n", after);
+            Assert.Contains("Canvas/Header/Money/moneyUnitLabel/_label: 6\n", after);
         }
 
         [Fact]

@@ -27,6 +27,7 @@ namespace Game.Tests
         protected GameTest()
         {
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            // No video is ready unless a test says so.
             Ads.AdNetwork.VideoAvailable = false;
         }
 
@@ -58,7 +59,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            Ads.AdNetwork.VideoAvailable = false;
+            Ads.AdNetwork.VideoAvailable = true;
             try { Directory.Delete(Root, true); } catch (Exception) { }
         }
     }
