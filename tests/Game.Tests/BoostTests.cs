@@ -1,6 +1,8 @@
 // Boosts: days jump, limited boost offers from the server, cinema, gem generator.
 using System;
+using System.IO;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -140,6 +142,37 @@ namespace Game.Tests
             Assert.True(F1.HasBoostOffer());
             Game.Step(20);
             Assert.False(F1.HasBoostOffer());
+        }
+
+        static bool Badge() { return Engine.FindByPath("Canvas/Bottom/Boost/_notification")?.activeInHierarchy == true; }
+
+        [Fact]
+        public void BoostOfferBadgeShowsNewOffersAndClearsWhenSeen()
+        {
+            // The server hands out no daily reward, letters or shop offer whose windows would come at varying times.
+            JObject content = JObject.Parse(Parse.Server.LocalServer.DefaultContent());
+            content["dailyReward"] = new JArray();
+            content["inbox"] = new JArray();
+            content["shopOffer"]["key"] = "";
+            Directory.CreateDirectory(ServerDir);
+            File.WriteAllText(Path.Combine(ServerDir, "content.json"), content.ToString());
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            Assert.False(Badge());
+            SignUp();
+            Assert.True(Until(Badge));
+            Assert.True(Game.Tap("Canvas/Bottom/Boost/BoostShopButton"));
+            Game.Step(0.5f);
+            Assert.False(Badge());
+            // The server marks them seen: the next start brings the same offers without the badge.
+            Assert.True(Until(() => File.ReadAllText(Path.Combine(ServerDir, "store.json")).Contains("\"isNew\": false")));
+            Game.Quit();
+            Start();
+            var offers = new Heard(ChatType.BoostOffersCome);
+            Assert.True(Until(() => offers.count > 0, 30));
+            Assert.False(offers.last.boolValue);
+            Assert.False(Badge());
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 // Gem shop, shop offer, mine and avatars (jobs J20 to J23), driven as a player does.
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Soomla.Store;
 using UnityEngine;
 using Xunit;
@@ -97,6 +99,9 @@ namespace Game.Tests
     
         const string Mine = "Canvas/Windows/MineShop/";
 
+        /// <summary>The first save reached the server: the game then knows its league gems (till then the mine shows its spinner).</summary>
+        void UntilSaveOnServer() => Until(Game, () => Field<int>(Manager, "gemCount") >= 0);
+
         static void EarnMoney(double money)
         {
             ChatRoom.Chat(new ChatEventArgs { chatType = ChatType.RevenueGenerated, doubleValue = money });
@@ -109,6 +114,7 @@ namespace Game.Tests
             Start();
             Game.Step(1);
             SignUp(Game);
+            UntilSaveOnServer();
             EarnMoney(1e9);
             Game.Step(1);
             Assert.True(Game.Tap("CityCanvas/City/Mine/MineButton"));
@@ -123,11 +129,56 @@ namespace Game.Tests
             double m1 = Manager.GetCurrentCityMoney();
             Assert.True(Game.Tap(Mine + "_buyButton"));
             Game.Step(2);
-            Until(Game, () => Field<int>(Manager, "gemCount") == 2, 5);
+            Until(Game, () => Field<int>(Manager, "gemCount") == 2);
             Assert.Equal(2, Field<int>(Manager, "gemCount"));
             Assert.Equal(m1 + (m1 - m0) - price, Manager.GetCurrentCityMoney(), 0);
         }
     
+        /// <summary>Changes the server's store as its own requests do: under its lock file.</summary>
+        void ChangeServerStore(System.Action<JObject> change)
+        {
+            string path = Path.Combine(ServerDir, "store.json");
+            FileStream fileLock = null;
+            for (int i = 0; fileLock == null; i++)
+            {
+                try { fileLock = new FileStream(Path.Combine(ServerDir, "store.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+                catch (IOException) when (i < 500) { System.Threading.Thread.Sleep(10); }
+            }
+            using (fileLock)
+            {
+                JObject store = JObject.Parse(File.ReadAllText(path));
+                change(store);
+                File.WriteAllText(path, store.ToString());
+            }
+        }
+
+        [Fact]
+        public void Mine_ServerRefusesTheBuy_RefundsAllTheHeldMoney()
+        {
+            // The server's price for league gems is raised above what the game holds for them.
+            JObject content = JObject.Parse(Parse.Server.LocalServer.DefaultContent());
+            content["gemPrice"]["start"] = 1000;
+            Directory.CreateDirectory(ServerDir);
+            File.WriteAllText(Path.Combine(ServerDir, "content.json"), content.ToString());
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            SignUp(Game);
+            UntilSaveOnServer();
+            EarnMoney(1e9);
+            Game.Step(1);
+            Assert.True(Game.Tap("CityCanvas/City/Mine/MineButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap(Mine + "_addButton"));
+            double before = Manager.GetCurrentCityMoney();
+            Assert.True(Game.Tap(Mine + "_buyButton"));
+            Until(Game, () => TextAt(Game, Alert) != null);
+            // The alert shows the server's reason (a message en.xml has no key for).
+            Assert.Contains("Not enough money.", TextAt(Game, Alert));
+            Assert.Equal(0, Field<int>(Manager, "gemCount"));
+            Assert.Equal(before, Manager.GetCurrentCityMoney());
+        }
+
         [Fact]
         public void Mine_LockedOpensLater_GuestMustSignIn()
         {
@@ -188,6 +239,31 @@ namespace Game.Tests
             Game.Step(0.5f);
             Assert.Null(TextAt(Game, "Canvas/Windows/AvatarShop/_priceLabel"));
             Assert.Equal("ID_Card_Avatar_1", Field<UnityEngine.UI.Image>(Object.FindObjectOfType<PlayerIdCardView>(), "_playerAvatar").sprite.name);
+        }
+
+        [Fact]
+        public void Avatars_ServerRefusesTheBuy_RefundsTheShemsh()
+        {
+            TutorialsDone();
+            Start();
+            Game.Step(1);
+            SignUp(Game);
+            UntilSaveOnServer();
+            ChatRoom.Chat(new ChatEventArgs { chatType = ChatType.ShemshCrafted, intValue = 25 });
+            Assert.True(Game.Tap("Canvas/Header/UserButton"));
+            Game.Step(1);
+            Assert.True(Game.Tap("Canvas/Windows/UserSetting/IdCard/AvatarButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("Canvas/Windows/AvatarShop/Avatars/ID_Card_Avatar_1/SelectButton"));
+            // The city was renamed from another device meanwhile: the server knows no "player1".
+            ChangeServerStore(s => s["users"].Children<JProperty>().Select(p => p.Value).First(u => (string)u["username"] == "player1")["username"] = "renamed");
+            Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_buyAvatar"));
+            Game.Step(0.2f);
+            Assert.True(Game.Tap(Selection + "_okButton"));
+            Until(Game, () => Manager.GetShemshCount() == 25);
+            Assert.Equal(25, Manager.GetShemshCount());
+            Assert.Contains("User not found.", TextAt(Game, Alert));
+            Assert.False(UserManager.instance.avatarsManager.OwnAvatar("ID_Card_Avatar_1"));
         }
     }
 }
