@@ -1,7 +1,8 @@
 // Stand-in for Frankfort.Threading's Loom: StartSingleThread runs work on a real background thread;
 // DispatchToMainThread runs the work at once when called on the main thread, otherwise queues it for
 // the main thread, which the engine stand-in's frame loop drains (UnityEngine.Engine.FrameHook).
-// The queue is emptied when the engine is reset (UnityEngine.Engine.ResetHook).
+// The queue is emptied when the engine is reset (UnityEngine.Engine.ResetHook), and work that a
+// thread of the run before the reset dispatches later is dropped, as the process it belonged to is gone.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -12,8 +13,12 @@ namespace Frankfort.Threading
     public static class Loom
     {
         private static readonly object queueLock = new object();
-        private static readonly List<Action> mainThreadQueue = new List<Action>();
+        private static readonly List<KeyValuePair<int, Action>> mainThreadQueue = new List<KeyValuePair<int, Action>>();
         private static Thread mainThread;
+        // The engine run (counted by resets) that work belongs to; it flows into the threads and
+        // tasks that work starts.
+        private static int run;
+        private static readonly AsyncLocal<int?> workRun = new AsyncLocal<int?>();
 
         static Loom()
         {
@@ -57,7 +62,7 @@ namespace Frankfort.Threading
             }
             lock (queueLock)
             {
-                mainThreadQueue.Add(dispatchCall);
+                mainThreadQueue.Add(new KeyValuePair<int, Action>(workRun.Value ?? run, dispatchCall));
             }
         }
 
@@ -65,7 +70,7 @@ namespace Frankfort.Threading
         {
             // The thread that runs the frames is the main thread.
             mainThread = Thread.CurrentThread;
-            Action[] pending;
+            KeyValuePair<int, Action>[] pending;
             lock (queueLock)
             {
                 if (mainThreadQueue.Count == 0)
@@ -75,9 +80,10 @@ namespace Frankfort.Threading
                 pending = mainThreadQueue.ToArray();
                 mainThreadQueue.Clear();
             }
-            foreach (Action call in pending)
+            foreach (KeyValuePair<int, Action> entry in pending)
             {
-                if (call == null)
+                Action call = entry.Value;
+                if (call == null || entry.Key != run)
                 {
                     continue;
                 }
@@ -97,7 +103,10 @@ namespace Frankfort.Threading
             lock (queueLock)
             {
                 mainThreadQueue.Clear();
+                run++;
             }
+            // Reset runs on the main thread: what it starts from now on belongs to the new run.
+            workRun.Value = run;
         }
     }
 }

@@ -59,6 +59,8 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            // Server calls answer on other threads: let those of this run end before the next starts.
+            System.Threading.Thread.Sleep(150);
             Ads.AdNetwork.VideoAvailable = true;
             try { Directory.Delete(Root, true); } catch (Exception) { }
         }
