@@ -284,6 +284,13 @@ namespace Host
             ScenesBoost.Build(gui, cities[0].dayJumpers.Union(cities[1].dayJumpers).ToList());
             ScenesReset.Build(gui);
             ScenesCity.BuildWindows(gui, prefabs, money);
+            // The mine shop's count, price and buttons sit in its UI section, hidden while the gems are unsynced.
+            GameObject mineUi = Obj("_uiSection", gui._mineShopView.gameObject);
+            Set(gui._mineShopView, "_uiSection", mineUi);
+            Set(gui._mineShopView, "_gemCounter", Label("_gemCounter", mineUi, null));
+            Set(gui._mineShopView, "_cost", Add<MoneyView>("_cost", mineUi));
+            foreach (string button in new[] { "_buyButton", "_addButton", "_subtractButton" })
+                Set(gui._mineShopView, button, Add<Button>(button, mineUi));
 
             // The main menu (slides up from MenuButton) with its buttons and the settings/contact buttons.
             var menu = (MainMenuView)Window(typeof(MainMenuView));

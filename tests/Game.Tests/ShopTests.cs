@@ -97,7 +97,7 @@ namespace Game.Tests
             Assert.Equal(0, Field<int>(Manager, "gemCount"));
         }
     
-        const string Mine = "Canvas/Windows/MineShop/";
+        const string Mine = "Canvas/Windows/MineShop/_uiSection/";
 
         /// <summary>The first save reached the server: the game then knows its league gems (till then the mine shows its spinner).</summary>
         void UntilSaveOnServer() => Until(Game, () => Field<int>(Manager, "gemCount") >= 0);
@@ -193,6 +193,7 @@ namespace Game.Tests
             Start();
             Game.Step(1);
             SignUp(Game);
+            UntilSaveOnServer();
             UserManager.instance.LogOut(false);
             Game.Step(1);
             EarnMoney(1e9);
