@@ -102,13 +102,8 @@ namespace Game.Tests
         /// <summary>The first save reached the server: the game then knows its league gems (till then the mine shows its spinner).</summary>
         void UntilSaveOnServer() => Until(Game, () => Field<int>(Manager, "gemCount") >= 0);
 
-        static void EarnMoney(double money)
-        {
-            ChatRoom.Chat(new ChatEventArgs { chatType = ChatType.RevenueGenerated, doubleValue = money });
-        }
-
-        [Fact]
-        public void Mine_BuysLeagueGemsWithCityMoney()
+        /// <summary>Signed up and synced, with money, the mine shop open.</summary>
+        void OpenMineSignedInWithMoney()
         {
             TutorialsDone();
             Start();
@@ -119,6 +114,17 @@ namespace Game.Tests
             Game.Step(1);
             Assert.True(Game.Tap("CityCanvas/City/Mine/MineButton"));
             Game.Step(0.5f);
+        }
+
+        static void EarnMoney(double money)
+        {
+            ChatRoom.Chat(new ChatEventArgs { chatType = ChatType.RevenueGenerated, doubleValue = money });
+        }
+
+        [Fact]
+        public void Mine_BuysLeagueGemsWithCityMoney()
+        {
+            OpenMineSignedInWithMoney();
             Assert.True(Game.Tap(Mine + "_addButton"));
             Assert.True(Game.Tap(Mine + "_addButton"));
             Assert.Equal("2", TextAt(Game, Mine + "_gemCounter"));
@@ -160,20 +166,12 @@ namespace Game.Tests
             content["gemPrice"]["start"] = 1000;
             Directory.CreateDirectory(ServerDir);
             File.WriteAllText(Path.Combine(ServerDir, "content.json"), content.ToString());
-            TutorialsDone();
-            Start();
-            Game.Step(1);
-            SignUp(Game);
-            UntilSaveOnServer();
-            EarnMoney(1e9);
-            Game.Step(1);
-            Assert.True(Game.Tap("CityCanvas/City/Mine/MineButton"));
-            Game.Step(0.5f);
+            OpenMineSignedInWithMoney();
             Assert.True(Game.Tap(Mine + "_addButton"));
             double before = Manager.GetCurrentCityMoney();
             Assert.True(Game.Tap(Mine + "_buyButton"));
             Until(Game, () => TextAt(Game, Alert) != null);
-            // The alert shows the server's reason (a message en.xml has no key for).
+            // The alert shows the server's reason.
             Assert.Contains("Not enough money.", TextAt(Game, Alert));
             Assert.Equal(0, Field<int>(Manager, "gemCount"));
             Assert.Equal(before, Manager.GetCurrentCityMoney());
