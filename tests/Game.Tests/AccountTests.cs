@@ -26,19 +26,6 @@ namespace Game.Tests
 
         static UserInfo User => UserManager.instance.currentUser;
 
-        /// <summary>Frames run while the server (other threads) answers, until the condition holds.</summary>
-        void Until(Func<bool> condition, string what)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.Elapsed.TotalSeconds > 30)
-                    Assert.Fail("timed out waiting for " + what + "\n" + string.Join("\n", Engine.Errors) + "\n" + Game.Show());
-                Game.Step(GameHost.FrameTime);
-                Thread.Sleep(2);
-            }
-        }
-
         /// <summary>The player reads the screen a second (the game's sign-out after a refusal runs on its own thread).</summary>
         void Read()
         {

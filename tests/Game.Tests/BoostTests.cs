@@ -30,17 +30,6 @@ namespace Game.Tests
         readonly ITestOutputHelper _out;
         public BoostTests(ITestOutputHelper o) { _out = o; }
 
-        /// <summary>Game time passes until the condition holds; the server answers on its own thread.</summary>
-        bool Until(Func<bool> done, float seconds = 10)
-        {
-            for (float t = 0; t < seconds && !done(); t += 0.1f)
-            {
-                Game.Step(0.1f);
-                Thread.Sleep(20);
-            }
-            return done();
-        }
-
         string Screen()
         {
             string screen = Game.Show();
@@ -57,7 +46,7 @@ namespace Game.Tests
         {
             UserManager.instance.SignUp("mayor", "secret");
             var synced = new Heard(ChatType.DataSynced);
-            Assert.True(Until(() => synced.count > 0, 60));
+            Until(() => synced.count > 0);
         }
 
         static Factory F1 => Manager.GetCurrentCityFactoryObject("F1");
@@ -129,12 +118,12 @@ namespace Game.Tests
 
             // Signed in, the open shop gets the server's cards.
             SignUp();
-            Assert.True(Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 3")));
+            Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 3"));
             Assert.True(Game.Tap(Offers + "Offers/Card1/BuyButton"));
             Game.Step(0.5f);
             Assert.Contains("Buy boost 3 for 10 gold?", Screen());
             Assert.True(Game.Tap(Ok));
-            Assert.True(Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 2")));
+            Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 2"));
             Assert.Contains("Boost activated!", Screen());
             Assert.True(F1.HasBoostOffer());
             // The first card: speed x2 for 1800 s.
@@ -161,16 +150,16 @@ namespace Game.Tests
             Game.Step(1);
             Assert.False(Badge());
             SignUp();
-            Assert.True(Until(Badge));
+            Until(Badge);
             Assert.True(Game.Tap("Canvas/Bottom/Boost/BoostShopButton"));
             Game.Step(0.5f);
             Assert.False(Badge());
             // The server marks them seen: the next start brings the same offers without the badge.
-            Assert.True(Until(() => File.ReadAllText(Path.Combine(ServerDir, "store.json")).Contains("\"isNew\": false")));
+            Until(() => File.ReadAllText(Path.Combine(ServerDir, "store.json")).Contains("\"isNew\": false"));
             Game.Quit();
             Start();
             var offers = new Heard(ChatType.BoostOffersCome);
-            Assert.True(Until(() => offers.count > 0, 30));
+            Until(() => offers.count > 0);
             Assert.False(offers.last.boolValue);
             Assert.False(Badge());
         }
@@ -186,7 +175,7 @@ namespace Game.Tests
             Assert.True(Game.Tap("CityCanvas/City/Cinema/CinemaButton"));
             Game.Step(0.5f);
             Assert.True(Game.Tap("Canvas/Windows/WatchVideo/_okButton"));
-            Assert.True(Until(() => time.count > 0, 60));
+            Until(() => time.count > 0);
             // The cinema boost doubles every factory's revenue for 7200 s.
             Assert.Equal(2, F1.GetFactoryRevenue());
             int left = time.last.intValue;

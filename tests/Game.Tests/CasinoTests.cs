@@ -12,21 +12,16 @@ namespace Game.Tests
         const string Casino = "Canvas/Windows/Casino/";
         const string Alert = "Canvas/Windows/Alert/_label";
 
-        /// <summary>Steps game time (up to the limit) until the condition holds; server calls run on real threads, so it also lets them run.</summary>
-        internal static void Until(Host.GameHost game, System.Func<bool> condition, float seconds = 30)
-        {
-            for (float t = 0; t < seconds && !condition(); t += 0.1f)
-            {
-                game.Step(0.1f);
-                System.Threading.Thread.Sleep(5);
-            }
-        }
-
         /// <summary>Registers through the game's UserManager, as RegisterView does, and waits for the first sync.</summary>
         internal static void SignUp(Host.GameHost game, string name = "player1")
         {
             UserManager.instance.SignUp(name, "secret1");
-            Until(game, () => UserManager.instance.currentUser != null && UserManager.instance.isSynced, 60);
+            // Server calls answer on other threads: frames run while they do.
+            for (int i = 0; i < 3000 && !(UserManager.instance.currentUser != null && UserManager.instance.isSynced); i++)
+            {
+                game.Step(Host.GameHost.FrameTime);
+                System.Threading.Thread.Sleep(2);
+            }
             Assert.True(UserManager.instance.isSynced, "not synced after sign-up");
         }
 
@@ -106,7 +101,7 @@ namespace Game.Tests
             Assert.True(Game.Tap(Casino + "Tower/Game/btnFinish"));
             Game.Step(1);
             bool Sent() => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(Path.Combine(ServerDir, "store.json")), "\"Tower\":\\s*" + score + "\\b");
-            Until(Game, Sent, 5);
+            Until(Sent);
             // Balance: score 3 gives 1 chip, score 20 gives 10, rounded up between.
             Assert.Equal((100 + Mathf.CeilToInt(1 + (score - 3) / 17f * 9)).ToString(), TextAt(Game, Casino + "Chips"));
             Assert.True(Sent());
@@ -158,7 +153,7 @@ namespace Game.Tests
             for (int left = 4; left >= 0; left--)
             {
                 // Shoots when a standing big can is right above the gun.
-                Until(Game, () => gun.bigCans.Any(c => !c.IsDead && Mathf.Abs(c.RectTr.anchoredPosition.x) < 10), 20);
+                Until(() => gun.bigCans.Any(c => !c.IsDead && Mathf.Abs(c.RectTr.anchoredPosition.x) < 10));
                 Assert.True(Game.Tap(Casino + "Gun/Game/btnNext"));
                 Game.Step(1.5f);
                 Assert.Equal(left, gun.bulletIcons.Count(b => b.activeSelf));
@@ -171,7 +166,7 @@ namespace Game.Tests
             Assert.True(Game.Tap(Casino + "Gun/Game/btnFinish"));
             // The server keeps the high score in its store (written whole by a file move).
             bool Sent() => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(Path.Combine(ServerDir, "store.json")), "\"Gun\":\\s*" + score + "\\b");
-            Until(Game, Sent);
+            Until(Sent);
             Assert.True(Sent());
             // The next game starts from 0 and shows the kept best.
             Assert.True(Game.Tap(Casino + "Gun/PlayButton"));

@@ -21,18 +21,6 @@ namespace Game.Tests
     {
         const string Menu = "Canvas/Windows/MainMenu/";
 
-        /// <summary>Frames run while the server (other threads) answers, until the condition holds.</summary>
-        void Until(Func<bool> condition, string what)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(clock.Elapsed.TotalSeconds < 30, "timed out waiting for " + what + "\n" + Game.Show());
-                Game.Step(GameHost.FrameTime);
-                Thread.Sleep(2);
-            }
-        }
-
         static string[] Log(string part)
         {
             lock (Engine.DeviceLog) return Engine.DeviceLog.Where(l => l.Contains(part)).ToArray();

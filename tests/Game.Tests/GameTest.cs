@@ -54,6 +54,19 @@ namespace Game.Tests
             return Game;
         }
 
+        /// <summary>Frames run while the server (other threads) answers, until the condition holds (at most 30 s).</summary>
+        protected void Until(Func<bool> condition, string what = "the condition")
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > 30)
+                    Assert.Fail("timed out waiting for " + what + "\n" + string.Join("\n", Engine.Errors) + "\n" + Game.Show());
+                Game.Step(GameHost.FrameTime);
+                System.Threading.Thread.Sleep(2);
+            }
+        }
+
         protected static GameManager Manager => GameManager.instance;
         protected static City City => GameManager.instance.GetCurrentCityOnlyForBotTest();
 

@@ -20,7 +20,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             // The server's config (with its prices) arrives after the start.
-            Until(Game, () => CustomIStoreAsset.first_PACK.Description != "description");
+            Until(() => CustomIStoreAsset.first_PACK.Description != "description");
             Assert.True(Game.Tap("Canvas/Header/Gems/ShopButton"));
             Game.Step(1);
         }
@@ -57,7 +57,7 @@ namespace Game.Tests
             OpenShop();
             SoomlaStore.MarkNextPurchasePaid();
             BuyAsGuest("Pack2");
-            Until(Game, () => Manager.GetShemshCount() > 0, 5);
+            Until(() => Manager.GetShemshCount() > 0);
             Assert.Equal(275, Manager.GetShemshCount());
             Assert.Equal("Purchase verified. Thank you!", TextAt(Game, Alert));
             Game.Step(1);
@@ -74,9 +74,9 @@ namespace Game.Tests
             Game.Step(1);
             SignUp(Game);
             // The update queue hands out the daily reward and the letters first, then the server's offer.
-            Until(Game, () => Game.Tap("Canvas/Windows/DailyReward/_closeButton"));
-            Until(Game, () => Game.Tap("Canvas/Windows/Inbox/_closeButton"));
-            Until(Game, () => TextAt(Game, Offer + "_title") != null);
+            Until(() => Game.Tap("Canvas/Windows/DailyReward/_closeButton"));
+            Until(() => Game.Tap("Canvas/Windows/Inbox/_closeButton"));
+            Until(() => TextAt(Game, Offer + "_title") != null);
             Assert.Equal("Mayor's special offer", TextAt(Game, Offer + "_title"));
             Assert.Equal("500", TextAt(Game, Offer + "Gem/Frame/Count"));
             Assert.Equal("100", TextAt(Game, Offer + "Shemsh/Frame/Count"));
@@ -89,7 +89,7 @@ namespace Game.Tests
             // The offer links to the gem shop, whose own offer panel buys it: billing answers unpaid.
             int shemsh = Manager.GetShemshCount();
             Assert.True(Game.Tap(Offer + "_btn_shop"));
-            Until(Game, () => TextAt(Game, Shop + "ShopOffer/_title") != null);
+            Until(() => TextAt(Game, Shop + "ShopOffer/_title") != null);
             Assert.Equal("Mayor's special offer", TextAt(Game, Shop + "ShopOffer/_title"));
             Assert.True(Game.Tap(Shop + "ShopOffer/_btn_Buy"));
             Game.Step(1);
@@ -100,7 +100,7 @@ namespace Game.Tests
         const string Mine = "Canvas/Windows/MineShop/_uiSection/";
 
         /// <summary>The first save reached the server: the game then knows its league gems (till then the mine shows its spinner).</summary>
-        void UntilSaveOnServer() => Until(Game, () => Field<int>(Manager, "gemCount") >= 0);
+        void UntilSaveOnServer() => Until(() => Field<int>(Manager, "gemCount") >= 0);
 
         /// <summary>Signed up and synced, with money, the mine shop open.</summary>
         void OpenMineSignedInWithMoney()
@@ -135,7 +135,7 @@ namespace Game.Tests
             double m1 = Manager.GetCurrentCityMoney();
             Assert.True(Game.Tap(Mine + "_buyButton"));
             Game.Step(2);
-            Until(Game, () => Field<int>(Manager, "gemCount") == 2);
+            Until(() => Field<int>(Manager, "gemCount") == 2);
             Assert.Equal(2, Field<int>(Manager, "gemCount"));
             Assert.Equal(m1 + (m1 - m0) - price, Manager.GetCurrentCityMoney(), 0);
         }
@@ -170,7 +170,7 @@ namespace Game.Tests
             Assert.True(Game.Tap(Mine + "_addButton"));
             double before = Manager.GetCurrentCityMoney();
             Assert.True(Game.Tap(Mine + "_buyButton"));
-            Until(Game, () => TextAt(Game, Alert) != null);
+            Until(() => TextAt(Game, Alert) != null);
             // The alert shows the server's reason.
             Assert.Contains("Not enough money.", TextAt(Game, Alert));
             Assert.Equal(0, Field<int>(Manager, "gemCount"));
@@ -231,7 +231,7 @@ namespace Game.Tests
             Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_buyAvatar"));
             Game.Step(0.2f);
             Assert.True(Game.Tap(Selection + "_okButton"));
-            Until(Game, () => UserManager.instance.avatarsManager.OwnAvatar("ID_Card_Avatar_1"), 5);
+            Until(() => UserManager.instance.avatarsManager.OwnAvatar("ID_Card_Avatar_1"));
             Assert.Equal(5, Manager.GetShemshCount());
             Assert.True(UserManager.instance.avatarsManager.OwnAvatar("ID_Card_Avatar_1"));
             Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_selectButton"));
@@ -259,7 +259,7 @@ namespace Game.Tests
             Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_buyAvatar"));
             Game.Step(0.2f);
             Assert.True(Game.Tap(Selection + "_okButton"));
-            Until(Game, () => Manager.GetShemshCount() == 25);
+            Until(() => Manager.GetShemshCount() == 25);
             Assert.Equal(25, Manager.GetShemshCount());
             Assert.Contains("User not found.", TextAt(Game, Alert));
             Assert.False(UserManager.instance.avatarsManager.OwnAvatar("ID_Card_Avatar_1"));

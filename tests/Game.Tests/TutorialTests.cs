@@ -264,18 +264,6 @@ namespace Game.Tests
             AssertSavedAsDone("Cinema");
         }
 
-        /// <summary>Frames run while the server (other threads) answers, until the condition holds.</summary>
-        void Until(System.Func<bool> condition)
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed.TotalSeconds < 30)
-            {
-                Game.Step(GameHost.FrameTime);
-                System.Threading.Thread.Sleep(2);
-            }
-            Assert.True(condition());
-        }
-
         [Fact]
         public void MineRunsWhenMoneyPassesTheFirstGemsPriceForASyncedPlayer()
         {
