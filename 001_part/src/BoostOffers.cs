@@ -233,6 +233,8 @@ public class BoostOffers : BaseView
 		BoostCardDataSafe boostCardDataSafe = _boostOffersDataSafe.boostCardDatasSafe[boostResult.index];
 		Boost newBoost = BoostBuilder.Instantiate(boostCardDataSafe);
 		ChatRoom.Chat(new ChatEventArgs(ChatType.BoostHappened) { boostValue = newBoost } );
+		ChatRoom.Chat(new ChatEventArgs(ChatType.ShemshUsed) { intValue = boostCardDataSafe.shemshSafe } );
+		ChatRoom.Chat(new ChatEventArgs(ChatType.ShemshUsed) { intValue = 0 } );
 		// The stock is lowered only after the server confirms, after the boost has been sent out.
 		boostCardDataSafe.countSafe--;
 		_guiManager._limitedBoostOffersView.OnBoostBuySuccessfuly(boostCardDataSafe, boostCardDataSafe.countSafe);

@@ -124,7 +124,11 @@ namespace Game.Tests
             Assert.Contains("Buy boost 3 for 10 gold?", Screen());
             Assert.True(Game.Tap(Ok));
             Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 2"));
-            Assert.Contains("Boost activated!", Screen());
+            string bought = Screen();
+            Assert.Contains("Boost activated!", bought);
+            // The card's 10 gold are spent.
+            Assert.Equal(15, Manager.GetShemshCount());
+            Assert.Contains("Canvas/Header/Gems/_gemCounter: 15\n", bought);
             Assert.True(F1.HasBoostOffer());
             // The first card: speed x2 for 1800 s.
             Game.Step(1790);

@@ -277,16 +277,29 @@ namespace Game.Tests
         public void J12_MoneyFormatSwitch_RewritesTheMoneyLabel()
         {
             StartCity();
-            Earn(1234567);
+            Earn(1045678);
             Game.Step(5);
             string before = Game.Show();
-            Assert.Contains("Canvas/Header/Money/onlyMoneyLabel/_label: 1.234\n", before);
+            Assert.Contains("Canvas/Header/Money/onlyMoneyLabel/_label: 1.045\n", before);
             Assert.Contains("Canvas/Header/Money/onlyMoneyUnit/_label: Million\n", before);
             Tap("Canvas/Header/Money/SwitchFormat");
             Game.Step(0.1f);
             string after = Game.Show();
-            Assert.Contains("Canvas/Header/Money/moneyNumberLabel/_label: 1.234\n", after);
+            Assert.Contains("Canvas/Header/Money/moneyNumberLabel/_label: 1.045\n", after);
             Assert.Contains("Canvas/Header/Money/moneyUnitLabel/_label: 6\n", after);
+
+            // Back to the unit format, 100 levels of F1 (about 49,527) take the money below a million: no unit is left.
+            Tap("Canvas/Header/Money/SwitchFormat");
+            Tap("Canvas/Bottom/LevelUpModeButton");
+            Game.Step(0.5f);
+            Tap("Canvas/Bottom/LevelUpSection/AmountButton");
+            Tap("Canvas/Bottom/LevelUpSection/AmountButton");
+            Tap(Floors + "Floor1/Factory/F1_View/LevelUp/LevelUpButton");
+            Game.Step(0.2f);
+            Assert.InRange(Money, 9e5, 1e6 - 1);
+            string below = Game.Show();
+            Assert.Contains("Canvas/Header/Money/onlyMoneyLabel/_label: " + Math.Floor(Money).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) + "\n", below);
+            Assert.DoesNotContain("Canvas/Header/Money/onlyMoneyUnit/_label:", below);
         }
 
         [Fact]
