@@ -94,11 +94,11 @@ namespace Game.Tests
         /// <summary>The league gems the server holds for a player (bought in the mine).</summary>
         void Gems(string name, int gems) { ChangeStore(s => PlayerData(s, name)["gem"] = gems); }
 
-        /// <summary>Signs up as the register window does and waits for the first sync.</summary>
+        /// <summary>Signs up as the register window does and waits for the first sync and the player's data code on the server.</summary>
         void SignUp(string name)
         {
             UserManager.instance.SignUp(name, "secret");
-            Wait(() => UserManager.instance.firstSynced);
+            Until(() => UserManager.instance.firstSynced && User(Store(), name)["DataCode"] != null, "the first sync");
         }
 
         /// <summary>The player leaves; the server calls still under way answer before the next start.</summary>
@@ -132,6 +132,26 @@ namespace Game.Tests
                 if (b != null && go.activeInHierarchy && b.IsInteractable()) Game.Tap(panel);
                 return done();
             });
+        }
+
+        /// <summary>The player gives his email and opens the link of the mail; the game knows it from its next start.</summary>
+        void VerifyEmail(string email)
+        {
+            bool sent = false;
+            UserManager.instance.SendEmail(email, () => sent = true, null);
+            Wait(() => sent);
+            Assert.True(Parse.Server.LocalServer.VerifyEmail(email));
+        }
+
+        /// <summary>Opens the prize section from the menu; the tokens it lists (a verified player's).</summary>
+        List<string> PrizeTokens()
+        {
+            Game.Tap("Canvas/Bottom/MenuButton");
+            Game.Tap(W + "MainMenu/PrizeButton");
+            Wait(() => Open("PrizeSection/View/Tokens/TokenRow(Clone)"));
+            Transform rows = Engine.FindByPath(W + "PrizeSection/View/Tokens").transform;
+            return Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i).gameObject).Where(row => row.activeSelf)
+                .Select(row => SceneKit.Get<Text>(row.GetComponent<PrizeTokenView>(), "_token").text).ToList();
         }
 
         /// <summary>Opens the referral section as its entry points do (followers notice, ID card banner).</summary>
@@ -270,6 +290,12 @@ namespace Game.Tests
             Game.Tap(W + "Inbox/letter/linkButton");
             Assert.Equal(25, Manager.GetShemshCount());
             Assert.False(Open("Inbox"));
+
+            // The second letter comes with the next update.
+            Quit();
+            Restart();
+            Wait(() => Open("Inbox"));
+            Assert.Equal("Casino chips", Text(W + "Inbox/letter/title"));
         }
 
         [Fact]
@@ -335,7 +361,19 @@ namespace Game.Tests
             Wait(() => Engine.FindByPath(W + "LeagueResult/_closeButton").GetComponent<Button>().interactable);
             Assert.Null(State(Store(), "mayor")["leagueResult"]);
             Game.Tap(W + "LeagueResult/_closeButton");
-            Wait(() => Open("DailyReward"));
+            Quit();
+
+            // The rival stays in league F: no chest, and the result comes once.
+            Restart(Device2);
+            Wait(() => Open("LeagueResult"));
+            ClickThrough(W + "LeagueResult/_clickablePanel", () => Engine.FindByPath(W + "LeagueResult/_closeButton").GetComponent<Button>().interactable);
+            Assert.Equal("You stay in the Legend league.", Text(W + "LeagueResult/_infoText"));
+            Game.Tap(W + "LeagueResult/_closeButton");
+            Quit();
+            ChangeContent(c => ((JArray)c["inbox"]).Add(new JObject { ["id"] = 3, ["title"] = "News", ["body"] = "Read it.", ["link"] = "", ["linkTitle"] = "" }));
+            Restart(Device2);
+            Until(() => Open("LeagueResult") || Open("Inbox"), "the next update");
+            Assert.False(Open("LeagueResult"));
         }
 
         // ---- J36 ranking, J38 leaderboard building
@@ -352,6 +390,7 @@ namespace Game.Tests
             string Row(int i, string label) { return SceneKit.Get<TextLocalization>(rows.GetChild(i).GetComponent<RankingItemView>(), label).GetComponent<Text>().text; }
             Assert.Equal("rival", Row(0, "_usernamelabel"));
             Assert.Equal("12", Row(0, "_gemCountlabel"));
+            Assert.False(SceneKit.Get<Image>(rows.GetChild(0).GetComponent<RankingItemView>(), "_statusImage").gameObject.activeSelf);
             Assert.Equal(". 2", Row(1, "_ranklabel"));
             Assert.Equal("mayor", Row(1, "_usernamelabel"));
 
@@ -413,6 +452,7 @@ namespace Game.Tests
             Device(DataDir);
             Start();
             SignUp("mayor");
+            VerifyEmail("mayor@example.com");
             OpenReferral();
             string code = Text(W + "Referral/_userCode");
             Assert.Equal("0", Text(W + "Referral/_followersCount"));
@@ -423,6 +463,7 @@ namespace Game.Tests
             Device(Device2);
             Start(Device2);
             SignUp("rival");
+            VerifyEmail("rival@example.com");
             OpenReferral();
             Game.Tap(W + "Referral/_enterCodeBtn");
             Game.Type(W + "EnterInvitationCode/_userCode", code);
@@ -435,6 +476,8 @@ namespace Game.Tests
 
             // The inviter's next start: the followers notice leads to the section and the followers' prize.
             Restart();
+            Wait(() => Open("Inbox"));
+            Game.Tap(W + "Inbox/_closeButton");
             Wait(() => Open("FollowerInfo"));
             Pass(0.2f);
             Game.Tap(W + "FollowerInfo/_goToReferralViewButton");
@@ -444,6 +487,12 @@ namespace Game.Tests
             ClickThrough(W + "ReferralPrize/_clickablePanel", () => !Open("ReferralPrize"));
             Assert.Equal(10, Manager.GetShemshCount());
             Assert.False(Engine.FindByPath(W + "Referral/_followersPrizeBtn").activeSelf);
+
+            // The tickets the prize window showed are prize tokens: one for the follower, two for the invited player.
+            Assert.Single(PrizeTokens());
+            Quit();
+            Restart(Device2);
+            Assert.Equal(2, PrizeTokens().Count);
         }
 
         [Fact]
@@ -487,17 +536,11 @@ namespace Game.Tests
             Assert.Equal(0, Engine.FindByPath(W + "PrizeSection/View/Tokens").transform.childCount);
             Assert.StartsWith("Results in", Text(Engine.PathOf(SceneKit.Get<Text>(GUIManager.instance._prizeSectionView, "_timeRemainingLabel").gameObject)));
 
-            bool sent = false;
-            UserManager.instance.SendEmail("mayor@example.com", () => sent = true, null);
-            Wait(() => sent);
-            Assert.True(Parse.Server.LocalServer.VerifyEmail("mayor@example.com"));
+            VerifyEmail("mayor@example.com");
             Quit();
             Restart();
-            Game.Tap("Canvas/Bottom/MenuButton");
-            Game.Tap(W + "MainMenu/PrizeButton");
-            Wait(() => Open("PrizeSection/View/Tokens/TokenRow(Clone)"));
+            Assert.Equal(new[] { token }, PrizeTokens());
             Assert.False(Engine.FindByPath(W + "PrizeSection/RegisterEmail").activeInHierarchy);
-            Assert.Equal(token, SceneKit.Get<Text>(Engine.FindByPath(W + "PrizeSection/View/Tokens/TokenRow(Clone)").GetComponent<PrizeTokenView>(), "_token").text);
         }
     }
 }

@@ -3,6 +3,7 @@
 // parameters it is sent; a refused call faults with a ParseException whose message the game shows.
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
@@ -503,7 +504,7 @@ namespace Parse.Server
             {
                 // RAISE: already has the gems of the next league, so he goes up when the period closes.
                 bool rises = nextLeague != null && GemsOf(store, member) >= Int(nextLeague["minGems"]);
-                leagueData.Add(RankInfo(store, member, ++rank, rises ? (JToken)"RAISE" : (JToken)2));
+                leagueData.Add(RankInfo(store, member, ++rank, rises ? "RAISE" : "STAY"));
             }
 
             var topData = new JArray();
@@ -513,7 +514,7 @@ namespace Parse.Server
                 .OrderByDescending(u => GemsOf(store, u))
                 .ThenBy(u => (string)u["username"], StringComparer.Ordinal)
                 .Take(Int(LeagueContent(store)["topCount"], 10)))
-                topData.Add(RankInfo(store, top, ++rank, 2));
+                topData.Add(RankInfo(store, top, ++rank, "STAY"));
 
             var rewards = new JObject();
             foreach (JObject league in leagues)
@@ -534,7 +535,8 @@ namespace Parse.Server
         /// <summary>
         /// The result of the last closed period the player played, once: his rank there, the league
         /// his gems reach now, the reward of the league he left when he went up, a prize token for
-        /// the best ranks. It stays pending until leagueResultShown.
+        /// the best ranks. A promotion stays pending until leagueResultShown, which the game sends at its
+        /// chest; a result without a chest (Stay, Failed) is delivered once.
         /// </summary>
         private static string LeagueResult(Store store, JObject user)
         {
@@ -565,10 +567,7 @@ namespace Parse.Server
 
             JToken outcome = newPosition > oldPosition ? (JToken)2 : newPosition == oldPosition ? (JToken)"Stay" : (JToken)"Failed";
             int tokenCount = rank >= 1 && rank <= Int(LeagueContent(store)["tokenRanks"], 1) ? 1 : 0;
-            JArray tokens = List(state, "tokens");
-            string prefix = (string)ContentSection(store, "prize")["tokenPrefix"] ?? "T";
-            for (int i = 0; i < tokenCount; i++)
-                tokens.Add(prefix + "-" + closedKey + "-" + Convert.ToHexString(RandomNumberGenerator.GetBytes(3)));
+            AddTokens(store, state, tokenCount, closedKey);
 
             string result = Json(new JObject
             {
@@ -579,9 +578,27 @@ namespace Parse.Server
                 ["newLeague"] = newLeague == null ? oldName : (string)newLeague["name"],
                 ["state"] = outcome,
             });
-            state["leagueResult"] = result;
+            if (newPosition > oldPosition)
+                state["leagueResult"] = result;
             state["leagueResultPeriod"] = closed;
             return result;
+        }
+
+        /// <summary>Adds count prize tokens of the period to the player's tokens.</summary>
+        private static void AddTokens(Store store, JObject state, int count, string periodKey)
+        {
+            JArray tokens = List(state, "tokens");
+            string prefix = (string)ContentSection(store, "prize")["tokenPrefix"] ?? "T";
+            for (int i = 0; i < count; i++)
+                tokens.Add(prefix + "-" + periodKey + "-" + Convert.ToHexString(RandomNumberGenerator.GetBytes(3)));
+        }
+
+        /// <summary>The referral tickets the prize window shows: added to the prize tokens of the current period.</summary>
+        private static void AddTickets(Store store, JObject state, string reward, int count)
+        {
+            double end;
+            int tickets = Int(ContentSection(store, "referral")[reward]?["ticket"]) * count;
+            AddTokens(store, state, tickets, Period(store, out end).ToString(CultureInfo.InvariantCulture));
         }
 
         private static JToken LeagueResultShown(Store store, JObject parameters, string sessionToken)
@@ -638,6 +655,16 @@ namespace Parse.Server
             return List(state, "followers").Count - Int(state["followersRewarded"]);
         }
 
+        /// <summary>How many bonuses the formula (followers needed for the n-th bonus) gives that many followers.</summary>
+        private static int BonusSteps(string formula, int followers)
+        {
+            int steps = 0;
+            // Whole followers, as the game counts them (it truncates the formula's value).
+            while (followers >= (int)Convert.ToDouble(new DataTable().Compute(string.Format(CultureInfo.InvariantCulture, formula, steps + 1), null), CultureInfo.InvariantCulture))
+                steps++;
+            return steps;
+        }
+
         private static JToken GetInvitationSectionInfo(Store store, JObject parameters, string sessionToken)
         {
             JObject user = UserParameter(store, parameters, sessionToken);
@@ -660,9 +687,14 @@ namespace Parse.Server
         {
             JObject user = UserParameter(store, parameters, sessionToken);
             JObject state = StateOf(store, user);
-            if (NewFollowers(state) <= 0)
+            int newFollowers = NewFollowers(state);
+            if (newFollowers <= 0)
                 throw Refuse("There are no new followers.");
-            state["followersRewarded"] = List(state, "followers").Count;
+            int followers = List(state, "followers").Count;
+            string formula = (string)ContentSection(store, "referral")["bonusRewardFormula"] ?? "{0}*5";
+            AddTickets(store, state, "invitationReward", newFollowers);
+            AddTickets(store, state, "bonusReward", BonusSteps(formula, followers) - BonusSteps(formula, followers - newFollowers));
+            state["followersRewarded"] = followers;
             return "OK";
         }
 
@@ -682,6 +714,7 @@ namespace Parse.Server
             state["invitedBy"] = owner["objectId"];
             state["invitedFromDevice"] = parameters["UDID"];
             List(StateOf(store, owner), "followers").Add(user["objectId"]);
+            AddTickets(store, state, "getInvitedReward", 1);
             return "OK";
         }
 
@@ -709,7 +742,7 @@ namespace Parse.Server
             });
         }
 
-        /// <summary>The letters the player has not had yet; they count as read once delivered.</summary>
+        /// <summary>The first letter the player has not had yet (the game shows one an update); it counts as read once delivered.</summary>
         private static string UnreadLetters(Store store, JObject state)
         {
             JArray read = List(state, "readLetters");
@@ -722,6 +755,7 @@ namespace Parse.Server
                 item["read"] = false;
                 letters.Add(item);
                 read.Add(Int(letter["id"]));
+                break;
             }
             return letters.Count == 0 ? string.Empty : Json(letters);
         }
