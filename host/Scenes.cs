@@ -129,8 +129,6 @@ namespace Host
             // Prefabs: kept under an inactive holder, so they do not run; the game clones them.
             GameObject prefabs = Obj("Prefabs", null, false);
             gm.adjustObject = Add<com.adjust.sdk.Adjust>("Adjust", prefabs);
-            // The reset plays at once (no effect object in the scene).
-            Set(M<ResetManager>(), "_resetEffect", Add<ResetEffect>("Effect", M<ResetManager>().gameObject, false));
 
             TextAsset iran = ReadAsset("BinIran.txt", "BinIran");
             TextAsset heaven = ReadAsset("BinHeaven.txt", "BinHeaven");
@@ -255,7 +253,7 @@ namespace Host
             GameObject windows = Obj("Windows", ui.gameObject);
             gui._cityLoadingView = Add<CityLoadingView>("Loading", ui.gameObject);
             Set(gui, "_referenceWindow", Obj("Reference", windows).transform);
-            foreach (Type t in new[] { typeof(HeaderSheetView), typeof(MoneyView), typeof(GemSectionView), typeof(LevelUpSection),
+            foreach (Type t in new[] { typeof(HeaderSheetView), typeof(GemSectionView), typeof(LevelUpSection),
                                        typeof(BoostSectionView), typeof(CityLoadingView) })
                 SharedTypes.Add(t);
 
@@ -282,7 +280,7 @@ namespace Host
             SharedTypes.Add(typeof(IdCardView));
             SharedTypes.Add(typeof(LimitedBoostOffersView));
             ScenesBoost.Build(gui, cities[0].dayJumpers.Union(cities[1].dayJumpers).ToList());
-            ScenesReset.Build(gui);
+            ScenesReset.Build(gui, M<ResetManager>(), city.gameObject);
             ScenesCity.BuildWindows(gui, prefabs, money);
             // The mine shop's count, price and buttons sit in its UI section, hidden while the gems are unsynced.
             GameObject mineUi = Obj("_uiSection", gui._mineShopView.gameObject);
@@ -495,6 +493,8 @@ namespace Host
                 Set(arcade, "goldButton", Add<Button>("GoldButton", arcade.gameObject));
                 Set(arcade, "videoButton", Add<Button>("VideoButton", arcade.gameObject));
                 Set(arcade, "infoButton", Add<Button>("InfoButton", arcade.gameObject));
+                Set(arcade, "timerObject", Obj("timerObject", arcade.gameObject));
+                Set(arcade, "timerText", Label("timerText", Get<GameObject>(arcade, "timerObject"), null));
                 Set(arcade, "minigameParent", Add(game, "Game", arcade.gameObject, false).gameObject);
                 return arcade;
             }

@@ -18,6 +18,17 @@ namespace Host
                 FactoryShopView shop = Add<FactoryShopView>("FactoryShop", menus.gameObject, false);
                 Set(menus, "_factoryShopView", shop);
                 Set(shop, "_closeButton", Add<Button>("CloseButton", shop.gameObject));
+                // The manager row and its "working" label start hidden, as Close leaves them; Open shows the row.
+                ManagerListItemView manager = Add<ManagerListItemView>("_managerView", menus.gameObject, false);
+                Set(menus, "_managerView", manager);
+                TextLocalization working = Label("_justBoughtLabel", manager.gameObject);
+                working.gameObject.SetActive(false);
+                Set(manager, "_justBoughtLabel", working);
+                // The boost timer's text sits under the timer object it shows and hides.
+                BoostTimer boost = Add<BoostTimer>("_boostTimer", floor.gameObject);
+                Set(floor, "_boostTimer", boost);
+                Set(boost, "_timerObject", Obj("_timerObject", boost.gameObject, false));
+                Set(boost, "_timeText", Add<Text>("_timeText", Get<GameObject>(boost, "_timerObject")));
                 var rows = new FactoryShopItemView[rowsPerShop];
                 for (int i = 0; i < rows.Length; i++)
                 {

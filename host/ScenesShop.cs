@@ -29,6 +29,10 @@ namespace Host
                 packs[i] = pack;
             }
             Set(gui._gemShopView, "_gemPacks", packs);
+            // Its Awake adds no close listener: the scene wires the close button.
+            Button close = Add<Button>("_closeButton", shop);
+            Set(gui._gemShopView, "_closeButton", close);
+            close.onClick.AddListener(gui._gemShopView.Close);
 
             // The special offer: the window over the city and the gem shop's own panel (bought there). Each
             // count label sits two levels below its grid cell, which the view hides for a zero count.

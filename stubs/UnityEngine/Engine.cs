@@ -193,6 +193,9 @@ namespace UnityEngine
                 try { FrameHook?.Invoke(); }
                 catch (Exception e) { ReportException(e, "Engine.FrameHook"); }
 
+                // Behaviours enabled during Update, Invoke or the coroutines start before the frame's
+                // LateUpdate, so before its end, as Unity's do.
+                RunStarts();
                 s_EndOfFramePhase = true;
                 RunCoroutines(Coroutine.Wait.EndOfFrame);
                 RunDestroys();

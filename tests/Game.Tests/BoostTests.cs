@@ -14,6 +14,7 @@ namespace Game.Tests
         const string BoostShop = "Canvas/Windows/BoostShop/";
         const string Offers = BoostShop + "LimitedBoostOffers/";
         const string Ok = "Canvas/Windows/SelectionMenu/_okButton";
+        const string Timer = "CityCanvas/City/Floors/Floor1/_boostTimer/_timerObject/_timeText: ";
 
         /// <summary>Counts the chats of one type (the game's message bus).</summary>
         class Heard : IParticipant
@@ -73,7 +74,9 @@ namespace Game.Tests
             Assert.Equal(5, Manager.GetShemshCount());
             // F1 earns 1 a second with its manager: one day is 86400.
             Assert.InRange(Manager.GetCurrentCityMoney() - before, 86400, 86400 + 5);
-            Assert.Contains("OfflineActivityResult/_offlineTime: 1:00:00:00", Screen());
+            string screen = Screen();
+            Assert.Contains("OfflineActivityResult/_offlineTime: 1:00:00:00", screen);
+            Assert.Contains("OfflineActivityResult/_offlineMoneyLabel/onlyMoneyLabel/_label: 86,4", screen);
         }
 
         [Fact]
@@ -129,8 +132,10 @@ namespace Game.Tests
             // The first card: speed x2 for 1800 s.
             Game.Step(1790);
             Assert.True(F1.HasBoostOffer());
+            Assert.Contains(Timer + "00:09\n", Screen());
             Game.Step(20);
             Assert.False(F1.HasBoostOffer());
+            Assert.DoesNotContain(Timer, Screen());
         }
 
         static bool Badge() { return Engine.FindByPath("Canvas/Bottom/Boost/_notification")?.activeInHierarchy == true; }

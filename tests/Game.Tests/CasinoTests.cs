@@ -191,7 +191,7 @@ namespace Game.Tests
             // No session left: the refill countdown (3600 s) runs; gold and video are offered.
             Assert.Null(TextAt(Game, Casino + "Tower/sessionCounterText"));
             Game.Step(2);
-            Assert.StartsWith("59:5", TextAt(Game, Casino + "Tower/timerText"));
+            Assert.StartsWith("59:5", TextAt(Game, Casino + "Tower/timerObject/timerText"));
             Assert.True(Game.Tap(Casino + "Tower/VideoButton"));
             Game.Step(0.2f);
             Assert.True(Game.Tap(Selection + "_okButton"));
@@ -227,6 +227,7 @@ namespace Game.Tests
             Game.Step(1);
             Assert.Equal(0, Manager.GetShemshCount());
             Assert.Equal("3", TextAt(Game, Casino + "Tower/sessionCounterText"));
+            Assert.Null(TextAt(Game, Casino + "Tower/timerObject/timerText"));
         }
 
         [Fact]

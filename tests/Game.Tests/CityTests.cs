@@ -15,6 +15,7 @@ namespace Game.Tests
         const string Floors = "CityCanvas/City/Floors/";
         const string F1Action = Floors + "Floor1/Factory/F1_View/Building/ActionButton";
         const string Dialog = "Canvas/Windows/SelectionMenu/";
+        const string Offline = "Canvas/Windows/OfflineActivityResult/";
 
         static void Chat(ChatType type, double d = 0, int i = 0)
         {
@@ -123,14 +124,17 @@ namespace Game.Tests
             Ads.AdNetwork.VideoAvailable = true;
             Start();
             Game.Step(1);
-            Assert.True(GUIManager.instance._offlineActivityResultView.gameObject.activeSelf);
             double offline = Money;
             Assert.InRange(offline, 3590, 3610);
-            Tap("Canvas/Windows/OfflineActivityResult/_adButton");
+            Assert.Contains(Offline + "_offlineMoneyLabel/onlyMoneyLabel/_label: 3,60", Game.Show());
+            Tap(Offline + "_adButton");
             Game.Step(0.5f);
             Tap(Dialog + "_okButton");
-            Game.Step(3);
+            Game.Step(5);
             Assert.InRange(Money, 2 * offline - 1, 2 * offline + 10);
+            Assert.Contains(Offline + "_offlineMoneyLabel/onlyMoneyLabel/_label: 7,2", Game.Show());
+            Tap(Offline + "_closeButton");
+            Assert.DoesNotContain(Offline, Game.Show());
         }
 
         [Fact]
@@ -148,8 +152,11 @@ namespace Game.Tests
         public void J5_BuildingAFactoryWithMoney_CostsItsPrice()
         {
             StartCity();
-            Earn(100);
+            Earn(50);
             Tap(Floors + "Floor2/LockScreen/BuildSign/BuildButton");
+            // The open shop's row follows the money.
+            Assert.Contains(Floors + "Floor2/Menus/FactoryShop/Item1/BuyButton (disabled)", Game.Show());
+            Earn(50);
             Tap(Floors + "Floor2/Menus/FactoryShop/Item1/BuyButton");
             Game.Step(0.2f);
             Assert.Equal(40, Money);
@@ -230,6 +237,15 @@ namespace Game.Tests
             Assert.InRange(Money, 50, 51);
             Game.Step(5);
             Assert.InRange(Money, 54, 56);
+            // After a restart the row shows the manager working.
+            Game.Pause();
+            Start();
+            Game.Step(1);
+            Tap("Canvas/Bottom/MenuButton");
+            Tap("Canvas/Windows/MainMenu/ManagersButton");
+            string screen = Game.Show();
+            Assert.Contains(Floors + "Floor1/Menus/_managerView/_justBoughtLabel: Working\n", screen);
+            Assert.Contains(Floors + "Floor1/Menus/_managerView/_hireButton (disabled)\n", screen);
         }
 
         [Fact]

@@ -8,6 +8,7 @@ namespace Game.Tests
     public class ResetTests : GameTest
     {
         const string Confirm = "Canvas/Windows/ResetConfirmation/";
+        const string Result = "Canvas/Windows/ResetResult/";
 
         readonly ITestOutputHelper _out;
         public ResetTests(ITestOutputHelper o) { _out = o; }
@@ -40,6 +41,14 @@ namespace Game.Tests
 
         static Factory F1 => Manager.GetCurrentCityFactoryObject("F1");
 
+        /// <summary>The explosion: Al TNT walks to the dynamites and waits for the player's tap to blow them.</summary>
+        void Explode()
+        {
+            Game.Step(3);
+            Assert.True(Game.Tap("CityCanvas/City/ResetEffect/ClickablePanel"));
+            Game.Step(4);
+        }
+
         [Fact]
         public void FreeResetAddsThePotentialPopulationAndStartsOver()
         {
@@ -51,15 +60,16 @@ namespace Game.Tests
             Assert.Equal(150, Manager.GetCurrentCityPotentialPopulation());
             Assert.Contains("Start over now to multiply it by  4.00", TapReset());
             Assert.True(Game.Tap(Confirm + "acceptButton"));
-            Game.Step(3);
+            Explode();
 
             Assert.Equal(150, Manager.GetCurrentCityPopulation());
             Assert.Equal(0, Manager.GetCurrentCityPotentialPopulation());
             Assert.InRange(Manager.GetCurrentCityMoney(), 0, 10);
-            string screen = Screen();
-            Assert.Contains("Canvas/Windows/ResetResult/", screen);
             // Each resident adds PopulationEffect % to revenue: F1 earns 1 * (1 + 150 * 2 / 100).
             Assert.Equal(4, F1.GetFactoryRevenue());
+            // The result window shows that bonus.
+            Game.Step(5);
+            Assert.Contains(Result + "_efficencyResultLabel/onlyMoneyLabel/_label: 4\n", Screen());
         }
 
         [Fact]
@@ -78,12 +88,19 @@ namespace Game.Tests
             Game.Step(0.5f);
             Assert.Contains("Canvas/Windows/SelectionMenu/_okButton", Screen());
             Assert.True(Game.Tap("Canvas/Windows/SelectionMenu/_okButton"));
-            Game.Step(3);
+            Explode();
 
             Assert.Equal(150, Manager.GetCurrentCityPopulation());
             Assert.Equal(10, Manager.GetShemshCount());
             Assert.Equal(6, F1.GetFactoryLevel());
             Assert.True(Manager.GetCurrentCityMoney() >= money);
+            // The result window: a tap pops its balloons and it falls away, giving the city back.
+            Game.Step(5);
+            Assert.True(Game.Tap(Result + "_clickablePanel"));
+            Game.Step(2);
+            string screen = Screen();
+            Assert.DoesNotContain(Result, screen);
+            Assert.Contains("[button] Canvas/Bottom/LevelUpModeButton\n", screen);
         }
 
         [Fact]

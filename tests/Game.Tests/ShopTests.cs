@@ -48,6 +48,7 @@ namespace Game.Tests
             Assert.Equal(0, Manager.GetShemshCount());
             Assert.Equal("0", TextAt(Game, "Canvas/Header/Gems/_gemCounter"));
             Assert.True(Game.Tap(Shop + "_closeButton"));
+            Assert.DoesNotContain(Shop, Game.Show());
             Assert.True(Game.Tap("Canvas/Header/Gems/ShopButton"));
         }
 
