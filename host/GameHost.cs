@@ -2,6 +2,7 @@
 // typing and keys by hierarchy path. Program.cs drives it from standard input; tests call it directly.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -155,18 +156,21 @@ namespace Host
             return false;
         }
 
-        /// <summary>Fills the active InputField at that path and ends the edit.</summary>
+        /// <summary>Fills the active, interactable InputField at that path and ends the edit.</summary>
         public bool Type(string path, string text)
         {
+            bool found = false;
             foreach (GameObject go in AtPath(path))
             {
                 InputField field = go.GetComponent<InputField>();
-                if (field == null || !go.activeInHierarchy) continue;
+                if (field == null || !go.activeInHierarchy || !field.isActiveAndEnabled) continue;
+                found = true;
+                if (!field.IsInteractable()) continue;
                 field.text = text;
                 field.onEndEdit.Invoke(text);
                 return true;
             }
-            Output.WriteLine("no input field at " + path);
+            Output.WriteLine(found ? "not interactable: " + path : "no input field at " + path);
             return false;
         }
 
@@ -183,7 +187,8 @@ namespace Host
             return true;
         }
 
-        /// <summary>The screen: every active object that shows text or takes a tap, by path, with its text.</summary>
+        /// <summary>The screen: every active object that shows text or a sprite or takes a tap, by path,
+        /// with its text (a sprite: its name and position).</summary>
         public string Show()
         {
             var sb = new StringBuilder();
@@ -201,13 +206,18 @@ namespace Host
                 sb.Append("[button] ").Append(path = Engine.PathOf(go)).Append(b.IsInteractable() ? "" : " (disabled)").Append('\n');
             InputField input = go.GetComponent<InputField>();
             if (input != null && input.enabled)
-                sb.Append("[input] ").Append(path ?? (path = Engine.PathOf(go))).Append(": ").Append(input.text).Append('\n');
+                sb.Append("[input] ").Append(path ?? (path = Engine.PathOf(go))).Append(input.IsInteractable() ? "" : " (disabled)")
+                    .Append(": ").Append(input.text).Append('\n');
             else
             {
                 Text text = go.GetComponent<Text>();
                 if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
                     sb.Append("[text] ").Append(path ?? Engine.PathOf(go)).Append(": ").Append(text.text.Replace("\n", " / ")).Append('\n');
             }
+            SpriteRenderer sprite = go.GetComponent<SpriteRenderer>();
+            if (sprite != null && sprite.enabled && sprite.sprite != null)
+                sb.Append("[sprite] ").Append(path ?? Engine.PathOf(go)).Append(": ").Append(sprite.sprite.name)
+                    .Append(string.Format(CultureInfo.InvariantCulture, " at ({0:0.##}, {1:0.##})", go.transform.position.x, go.transform.position.y)).Append('\n');
             for (int i = 0; i < go.transform.childCount; i++) ShowTree(go.transform.GetChild(i).gameObject, sb);
         }
 

@@ -322,6 +322,7 @@ namespace Host
             ScenesCasino.Build((CasinoView)Window(typeof(CasinoView)), casinoBuilding);
             ScenesAccount.Build(gui, menu);
             ScenesTools.Rotation(M<CanvasManager>());
+            ScenesCity.DayAndNight(city, gui, menu);
 
             // ---- tutorial
             TutorialManager tm = Add<TutorialManager>("Tutorial", ui.gameObject);

@@ -1,6 +1,7 @@
 // MainScene2's parts for the idle economy, as the scene file carries them: each floor's factory
 // shop with its rows (one per factory a floor can hold: price or population lock, build button),
-// the upgrade window's grid and item template, and the money format switch on the header.
+// the upgrade window's grid and item template, the money format switch on the header, and what
+// follows day and night: the sky, the backdrop, the night lights and the menu's blind.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -56,6 +57,33 @@ namespace Host
 
             SwitchMoneyFormat format = Add<SwitchMoneyFormat>("SwitchFormat", headerMoney.gameObject);
             Set(format, "switchBtn", format.gameObject.AddComponent<Button>());
+        }
+
+        /// <summary>
+        /// The views CityView's DayTime message reaches: the sky (a day and a night sky object) and
+        /// the backdrop image under the city, the night lights, and the menu's blind, whose icons are
+        /// the menu's contact, Telegram and app store buttons.
+        /// </summary>
+        public static void DayAndNight(CityView city, GUIManager gui, MainMenuView menu)
+        {
+            SkyView sky = Add<SkyView>("Sky", city.gameObject);
+            Set(sky, "daySky", Add<SpriteRenderer>("DaySky", sky.gameObject));
+            Set(sky, "nightSky", Add<SpriteRenderer>("NightSky", sky.gameObject));
+            foreach (SpriteRenderer s in sky.GetComponentsInChildren<SpriteRenderer>()) s.sprite = Sprite(s.name);
+            BackgroundView background = Add<BackgroundView>("Background", city.gameObject);
+            Set(background, "backgroundImage", background.gameObject.AddComponent<Image>());
+            Set(background, "dayBackground", Sprite("DayBackground"));
+            Set(background, "nightBackground", Sprite("NightBackground"));
+            Add<NightLightView>("NightLights", city.gameObject);
+
+            BlindView blind = Add<BlindView>("Blind", menu.gameObject);
+            Set(blind, "image", blind.gameObject.AddComponent<Image>());
+            Set(blind, "dayColor", Color.white);
+            Set(blind, "nightColor", new Color(0.35f, 0.4f, 0.6f));
+            Set(blind, "_telegramIcon", gui._TelegramButton);
+            Set(blind, "_contactIcon", gui._contactUs);
+            Set(blind, "_contactAppStoreIcon", gui._contactAppStoreUs);
+            Set(blind, "_creditsAppStoreIcon", gui._creditsAppStoreUs);
         }
 
         static TextLocalization Label(string name, GameObject parent)

@@ -1,6 +1,6 @@
 // MainScene2's dynamic city objects, as the scene file carries them: the walk nodes across a floor,
-// the pool with its characters (a thief on a bike who drops a gift, and a car), one behaviour each
-// with its move act, the gift prefab and the density values by population.
+// the pool with its characters (a thief on a bike who drops a gift, a mentor who throws one, and a
+// car), one behaviour each with its acts, the gift prefabs and the density values by population.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,13 +21,13 @@ namespace Host
             GameObject pool = Obj("Pool", go);
             Set(logic, "poolTransform", pool.transform);
 
-            DynamicGift gift = Add<DynamicGift>("ThiefGift", prefabs);
-            Set(gift, "_name", "Thief");
-            Set(gift, "_button", gift.gameObject.AddComponent<Button>());
-            Set(gift, "_sourcePos", gift.transform);
-
-            DynamicObject thief = Character("Thief", pool, DynamicObject.SoundType.ThiefBike, gift.gameObject);
+            DynamicObject thief = Character("Thief", pool, DynamicObject.SoundType.ThiefBike, Gift("Thief", prefabs));
+            DynamicObject mentor = Character("Mentor", pool, DynamicObject.SoundType.None, Gift("Mentor", prefabs));
             DynamicObject car = Character("Car", pool, DynamicObject.SoundType.Car, null);
+            // The mentor's throw clips end with AnimationFinished(the throw's state): the gift leaves his hand.
+            Animator mentorAnimator = mentor.GetComponent<Animator>();
+            foreach (DynamicObject.State throwState in new[] { DynamicObject.State.ThrowGiftAghab, DynamicObject.State.ThrowGiftJolo })
+                mentorAnimator.AddEvent(throwState.ToString(), "AnimationFinished", throwState);
 
             GameObject behaviours = Obj("Behaviours", go);
             // The thief rides across slowly enough for three taps; the car drives across.
@@ -41,7 +41,18 @@ namespace Host
             DynamicActSimpleMove driveAct = Add<DynamicActSimpleMove>("Drive", drive.gameObject);
             Set(driveAct, "needInitialPosition", true);
             Set(drive, "acts", new List<DynamicAct> { driveAct });
-            Set(logic, "behaviours", new[] { ride, drive });
+            // The mentor walks to the middle of the floor, throws his gift there and walks on.
+            DynamicBehaviour visit = Behaviour("MentorVisit", behaviours, true, mentor);
+            DynamicActSimpleMove walkIn = Add<DynamicActSimpleMove>("WalkIn", visit.gameObject);
+            Set(walkIn, "needInitialPosition", true);
+            Set(walkIn, "moveTo", 2);
+            DynamicActStayMentorGift throwAct = Add<DynamicActStayMentorGift>("ThrowGift", visit.gameObject);
+            Set(throwAct, "timeToStay", 3f);
+            DynamicActSimpleMove walkOut = Add<DynamicActSimpleMove>("WalkOut", visit.gameObject);
+            Set(walkOut, "moveFrom", 2);
+            Set(walkOut, "moveTo", 4);
+            Set(visit, "acts", new List<DynamicAct> { walkIn, throwAct, walkOut });
+            Set(logic, "behaviours", new[] { ride, drive, visit });
 
             // Up to 50 people: one or two objects at a time, more as the city grows.
             DynamicObjectDensityInfo density = go.GetComponent<DynamicObjectDensityInfo>();
@@ -66,6 +77,16 @@ namespace Host
             Set(obj, "_giftPrefab", giftPrefab);
             Set(obj, "_type", sound);
             return obj;
+        }
+
+        /// <summary>A gift prefab: tapped, it gives the balance's count of shemsh for that giver.</summary>
+        static GameObject Gift(string giver, GameObject prefabs)
+        {
+            DynamicGift gift = Add<DynamicGift>(giver + "Gift", prefabs);
+            Set(gift, "_name", giver);
+            Set(gift, "_button", gift.gameObject.AddComponent<Button>());
+            Set(gift, "_sourcePos", gift.transform);
+            return gift.gameObject;
         }
 
         static DynamicBehaviour Behaviour(string name, GameObject parent, bool gift, DynamicObject obj)

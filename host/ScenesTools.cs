@@ -96,17 +96,22 @@ namespace Host
 
         // ------------------------------------------------------------------ the runner prototype
 
-        /// <summary>The runner (Karim, walking) and the rail of pieces a distance apart under it.</summary>
+        /// <summary>The runner (Karim, walking) and the rail of pieces a distance apart under it, each a sprite.</summary>
         public static void BuildRunner()
         {
             TestRunner runner = Add<TestRunner>("Runner");
             GameObject karim = Obj("Karim", runner.gameObject);
+            karim.AddComponent<SpriteRenderer>().sprite = Sprite("karim_walk");
             runner.karimObj = karim.transform;
             runner.karim = karim.AddComponent<Animator>();
             TestRail rail = Add<TestRail>("Rail");
             rail.transform.position = new Vector3(0, -1, 0);
             for (int i = 0; i < 8; i++)
-                Obj("Piece" + (i + 1), rail.gameObject).transform.localPosition = new Vector3(rail.endPoint + i * rail.distance, 0, 0);
+            {
+                GameObject piece = Obj("Piece" + (i + 1), rail.gameObject);
+                piece.transform.localPosition = new Vector3(rail.endPoint + i * rail.distance, 0, 0);
+                piece.AddComponent<SpriteRenderer>().sprite = Sprite("rail");
+            }
         }
     }
 }

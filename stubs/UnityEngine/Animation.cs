@@ -2,8 +2,9 @@
 // curves. They remember the state played, the triggers and bools set, and answer IsName from that.
 // The animator controllers and clips are scene data that no file holds; the host's scene code
 // declares what the scripts rely on with the stand-in members (AddEvent, AddState, AddExit,
-// SetClipLength): the events a clip would send (by name, at the next frame, as SendMessage with
-// DontRequireReceiver), the state a trigger or bool leads to, and where a one-shot state goes next.
+// SetClipLength): the events a clip would send (by name, with the event's argument if it has one,
+// at the next frame, as SendMessage with DontRequireReceiver), the state a trigger or bool leads to,
+// and where a one-shot state goes next.
 using System;
 using System.Collections.Generic;
 
@@ -11,8 +12,8 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        // Lists of value pairs, not dictionaries: Instantiate copies a stand-in's lists per clone.
-        readonly List<KeyValuePair<string, string>> m_Events = new List<KeyValuePair<string, string>>();
+        // Lists of value tuples, not dictionaries: Instantiate copies a stand-in's lists per clone.
+        readonly List<(string Key, string Message, object Argument)> m_Events = new List<(string Key, string Message, object Argument)>();
         readonly List<KeyValuePair<string, string>> m_TriggerStates = new List<KeyValuePair<string, string>>();
         readonly List<KeyValuePair<string, string>> m_BoolStates = new List<KeyValuePair<string, string>>();
         readonly List<KeyValuePair<string, string>> m_Exits = new List<KeyValuePair<string, string>>();
@@ -57,10 +58,11 @@ namespace UnityEngine
         // ---------------------------------------------------------------- stand-in members
 
         /// <summary>Stand-in: when the trigger is set or the state entered, message is sent to this
-        /// GameObject at the next frame, as the clip's animation event would be.</summary>
-        public void AddEvent(string triggerOrState, string message)
+        /// GameObject at the next frame, as the clip's animation event would be, with the event's
+        /// argument when it has one.</summary>
+        public void AddEvent(string triggerOrState, string message, object argument = null)
         {
-            m_Events.Add(new KeyValuePair<string, string>(triggerOrState, message));
+            m_Events.Add((triggerOrState, message, argument));
         }
 
         /// <summary>Stand-in: SetTrigger(trigger) enters state (by default the state named as the trigger).</summary>
@@ -112,10 +114,13 @@ namespace UnityEngine
             foreach (var e in m_Events)
             {
                 if (e.Key != key1 && (key2 == null || e.Key != key2)) continue;
-                string message = e.Value;
+                string message = e.Message;
+                object argument = e.Argument;
                 Deferred.Add(this, () =>
                 {
-                    if (isActiveAndEnabled) gameObject.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+                    if (!isActiveAndEnabled) return;
+                    if (argument == null) gameObject.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+                    else gameObject.SendMessage(message, argument, SendMessageOptions.DontRequireReceiver);
                 });
             }
         }

@@ -4,8 +4,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Net.Http;
-using System.Threading.Tasks;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -57,49 +59,59 @@ namespace UnityEngine
         internal void Complete() { m_Progress = 1f; m_IsDone = true; }
     }
 
-    // A real HTTP GET on a background task; on failure error is set and text is "".
+    // The web as the game reaches it through WWW, with no network: the one service it asks, the IP
+    // lookup (api.ipify.org), answers with the address this machine has on its network (JSON
+    // {"ip":"..."} when the query asks format=json, else the bare address); any other address fails
+    // as it would with no connection, with error set and text "".
     public class WWW : IDisposable
     {
-        static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
+        const string IpService = "api.ipify.org";
 
         readonly string m_Url;
-        volatile bool m_IsDone;
-        string m_Error;
-        byte[] m_Bytes = new byte[0];
+        readonly string m_Error;
+        readonly byte[] m_Bytes = new byte[0];
 
         public WWW(string url)
         {
             m_Url = url;
             Engine.Log("WWW GET " + url);
-            Task.Run(async () =>
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || !string.Equals(uri.Host, IpService, StringComparison.OrdinalIgnoreCase))
             {
-                try
+                m_Error = "Cannot resolve destination host";
+                return;
+            }
+            string ip = MachineAddress();
+            m_Bytes = Encoding.UTF8.GetBytes(uri.Query.Contains("format=json") ? "{\"ip\":\"" + ip + "\"}" : ip);
+        }
+
+        // The first IPv4 address of a network interface that is up, else of the machine's name in DNS,
+        // else the loopback address.
+        static string MachineAddress()
+        {
+            try
+            {
+                foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
                 {
-                    using (var resp = await s_Client.GetAsync(url).ConfigureAwait(false))
-                    {
-                        byte[] body = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                        m_Bytes = body ?? new byte[0];
-                        if (!resp.IsSuccessStatusCode) m_Error = ((int)resp.StatusCode) + " " + resp.ReasonPhrase;
-                    }
+                    if (ni.OperationalStatus != OperationalStatus.Up || ni.NetworkInterfaceType == NetworkInterfaceType.Loopback) continue;
+                    foreach (UnicastIPAddressInformation a in ni.GetIPProperties().UnicastAddresses)
+                        if (a.Address.AddressFamily == AddressFamily.InterNetwork) return a.Address.ToString();
                 }
-                catch (Exception e)
-                {
-                    m_Error = e.GetBaseException().Message;
-                    if (string.IsNullOrEmpty(m_Error)) m_Error = e.GetType().Name;
-                }
-                finally
-                {
-                    m_IsDone = true;
-                }
-            });
+                foreach (IPAddress a in Dns.GetHostAddresses(Dns.GetHostName()))
+                    if (a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)) return a.ToString();
+            }
+            catch (Exception)
+            {
+            }
+            return IPAddress.Loopback.ToString();
         }
 
         public string url => m_Url;
-        public bool isDone => m_IsDone;
-        public float progress => m_IsDone ? 1f : 0f;
-        public string error => m_IsDone ? m_Error : null;
-        public byte[] bytes => m_IsDone ? m_Bytes : new byte[0];
-        public string text => m_IsDone ? System.Text.Encoding.UTF8.GetString(m_Bytes) : "";
+        public bool isDone => true;
+        public float progress => 1f;
+        public string error => m_Error;
+        public byte[] bytes => m_Bytes;
+        public string text => Encoding.UTF8.GetString(m_Bytes);
 
         public void Dispose() { }
     }

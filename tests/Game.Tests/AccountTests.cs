@@ -421,7 +421,9 @@ namespace Game.Tests
             Assert.Equal("ID_Card_Avatar_1", (string)user["avatar_name"]);
             Assert.True((bool)user["isUsernameChanged"]);
             Game.Step(0.5f);
-            Assert.False(Engine.FindByPath(Card + "CityName").GetComponent<InputField>().interactable);
+            // The city name is changed once only: its field no longer takes typing.
+            Assert.Contains("[input] " + Card + "CityName (disabled): ", Game.Show());
+            Assert.False(Game.Type(Card + "CityName", "Again"));
             Assert.False(Active(Card + "AcceptButton"));
         }
 

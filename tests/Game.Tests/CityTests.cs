@@ -1,6 +1,7 @@
 // J1 to J14: start, save and resume, offline earnings and the idle economy, driven as a player
 // drives them (taps by path, game time by Step), and the rules they rest on.
 using System;
+using System.IO;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Host;
@@ -50,6 +51,11 @@ namespace Game.Tests
             Assert.False(GUIManager.instance._cityLoadingView.gameObject.activeSelf);
             Assert.Equal(Factory.State.idle, City.GetFactoryObjectWithName("F1").GetFactoryState());
             Assert.Contains(F1Action, Game.Show());
+            // The start's IP lookup gives this machine's address, which the server keeps as the installation.
+            string store = Path.Combine(ServerDir, "store.json");
+            Until(() => File.Exists(store) && File.ReadAllText(store).Contains("\"installs\""), "the installation info");
+            string ip = (string)JObject.Parse(File.ReadAllText(store))["installs"][0]["ip"];
+            Assert.True(System.Net.IPAddress.TryParse(ip, out _), ip);
         }
 
         [Fact]
@@ -294,7 +300,12 @@ namespace Game.Tests
         {
             StartCity();
             int hour = DateTime.UtcNow.AddHours(4.5).Hour;
-            Assert.Equal(hour > 6 && hour < 19, CityView.isDayTime);
+            bool day = hour > 6 && hour < 19;
+            Assert.Equal(day, CityView.isDayTime);
+            // The city's sky is the day's or the night's, the other one hidden.
+            string screen = Game.Show();
+            Assert.Contains("[sprite] CityCanvas/City/Sky/" + (day ? "DaySky" : "NightSky") + ":", screen);
+            Assert.DoesNotContain(day ? "NightSky" : "DaySky", screen);
         }
 
         // ---------------------------------------------------------------- the rules

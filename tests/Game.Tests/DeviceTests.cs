@@ -201,25 +201,24 @@ namespace Game.Tests
             Assert.True(Game.Tap(Menu + "ContactUsButton"));
             Assert.True(Game.Tap(Menu + "TelegramButton"));
             Assert.True(Game.Tap(Menu + "InstagramButton"));
-            Assert.True(Game.Tap(Menu + "ContactUsAppStoreButton"));
             Assert.Equal(new[]
             {
                 "OpenURL mailto:support@studio.example", "OpenURL http://telegram.me/example_city_game",
-                "OpenURL http://www.instagram.com/example_city_game", "OpenURL mailto:support@studio.example",
+                "OpenURL http://www.instagram.com/example_city_game",
             }, Log("OpenURL"));
+            // A CafeBazaar build shows its own contact button, not the app stores'.
+            Assert.DoesNotContain(Menu + "ContactUsAppStoreButton", Game.Show());
         }
 
         [Fact]
-        public void J53_Credits_OpensAndCloses()
+        public void J53_Credits_NotOfferedOnCafeBazaar()
         {
             TutorialsDone();
             Start();
             OpenMenu();
-            Assert.True(Game.Tap(Menu + "CreditsButton"));
-            Game.Step(0.5f);
-            Assert.True(Active("Canvas/Windows/Credits"));
-            Assert.True(Game.Tap("Canvas/Bottom/CloseButton"));
-            Game.Step(0.5f);
+            // The credits open from the app stores' builds; a CafeBazaar build hides their button.
+            Assert.DoesNotContain(Menu + "CreditsButton", Game.Show());
+            Assert.False(Game.Tap(Menu + "CreditsButton"));
             Assert.False(Active("Canvas/Windows/Credits"));
         }
 

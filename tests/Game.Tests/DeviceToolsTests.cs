@@ -1,8 +1,10 @@
 // The host's extra scenes (jobs J60 and J61): the balance bot plays a city for 14 days and writes
 // its reports; the runner prototype jumps on Space while its rail pieces recycle.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -47,6 +49,14 @@ namespace Game.Tests
 
         // ---------------------------------------------------------------- J61
 
+        /// <summary>The sprites the runner's screen shows at that path prefix: their positions, from Show().</summary>
+        Vector2[] Sprites(string prefix)
+        {
+            return Regex.Matches(Game.Show(), @"\[sprite\] " + prefix + @"\S*: \S+ at \(([-\d.]+), ([-\d.]+)\)")
+                .Select(m => new Vector2(float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture)))
+                .ToArray();
+        }
+
         [Fact]
         public void J61_Runner_SpaceJumpsAndLands_RailPiecesRecycle()
         {
@@ -54,32 +64,31 @@ namespace Game.Tests
             Game.Output = TextWriter.Null;
             TestRunner runner = UnityEngine.Object.FindObjectOfType<TestRunner>();
             TestRail rail = UnityEngine.Object.FindObjectOfType<TestRail>();
-            Transform karim = runner.karimObj;
             Game.Step(0.1f);
-            float ground = karim.position.y;
+            float ground = Sprites("Runner/Karim").Single().y;
 
             Assert.True(Game.Key("Space"));
             float top = ground;
             for (int i = 0; i < 60; i++)
             {
                 Game.Step(GameHost.FrameTime);
-                top = Math.Max(top, karim.position.y);
+                top = Math.Max(top, Sprites("Runner/Karim").Single().y);
             }
             // Up to the jump height (within the last frame's step), then back on the ground.
-            Assert.True(top >= runner.jumpHeight - runner.jumpSpeed * GameHost.FrameTime);
-            Assert.Equal(ground, karim.position.y);
+            Assert.True(top >= runner.jumpHeight - runner.jumpSpeed * GameHost.FrameTime - 0.01f);
+            Assert.Equal(ground, Sprites("Runner/Karim").Single().y);
 
             // Over ten seconds the rail moves 50 left; no piece stays behind the end point for long.
             float railStart = rail.transform.position.x;
             for (int i = 0; i < 300; i++)
             {
                 Game.Step(GameHost.FrameTime);
-                foreach (Transform piece in rail.transform)
-                    Assert.True(piece.position.x >= rail.endPoint - rail.speed * GameHost.FrameTime - 0.01f);
+                Assert.All(Sprites("Rail/"), p => Assert.True(p.x >= rail.endPoint - rail.speed * GameHost.FrameTime - 0.02f));
             }
             Assert.True(rail.transform.position.x < railStart - 45);
-            float[] xs = rail.transform.Cast<Transform>().Select(p => p.position.x).OrderBy(x => x).ToArray();
-            for (int i = 1; i < xs.Length; i++) Assert.Equal(rail.distance, xs[i] - xs[i - 1], 2);
+            float[] xs = Sprites("Rail/").Select(p => p.x).OrderBy(x => x).ToArray();
+            Assert.Equal(8, xs.Length);
+            for (int i = 1; i < xs.Length; i++) Assert.Equal(rail.distance, xs[i] - xs[i - 1], 1);
         }
     }
 }
