@@ -211,6 +211,14 @@ namespace Host
             for (int i = 0; i < go.transform.childCount; i++) ShowTree(go.transform.GetChild(i).gameObject, sb);
         }
 
+        /// <summary>The player follows the link of the verification mail sent to that e-mail: the server marks it verified.</summary>
+        public bool Verify(string email)
+        {
+            bool verified = Parse.Server.LocalServer.VerifyEmail(email.Trim());
+            Output.WriteLine(verified ? "verified " + email.Trim() : "no account has the e-mail " + email.Trim());
+            return verified;
+        }
+
         /// <summary>The app goes to the background.</summary>
         public void Pause() { Engine.SetPaused(true); }
 

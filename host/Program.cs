@@ -1,5 +1,5 @@
 // The start: runs the game in real time at Application.targetFrameRate and takes one command a line
-// from standard input (tap, type, key, wait, show, pause, resume, rotate, quit), applied between frames.
+// from standard input (tap, type, key, wait, show, verify, pause, resume, rotate, quit), applied between frames.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -94,6 +94,9 @@ namespace Host
                     Console.Write(host.Show());
                     Console.WriteLine("--");
                     break;
+                case "verify":
+                    host.Verify(rest);
+                    break;
                 case "pause":
                     host.Pause();
                     break;
@@ -107,7 +110,7 @@ namespace Host
                     host.Quit();
                     return false;
                 default:
-                    Console.WriteLine("commands: tap PATH | type PATH TEXT | key NAME | wait SECONDS | show | pause | resume | rotate portrait|landscape | quit");
+                    Console.WriteLine("commands: tap PATH | type PATH TEXT | key NAME | wait SECONDS | show | verify EMAIL | pause | resume | rotate portrait|landscape | quit");
                     break;
             }
             Console.Out.Flush();

@@ -103,6 +103,18 @@ namespace Host
             return info;
         }
 
+        /// <summary>The market the build is made for (the inspector's value on GameManager): the start
+        /// setting GAME_MARKET, a TargetMarket name; CafeBazaar when it is not set.</summary>
+        public static GameManager.TargetMarket Market()
+        {
+            string name = Environment.GetEnvironmentVariable("GAME_MARKET");
+            GameManager.TargetMarket market;
+            if (string.IsNullOrEmpty(name)) return GameManager.TargetMarket.CafeBazaar;
+            if (Enum.TryParse(name, true, out market) && Enum.IsDefined(typeof(GameManager.TargetMarket), market)) return market;
+            Console.Error.WriteLine("host: GAME_MARKET " + name + " is none of " + string.Join(", ", Enum.GetNames(typeof(GameManager.TargetMarket))) + "; the build is CafeBazaar's");
+            return GameManager.TargetMarket.CafeBazaar;
+        }
+
         public static void BuildMain()
         {
             SharedTypes.Clear();
@@ -123,7 +135,7 @@ namespace Host
             Set(gm, "_ApplicationID", "idlecity-local");
             Set(gm, "_DotNetKey", "idlecity-local-key");
             gm._buildMode = GameManager.BuildMode.Release;
-            gm._targetMarket = (GameManager.TargetMarket)Enum.Parse(typeof(GameManager.TargetMarket), "CafeBazaar");
+            gm._targetMarket = Market();
             gm.defualtLanguage = LocalizationManager.Languages.none;
 
             // Prefabs: kept under an inactive holder, so they do not run; the game clones them.
@@ -320,7 +332,7 @@ namespace Host
             BuildCasino((CasinoView)Window(typeof(CasinoView)));
             ScenesShop.Build(gui, userButton, cities[0].avatars.Union(cities[1].avatars).Select(n => Sprite(n)).ToArray());
             ScenesCasino.Build((CasinoView)Window(typeof(CasinoView)), casinoBuilding);
-            ScenesAccount.Build(gui, menu);
+            ScenesAccount.Build(gui, menu, gm._targetMarket);
             ScenesTools.Rotation(M<CanvasManager>());
 
             // ---- tutorial

@@ -9,7 +9,7 @@ namespace Host
 {
     public static class ScenesAccount
     {
-        public static void Build(GUIManager gui, MainMenuView menu)
+        public static void Build(GUIManager gui, MainMenuView menu, GameManager.TargetMarket market)
         {
             GameObject windows = gui._registerView.transform.parent.gameObject;
 
@@ -64,9 +64,9 @@ namespace Host
             Set(card, "_emailAreaView", email);
 
             // The platform (Game Center) sign-in button, in the main menu beside log out. Only the App
-            // Store build shows it: it answers every failed sign-in by trying the platform's user, so
-            // beside the register window it would take over that window's refusals.
-            OpenIDView openId = Add<OpenIDView>("PlatformSignIn", menu.gameObject, false);
+            // Store build's scene has it active: it answers every failed sign-in by trying the platform's
+            // user, so beside the register window it would take over that window's refusals.
+            OpenIDView openId = Add<OpenIDView>("PlatformSignIn", menu.gameObject, market == GameManager.TargetMarket.AppStore);
             Set(openId, "_gameCenterIDButton", Add<Button>("Button", openId.gameObject));
             LoadingObject loading = Add<LoadingObject>("Loading", openId.gameObject, false);
             Set(loading, "firstLayer", Obj("FirstLayer", loading.gameObject));

@@ -223,15 +223,17 @@ namespace UnityEngine
             get { return s_LocalUser; }
         }
 
-        /// <summary>The platform user: signs in at once as this machine's user, with an id kept
-        /// with the device ("local-" + SystemInfo.deviceUniqueIdentifier).</summary>
+        /// <summary>The platform user: the one the device is signed in to, named by the device setting
+        /// GAME_PLATFORM_USER (without it signing in fails), with an id kept with the device
+        /// ("local-" + SystemInfo.deviceUniqueIdentifier).</summary>
         sealed class LocalUser : ILocalUser
         {
             bool m_Authenticated;
+            string m_Name;
 
             public string userName
             {
-                get { return m_Authenticated ? Environment.UserName : ""; }
+                get { return m_Authenticated ? m_Name : ""; }
             }
 
             public string id
@@ -241,9 +243,10 @@ namespace UnityEngine
 
             public void Authenticate(Action<bool> callback)
             {
-                m_Authenticated = true;
-                Engine.Log("Social Authenticate " + userName);
-                if (callback != null) callback(true);
+                m_Name = Environment.GetEnvironmentVariable("GAME_PLATFORM_USER");
+                m_Authenticated = !string.IsNullOrEmpty(m_Name);
+                Engine.Log("Social Authenticate " + (m_Authenticated ? m_Name : "failed: no platform user"));
+                if (callback != null) callback(m_Authenticated);
             }
         }
     }

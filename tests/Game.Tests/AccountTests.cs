@@ -106,13 +106,6 @@ namespace Game.Tests
             user.SignUpAsync().Wait();
         }
 
-        /// <summary>As the App Store build's scene: its main menu shows the platform (Game Center) sign-in.</summary>
-        void AppStoreBuild()
-        {
-            Engine.FindByPath("Canvas/Windows/MainMenu/PlatformSignIn").SetActive(true);
-            Game.Step(0.5f);
-        }
-
         void OpenRegister(bool signIn)
         {
             Assert.True(Game.Tap("Canvas/Header/UserButton"));
@@ -300,6 +293,8 @@ namespace Game.Tests
         [Fact]
         public void EmailChecks_ForgottenPasswordAndIdCard()
         {
+            // A market whose ID card takes an e-mail.
+            Environment.SetEnvironmentVariable("GAME_MARKET", "GooglePlay");
             TutorialsDone();
             Start();
             OpenRegister(true);
@@ -319,8 +314,7 @@ namespace Game.Tests
             Game.Step(0.5f);
             Game.Tap("Canvas/Windows/UserSetting/_closeButton");
 
-            // The ID card's e-mail window (a market that shows it).
-            Manager._targetMarket = GameManager.TargetMarket.GooglePlay;
+            // The ID card's e-mail window.
             SignUp("mayor", "secret");
             Assert.True(Game.Tap(Card + "EmailButton"));
             Game.Step(0.5f);
@@ -337,9 +331,9 @@ namespace Game.Tests
         [Fact]
         public void J43_SetAndVerifyAnEmail()
         {
+            Environment.SetEnvironmentVariable("GAME_MARKET", "GooglePlay");
             TutorialsDone();
             Start();
-            Manager._targetMarket = GameManager.TargetMarket.GooglePlay;
             SignUp("mayor", "secret");
             Assert.True(Game.Tap(Card + "EmailButton"));
             Game.Step(0.5f);
@@ -349,7 +343,7 @@ namespace Game.Tests
             Assert.Equal("mayor@example.org", (string)ServerUser("mayor")["email"]);
 
             // The player follows the mail's link; the app comes back and the ID card drops the button.
-            Assert.True(Parse.Server.LocalServer.VerifyEmail("mayor@example.org"));
+            Assert.True(Game.Verify("mayor@example.org"));
             UserInfo before = User;
             Game.Pause();
             Game.Resume();
@@ -362,27 +356,44 @@ namespace Game.Tests
 
         // ---------------------------------------------------------------- J44
 
+        const string Platform = "Canvas/Windows/MainMenu/PlatformSignIn/Button";
+
         [Fact]
         public void J44_PlatformUser_SignsUp_ThenLogsIn()
         {
-            const string Platform = "Canvas/Windows/MainMenu/PlatformSignIn/Button";
+            Environment.SetEnvironmentVariable("GAME_MARKET", "AppStore");
+            Environment.SetEnvironmentVariable("GAME_PLATFORM_USER", "kian");
             TutorialsDone();
             Start();
-            AppStoreBuild();
+            Game.Step(0.5f);
             Assert.True(Game.Tap(Platform));
             Until(() => User != null, "the platform sign-up");
-            Assert.Equal(Social.localUser.userName, User.username);
+            Assert.Equal("kian", User.username);
             Until(() => ServerHasSave(User.username), "the first sync");
             Game.Tap("Canvas/Windows/MainMenu/LogOutButton");
             Game.Quit();
 
             // The next start: that user exists now, so the sign-up is refused and it logs in.
             Start();
-            AppStoreBuild();
+            Game.Step(0.5f);
             Assert.Null(User);
             Assert.True(Game.Tap(Platform));
             Until(() => User != null && UserManager.instance.isSynced, "the platform log-in");
-            Assert.Equal(Social.localUser.userName, User.username);
+            Assert.Equal("kian", User.username);
+        }
+
+        [Fact]
+        public void PlatformSignIn_WithoutThePlatformsUser_ShowsTheError()
+        {
+            Environment.SetEnvironmentVariable("GAME_MARKET", "AppStore");
+            TutorialsDone();
+            Start();
+            Game.Step(0.5f);
+            Assert.True(Game.Tap(Platform));
+            Game.Step(0.5f);
+            Assert.Equal(Say("errorConnectingGameCenter"), TextAt(Alert + "_label"));
+            Assert.True(Engine.FindByPath(Platform).GetComponent<Button>().interactable);
+            Assert.Null(User);
         }
 
         // ---------------------------------------------------------------- J45

@@ -50,6 +50,12 @@ namespace Game.Tests
             Assert.False(GUIManager.instance._cityLoadingView.gameObject.activeSelf);
             Assert.Equal(Factory.State.idle, City.GetFactoryObjectWithName("F1").GetFactoryState());
             Assert.Contains(F1Action, Game.Show());
+
+            // Every other market's build starts a new player in Heaven.
+            Game.Quit();
+            Environment.SetEnvironmentVariable("GAME_MARKET", "GooglePlay");
+            Start(System.IO.Path.Combine(Root, "device2"));
+            Assert.Equal(CityType.Heaven, City.GetCityType());
         }
 
         [Fact]

@@ -161,13 +161,13 @@ namespace Game.Tests
         [Fact]
         public void J50_ShareInvitation_SendsTheCodeThroughAnAndroidIntent()
         {
+            Environment.SetEnvironmentVariable("GAME_MARKET", "Developer");
             TutorialsDone();
             Start();
             SignUp("mayor");
             Game.Step(1);
-            // The referral section, as the ID card's banner (Developer market) or the new-follower
-            // notice opens it.
-            ChatRoom.Chat(new ChatEventArgs(ChatType.ReferralSectionClicked));
+            // The referral section, from the signed-in player's ID card (the Developer market's banner).
+            Assert.True(Game.Tap("Canvas/Windows/UserSetting/IdCard/ReferralBanner"));
             Text codeLabel = Engine.FindByPath("Canvas/Windows/Referral/_userCode").GetComponent<Text>();
             Until(() => Active("Canvas/Windows/Referral/_shareBtn") && codeLabel.text != "", "the referral window");
             string code = codeLabel.text;
@@ -411,6 +411,13 @@ namespace Game.Tests
             Start();
             Game.Step(1);
             Assert.Equal(new[] { "PlayFullScreenMovie valratro_splash.m4v" }, Log("PlayFullScreenMovie"));
+
+            // The Myket build's intro.
+            Game.Quit();
+            Environment.SetEnvironmentVariable("GAME_MARKET", "Myket");
+            Start(Path.Combine(Root, "device2"));
+            Game.Step(1);
+            Assert.Equal(new[] { "PlayFullScreenMovie valratro_splash.m4v", "PlayFullScreenMovie Jiringland_trailer.mp4" }, Log("PlayFullScreenMovie"));
         }
     }
 }

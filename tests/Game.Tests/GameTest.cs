@@ -29,6 +29,9 @@ namespace Game.Tests
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             // No video is ready unless a test says so.
             Ads.AdNetwork.VideoAvailable = false;
+            // The start settings as the program has them unset; a test sets its own before it starts the game.
+            Environment.SetEnvironmentVariable("GAME_MARKET", null);
+            Environment.SetEnvironmentVariable("GAME_PLATFORM_USER", null);
         }
 
         /// <summary>Writes saved values on the device before the game starts, as an earlier run would have.</summary>

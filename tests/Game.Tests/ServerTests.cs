@@ -134,10 +134,12 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>Opens the referral section as its entry points do (followers notice, ID card banner).</summary>
+        /// <summary>Opens the referral section from the ID card's banner (the Developer market's build).</summary>
         void OpenReferral()
         {
-            ChatRoom.Chat(new ChatEventArgs(ChatType.ReferralSectionClicked));
+            Game.Tap("Canvas/Header/UserButton");
+            Pass(0.5f);
+            Game.Tap(W + "UserSetting/IdCard/ReferralBanner");
             Wait(() => Open("Referral") && Text(W + "Referral/_userCode") != "");
         }
 
@@ -409,6 +411,7 @@ namespace Game.Tests
         [Fact]
         public void Referral_ACodeMakesAFollowerAndBothGetTheirPrize()
         {
+            Environment.SetEnvironmentVariable("GAME_MARKET", "Developer");
             Content();
             Device(DataDir);
             Start();
@@ -449,6 +452,7 @@ namespace Game.Tests
         [Fact]
         public void Referral_AWrongOrOwnCodeIsRefusedWithTheServersMessage()
         {
+            Environment.SetEnvironmentVariable("GAME_MARKET", "Developer");
             Content();
             Device(DataDir);
             Start();
@@ -474,6 +478,8 @@ namespace Game.Tests
         [Fact]
         public void PrizeTokens_ListedOnceTheEmailIsVerified()
         {
+            // A market whose ID card takes an e-mail.
+            Environment.SetEnvironmentVariable("GAME_MARKET", "GooglePlay");
             LeagueWeek(25, 3, true);
             Restart();
             Wait(() => Open("LeagueResult"));
@@ -487,10 +493,15 @@ namespace Game.Tests
             Assert.Equal(0, Engine.FindByPath(W + "PrizeSection/View/Tokens").transform.childCount);
             Assert.StartsWith("Results in", Text(Engine.PathOf(SceneKit.Get<Text>(GUIManager.instance._prizeSectionView, "_timeRemainingLabel").gameObject)));
 
-            bool sent = false;
-            UserManager.instance.SendEmail("mayor@example.com", () => sent = true, null);
-            Wait(() => sent);
-            Assert.True(Parse.Server.LocalServer.VerifyEmail("mayor@example.com"));
+            // The section's e-mail button leads to the ID card's; the player follows the mail's link.
+            Game.Tap(W + "PrizeSection/RegisterEmail/EmailButton");
+            Pass(0.5f);
+            Game.Tap(W + "UserSetting/IdCard/EmailButton");
+            Pass(0.5f);
+            Game.Type(W + "EmailArea/Email", "mayor@example.com");
+            Game.Tap(W + "EmailArea/SendButton");
+            Wait(() => (string)User(Store(), "mayor")["email"] == "mayor@example.com");
+            Assert.True(Game.Verify("mayor@example.com"));
             Quit();
             Restart();
             Game.Tap("Canvas/Bottom/MenuButton");
