@@ -57,6 +57,12 @@ namespace Game.Tests
             Until(() => File.Exists(store) && File.ReadAllText(store).Contains("\"installs\""), "the installation info");
             string ip = (string)JObject.Parse(File.ReadAllText(store))["installs"][0]["ip"];
             Assert.True(System.Net.IPAddress.TryParse(ip, out _), ip);
+
+            // Every other market's build starts a new player in Heaven.
+            Game.Quit();
+            Environment.SetEnvironmentVariable("GAME_MARKET", "GooglePlay");
+            Start(System.IO.Path.Combine(Root, "device2"));
+            Assert.Equal(CityType.Heaven, City.GetCityType());
         }
 
         [Fact]

@@ -134,13 +134,15 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>The player gives his email and opens the link of the mail; the game knows it from its next start.</summary>
-        void VerifyEmail(string email)
+        /// <summary>From the open ID card the player gives his e-mail and follows the mail's link; the game knows it from its next start.</summary>
+        void VerifyEmail(string email, string user)
         {
-            bool sent = false;
-            UserManager.instance.SendEmail(email, () => sent = true, null);
-            Wait(() => sent);
-            Assert.True(Parse.Server.LocalServer.VerifyEmail(email));
+            Game.Tap(W + "UserSetting/IdCard/EmailButton");
+            Pass(0.5f);
+            Game.Type(W + "EmailArea/Email", email);
+            Game.Tap(W + "EmailArea/SendButton");
+            Wait(() => (string)User(Store(), user)["email"] == email);
+            Assert.True(Game.Verify(email));
         }
 
         /// <summary>Opens the prize section from the menu; the tokens it lists (a verified player's).</summary>
@@ -154,10 +156,12 @@ namespace Game.Tests
                 .Select(row => SceneKit.Get<Text>(row.GetComponent<PrizeTokenView>(), "_token").text).ToList();
         }
 
-        /// <summary>Opens the referral section as its entry points do (followers notice, ID card banner).</summary>
+        /// <summary>Opens the referral section from the ID card's banner (the Developer market's build).</summary>
         void OpenReferral()
         {
-            ChatRoom.Chat(new ChatEventArgs(ChatType.ReferralSectionClicked));
+            Game.Tap("Canvas/Header/UserButton");
+            Pass(0.5f);
+            Game.Tap(W + "UserSetting/IdCard/ReferralBanner");
             Wait(() => Open("Referral") && Text(W + "Referral/_userCode") != "");
         }
 
@@ -448,11 +452,14 @@ namespace Game.Tests
         [Fact]
         public void Referral_ACodeMakesAFollowerAndBothGetTheirPrize()
         {
+            Environment.SetEnvironmentVariable("GAME_MARKET", "Developer");
             Content();
             Device(DataDir);
             Start();
             SignUp("mayor");
-            VerifyEmail("mayor@example.com");
+            Game.Tap("Canvas/Header/UserButton");
+            Pass(0.5f);
+            VerifyEmail("mayor@example.com", "mayor");
             OpenReferral();
             string code = Text(W + "Referral/_userCode");
             Assert.Equal("0", Text(W + "Referral/_followersCount"));
@@ -463,7 +470,9 @@ namespace Game.Tests
             Device(Device2);
             Start(Device2);
             SignUp("rival");
-            VerifyEmail("rival@example.com");
+            Game.Tap("Canvas/Header/UserButton");
+            Pass(0.5f);
+            VerifyEmail("rival@example.com", "rival");
             OpenReferral();
             Game.Tap(W + "Referral/_enterCodeBtn");
             Game.Type(W + "EnterInvitationCode/_userCode", code);
@@ -498,6 +507,7 @@ namespace Game.Tests
         [Fact]
         public void Referral_AWrongOrOwnCodeIsRefusedWithTheServersMessage()
         {
+            Environment.SetEnvironmentVariable("GAME_MARKET", "Developer");
             Content();
             Device(DataDir);
             Start();
@@ -523,6 +533,8 @@ namespace Game.Tests
         [Fact]
         public void PrizeTokens_ListedOnceTheEmailIsVerified()
         {
+            // A market whose ID card takes an e-mail.
+            Environment.SetEnvironmentVariable("GAME_MARKET", "GooglePlay");
             LeagueWeek(25, 3, true);
             Restart();
             Wait(() => Open("LeagueResult"));
@@ -536,7 +548,10 @@ namespace Game.Tests
             Assert.Equal(0, Engine.FindByPath(W + "PrizeSection/View/Tokens").transform.childCount);
             Assert.StartsWith("Results in", Text(Engine.PathOf(SceneKit.Get<Text>(GUIManager.instance._prizeSectionView, "_timeRemainingLabel").gameObject)));
 
-            VerifyEmail("mayor@example.com");
+            // The section's e-mail button leads to the ID card's; the player follows the mail's link.
+            Game.Tap(W + "PrizeSection/RegisterEmail/EmailButton");
+            Pass(0.5f);
+            VerifyEmail("mayor@example.com", "mayor");
             Quit();
             Restart();
             Assert.Equal(new[] { token }, PrizeTokens());
