@@ -56,12 +56,6 @@ namespace Game.Tests
             return go != null && go.activeInHierarchy;
         }
 
-        JObject ServerUser(string name)
-        {
-            JObject store = JObject.Parse(File.ReadAllText(Path.Combine(ServerDir, "store.json")));
-            return store["users"].Children<JProperty>().Select(p => (JObject)p.Value).FirstOrDefault(u => (string)u["username"] == name);
-        }
-
         /// <summary>The second device starts for the first time, its tutorials done.</summary>
         void StartOtherDevice()
         {
@@ -106,30 +100,6 @@ namespace Game.Tests
             user.SignUpAsync().Wait();
         }
 
-        void OpenRegister(bool signIn)
-        {
-            Assert.True(Game.Tap("Canvas/Header/UserButton"));
-            Game.Step(0.5f);
-            Assert.True(Game.Tap(Settings + (signIn ? "SignUpPanel/SignInButton" : "SignUpPanel/SignUpButton")));
-            Game.Step(0.5f);
-        }
-
-        /// <summary>Name and password typed into the open register window, then OK.</summary>
-        void Submit(string name, string password)
-        {
-            if (name != null) Assert.True(Game.Type(Register + "UserName", name));
-            if (password != null) Assert.True(Game.Type(Register + "Password", password));
-            Assert.True(Game.Tap(Register + "OkButton"));
-        }
-
-        void SignUp(string name, string password)
-        {
-            OpenRegister(false);
-            Submit(name, password);
-            Until(() => User != null, "the sign-up");
-            Game.Step(0.5f);
-        }
-
         // ---------------------------------------------------------------- J40
 
         [Fact]
@@ -137,10 +107,7 @@ namespace Game.Tests
         {
             TutorialsDone();
             Start();
-            OpenRegister(false);
-            Submit("mayor", "secret");
-            Until(() => User != null, "the sign-up");
-            Until(() => UserManager.instance.isSynced && ServerUser("mayor")["DataCode"] != null, "the first sync");
+            SignUp("mayor");
 
             Assert.Equal("mayor", User.username);
             Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)ServerUser("mayor")["UDID"]);
@@ -178,7 +145,7 @@ namespace Game.Tests
         {
             TutorialsDone();
             Start();
-            SignUp("mayor", "secret");
+            SignUp("mayor");
             Game.Quit();
 
             Start();
@@ -198,7 +165,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Earn();
-            SignUp("mayor", "secret");
+            SignUp("mayor");
             Until(() => ServerHasSave("mayor"), "the first sync");
             Game.Quit();
             StartOtherDevice();
@@ -235,7 +202,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Earn();
-            SignUp("mayor", "secret");
+            SignUp("mayor");
             Until(() => ServerHasSave("mayor"), "the first sync");
             double money = City.GetMoney();
             Game.Quit();
@@ -315,7 +282,7 @@ namespace Game.Tests
             Game.Tap("Canvas/Windows/UserSetting/_closeButton");
 
             // The ID card's e-mail window.
-            SignUp("mayor", "secret");
+            SignUp("mayor");
             Assert.True(Game.Tap(Card + "EmailButton"));
             Game.Step(0.5f);
             Game.Tap("Canvas/Windows/EmailArea/SendButton");
@@ -334,7 +301,7 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_MARKET", "GooglePlay");
             TutorialsDone();
             Start();
-            SignUp("mayor", "secret");
+            SignUp("mayor");
             Assert.True(Game.Tap(Card + "EmailButton"));
             Game.Step(0.5f);
             Assert.True(Game.Type("Canvas/Windows/EmailArea/Email", "mayor@example.org"));
@@ -405,7 +372,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Manager.SetShemshCount(20);
-            SignUp("mayor", "secret");
+            SignUp("mayor");
             Assert.True(Active(Card + "CityName"));
             Assert.False(Active(Card + "AcceptButton"));
 
@@ -445,7 +412,7 @@ namespace Game.Tests
         {
             TutorialsDone();
             Start();
-            SignUp("mayor", "secret");
+            SignUp("mayor");
             Game.Tap(Settings + "_closeButton");
             Assert.True(Game.Tap("Canvas/Windows/MainMenu/LogOutButton"));
             Until(() => ParseUser.CurrentUser == null && !ServerUser("mayor")["_sessions"].Any(), "the session's end");

@@ -43,11 +43,14 @@ namespace Game.Tests
             ChatRoom.Chat(new ChatEventArgs(ChatType.ShemshCrafted) { intValue = count });
         }
 
-        void SignUp()
+        /// <summary>The player hires F1's manager in the main menu's managers list, then goes back.</summary>
+        void HireManager()
         {
-            UserManager.instance.SignUp("mayor", "secret");
-            var synced = new Heard(ChatType.DataSynced);
-            Until(() => synced.count > 0);
+            Game.Step(0.2f);
+            Assert.True(Game.Tap("Canvas/Bottom/MenuButton"));
+            Assert.True(Game.Tap("Canvas/Windows/MainMenu/ManagersButton"));
+            Assert.True(Game.Tap("CityCanvas/City/Floors/Floor1/Menus/_managerView/_hireButton"));
+            Assert.True(Game.Tap("Canvas/Bottom/CloseButton"));
         }
 
         static Factory F1 => Manager.GetCurrentCityFactoryObject("F1");
@@ -58,7 +61,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             ChatRoom.Chat(new ChatEventArgs(ChatType.RevenueGenerated) { doubleValue = 100 });
-            F1.BuyManager();
+            HireManager();
             Shemsh(25);
             Game.Step(1);
             double before = Manager.GetCurrentCityMoney();
@@ -97,7 +100,7 @@ namespace Game.Tests
 
             Game.Tap("Canvas/Windows/Alert/_closeButton");
             ChatRoom.Chat(new ChatEventArgs(ChatType.RevenueGenerated) { doubleValue = 100 });
-            F1.BuyManager();
+            HireManager();
             double money = Manager.GetCurrentCityMoney();
             Game.Tap(BoostShop + "OneWeek/BuyButton");
             Game.Step(0.5f);
@@ -120,7 +123,7 @@ namespace Game.Tests
             Assert.Contains(Offers + "Error/Text: Sign in to get special boosts.", Screen());
 
             // Signed in, the open shop gets the server's cards.
-            SignUp();
+            SignUp("mayor");
             Until(() => Screen().Contains(Offers + "Offers/Card1/Count: 3"));
             Assert.True(Game.Tap(Offers + "Offers/Card1/BuyButton"));
             Game.Step(0.5f);
@@ -158,7 +161,8 @@ namespace Game.Tests
             Start();
             Game.Step(1);
             Assert.False(Badge());
-            SignUp();
+            SignUp("mayor");
+            Assert.True(Game.Tap("Canvas/Windows/UserSetting/_closeButton"));
             Until(Badge);
             Assert.True(Game.Tap("Canvas/Bottom/Boost/BoostShopButton"));
             Game.Step(0.5f);

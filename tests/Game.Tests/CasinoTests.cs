@@ -12,19 +12,6 @@ namespace Game.Tests
         const string Casino = "Canvas/Windows/Casino/";
         const string Alert = "Canvas/Windows/Alert/_label";
 
-        /// <summary>Registers through the game's UserManager, as RegisterView does, and waits for the first sync.</summary>
-        internal static void SignUp(Host.GameHost game, string name = "player1")
-        {
-            UserManager.instance.SignUp(name, "secret1");
-            // Server calls answer on other threads: frames run while they do.
-            for (int i = 0; i < 3000 && !(UserManager.instance.currentUser != null && UserManager.instance.isSynced); i++)
-            {
-                game.Step(Host.GameHost.FrameTime);
-                System.Threading.Thread.Sleep(2);
-            }
-            Assert.True(UserManager.instance.isSynced, "not synced after sign-up");
-        }
-
         /// <summary>The text shown at that path, or null when nothing shows there.</summary>
         internal static string TextAt(Host.GameHost game, string path)
         {
@@ -39,7 +26,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Game.Step(1);
-            SignUp(Game);
+            SignUp("mayor");
             Assert.True(Game.Tap("CityCanvas/City/Casino/CasinoButton"));
             Game.Step(1);
         }
@@ -53,7 +40,7 @@ namespace Game.Tests
             Assert.True(Game.Tap("CityCanvas/City/Casino/CasinoButton"));
             Assert.Equal("You must sign in first.", TextAt(Game, Alert));
             Assert.True(Game.Tap("Canvas/Windows/Alert/_button"));
-            SignUp(Game);
+            SignUp("mayor");
             Assert.True(Game.Tap("CityCanvas/City/Casino/CasinoButton"));
             Game.Step(1);
             Assert.Equal("100", TextAt(Game, Casino + "Chips"));

@@ -127,7 +127,9 @@ namespace Game.Tests
         {
             StartCity();
             Earn(100);
-            City.GetFactoryObjectWithName("F1").BuyManager();
+            Tap("Canvas/Bottom/MenuButton");
+            Tap("Canvas/Windows/MainMenu/ManagersButton");
+            Tap(Floors + "Floor1/Menus/_managerView/_hireButton");
             Game.Pause();
             var city = JObject.Parse(ObscuredPrefs.GetString("Iran_Data"));
             city["lastAppearanceTime"] = city.Value<double>("lastAppearanceTime") - 3600;

@@ -40,18 +40,6 @@ namespace Game.Tests
             Game.Step(0.5f);
         }
 
-        void SignUp(string name)
-        {
-            Assert.True(Game.Tap("Canvas/Header/UserButton"));
-            Game.Step(0.5f);
-            Assert.True(Game.Tap("Canvas/Windows/UserSetting/SignUpPanel/SignUpButton"));
-            Game.Step(0.5f);
-            Assert.True(Game.Type("Canvas/Windows/Register/UserName", name));
-            Assert.True(Game.Type("Canvas/Windows/Register/Password", "secret"));
-            Assert.True(Game.Tap("Canvas/Windows/Register/OkButton"));
-            Until(() => UserManager.instance.currentUser != null, "the sign-up");
-        }
-
         JObject ServerStore() => JObject.Parse(File.ReadAllText(Path.Combine(ServerDir, "store.json")));
 
         /// <summary>The server's config as content.json in the test's server folder says it.</summary>
@@ -338,9 +326,6 @@ namespace Game.Tests
             Start();
             Assert.Empty(Log("OneSignal"));
         }
-
-        JObject ServerUser(string name) =>
-            ServerStore()["users"].Children<JProperty>().Select(p => (JObject)p.Value).FirstOrDefault(u => (string)u["username"] == name);
 
         // ---------------------------------------------------------------- J57
 

@@ -2,8 +2,10 @@
 // temporary device and server folders.
 using System;
 using System.IO;
+using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Host;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -69,6 +71,36 @@ namespace Game.Tests
                 System.Threading.Thread.Sleep(2);
             }
         }
+
+        /// <summary>The settings window's button to the register window, to sign in or to sign up.</summary>
+        protected void OpenRegister(bool signIn)
+        {
+            Assert.True(Game.Tap("Canvas/Header/UserButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("Canvas/Windows/UserSetting/SignUpPanel/" + (signIn ? "SignInButton" : "SignUpButton")));
+            Game.Step(0.5f);
+        }
+
+        /// <summary>Name and password typed into the open register window, then OK.</summary>
+        protected void Submit(string name, string password)
+        {
+            if (name != null) Assert.True(Game.Type("Canvas/Windows/Register/UserName", name));
+            if (password != null) Assert.True(Game.Type("Canvas/Windows/Register/Password", password));
+            Assert.True(Game.Tap("Canvas/Windows/Register/OkButton"));
+        }
+
+        /// <summary>The player signs up by taps; then signed in, synced, and the user's DataCode on the server.</summary>
+        protected void SignUp(string name)
+        {
+            OpenRegister(false);
+            Submit(name, "secret");
+            Until(() => UserManager.instance.currentUser != null && UserManager.instance.isSynced && UserManager.instance.firstSynced
+                && ServerUser(name)?["DataCode"] != null, "the sign-up and the first sync");
+        }
+
+        protected JObject ServerUser(string name) =>
+            JObject.Parse(File.ReadAllText(Path.Combine(ServerDir, "store.json")))["users"].Children<JProperty>()
+                .Select(p => (JObject)p.Value).FirstOrDefault(u => (string)u["username"] == name);
 
         protected static GameManager Manager => GameManager.instance;
         protected static City City => GameManager.instance.GetCurrentCityOnlyForBotTest();

@@ -94,13 +94,6 @@ namespace Game.Tests
         /// <summary>The league gems the server holds for a player (bought in the mine).</summary>
         void Gems(string name, int gems) { ChangeStore(s => PlayerData(s, name)["gem"] = gems); }
 
-        /// <summary>Signs up as the register window does and waits for the first sync and the player's data code on the server.</summary>
-        void SignUp(string name)
-        {
-            UserManager.instance.SignUp(name, "secret");
-            Until(() => UserManager.instance.firstSynced && User(Store(), name)["DataCode"] != null, "the first sync");
-        }
-
         /// <summary>The player leaves; the server calls still under way answer before the next start.</summary>
         void Quit()
         {

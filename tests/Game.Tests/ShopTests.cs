@@ -73,7 +73,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Game.Step(1);
-            SignUp(Game);
+            SignUp("mayor");
             // The update queue hands out the daily reward and the letters first, then the server's offer.
             Until(() => Game.Tap("Canvas/Windows/DailyReward/_closeButton"));
             Until(() => Game.Tap("Canvas/Windows/Inbox/_closeButton"));
@@ -109,7 +109,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Game.Step(1);
-            SignUp(Game);
+            SignUp("mayor");
             UntilSaveOnServer();
             EarnMoney(1e9);
             Game.Step(1);
@@ -191,9 +191,11 @@ namespace Game.Tests
             TutorialsDone("Mine");
             Start();
             Game.Step(1);
-            SignUp(Game);
+            SignUp("mayor");
             UntilSaveOnServer();
-            UserManager.instance.LogOut(false);
+            Assert.True(Game.Tap("Canvas/Windows/UserSetting/_closeButton"));
+            Assert.True(Game.Tap("Canvas/Bottom/MenuButton"));
+            Assert.True(Game.Tap("Canvas/Windows/MainMenu/LogOutButton"));
             Game.Step(1);
             EarnMoney(1e9);
             Game.Step(1);
@@ -213,7 +215,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Game.Step(1);
-            SignUp(Game);
+            SignUp("mayor");
             Assert.True(Game.Tap("Canvas/Header/UserButton"));
             Game.Step(1);
             Assert.True(Game.Tap("Canvas/Windows/UserSetting/IdCard/AvatarButton"));
@@ -247,7 +249,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Game.Step(1);
-            SignUp(Game);
+            SignUp("mayor");
             UntilSaveOnServer();
             ChatRoom.Chat(new ChatEventArgs { chatType = ChatType.ShemshCrafted, intValue = 25 });
             Assert.True(Game.Tap("Canvas/Header/UserButton"));
@@ -255,8 +257,8 @@ namespace Game.Tests
             Assert.True(Game.Tap("Canvas/Windows/UserSetting/IdCard/AvatarButton"));
             Game.Step(0.5f);
             Assert.True(Game.Tap("Canvas/Windows/AvatarShop/Avatars/ID_Card_Avatar_1/SelectButton"));
-            // The city was renamed from another device meanwhile: the server knows no "player1".
-            ChangeServerStore(s => s["users"].Children<JProperty>().Select(p => p.Value).First(u => (string)u["username"] == "player1")["username"] = "renamed");
+            // The city was renamed from another device meanwhile: the server knows no "mayor".
+            ChangeServerStore(s => s["users"].Children<JProperty>().Select(p => p.Value).First(u => (string)u["username"] == "mayor")["username"] = "renamed");
             Assert.True(Game.Tap("Canvas/Windows/AvatarShop/_buyAvatar"));
             Game.Step(0.2f);
             Assert.True(Game.Tap(Selection + "_okButton"));

@@ -269,13 +269,7 @@ namespace Game.Tests
         {
             // The mine needs the player's gem count from the server: a registered, synced player.
             StartSaved(FormulaManager.GemPrice(0, 1) + 1000, Upto("Cinema"));
-            Tap("Canvas/Header/UserButton");
-            Game.Step(0.5f);
-            Tap("Canvas/Windows/UserSetting/SignUpPanel/SignUpButton");
-            Game.Step(0.5f);
-            Assert.True(Game.Type("Canvas/Windows/Register/UserName", "mayor"));
-            Assert.True(Game.Type("Canvas/Windows/Register/Password", "secret"));
-            Tap("Canvas/Windows/Register/OkButton");
+            SignUp("mayor");
             Until(() => (int)typeof(GameManager).GetField("gemCount", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Manager) == 0);
             GUIManager.instance.CloseAllOpenWindows();
             Tap(Factory1);
