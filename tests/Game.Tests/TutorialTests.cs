@@ -271,7 +271,7 @@ namespace Game.Tests
             StartSaved(FormulaManager.GemPrice(0, 1) + 1000, Upto("Cinema"));
             SignUp("mayor");
             Until(() => (int)typeof(GameManager).GetField("gemCount", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Manager) == 0);
-            GUIManager.instance.CloseAllOpenWindows();
+            Tap("Canvas/Windows/UserSetting/_closeButton");
             Tap(Factory1);
             Game.Step(2);
             Assert.True(InTutorial);
