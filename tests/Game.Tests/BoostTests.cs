@@ -28,29 +28,11 @@ namespace Game.Tests
             public void ReceivedChat(ChatEventArgs args) { count++; last = args; }
         }
 
-        readonly ITestOutputHelper _out;
-        public BoostTests(ITestOutputHelper o) { _out = o; }
-
-        string Screen()
-        {
-            string screen = Game.Show();
-            _out.WriteLine(screen);
-            return screen;
-        }
+        public BoostTests(ITestOutputHelper o) { Out = o; }
 
         void Shemsh(int count)
         {
             ChatRoom.Chat(new ChatEventArgs(ChatType.ShemshCrafted) { intValue = count });
-        }
-
-        /// <summary>The player hires F1's manager in the main menu's managers list, then goes back.</summary>
-        void HireManager()
-        {
-            Game.Step(0.2f);
-            Assert.True(Game.Tap("Canvas/Bottom/MenuButton"));
-            Assert.True(Game.Tap("Canvas/Windows/MainMenu/ManagersButton"));
-            Assert.True(Game.Tap("CityCanvas/City/Floors/Floor1/Menus/_managerView/_hireButton"));
-            Assert.True(Game.Tap("Canvas/Bottom/CloseButton"));
         }
 
         static Factory F1 => Manager.GetCurrentCityFactoryObject("F1");

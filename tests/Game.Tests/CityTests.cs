@@ -87,9 +87,7 @@ namespace Game.Tests
         {
             StartCity();
             Earn(1000);
-            Tap("Canvas/Bottom/MenuButton");
-            Tap("Canvas/Windows/MainMenu/ManagersButton");
-            Tap(Floors + "Floor1/Menus/_managerView/_hireButton");
+            HireManager();
             City.GetFactoryObjectWithName("F1").LevelUpCommand(4);
             double money = Money;
             Game.Pause();
@@ -127,9 +125,7 @@ namespace Game.Tests
         {
             StartCity();
             Earn(100);
-            Tap("Canvas/Bottom/MenuButton");
-            Tap("Canvas/Windows/MainMenu/ManagersButton");
-            Tap(Floors + "Floor1/Menus/_managerView/_hireButton");
+            HireManager();
             Game.Pause();
             var city = JObject.Parse(ObscuredPrefs.GetString("Iran_Data"));
             city["lastAppearanceTime"] = city.Value<double>("lastAppearanceTime") - 3600;

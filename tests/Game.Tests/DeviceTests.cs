@@ -40,7 +40,6 @@ namespace Game.Tests
             Game.Step(0.5f);
         }
 
-        JObject ServerStore() => JObject.Parse(File.ReadAllText(Path.Combine(ServerDir, "store.json")));
 
         /// <summary>The server's config as content.json in the test's server folder says it.</summary>
         void ServerConfig(string appVersion)

@@ -8,6 +8,7 @@ using Host;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -98,9 +99,34 @@ namespace Game.Tests
                 && ServerUser(name)?["DataCode"] != null, "the sign-up and the first sync");
         }
 
-        protected JObject ServerUser(string name) =>
-            JObject.Parse(File.ReadAllText(Path.Combine(ServerDir, "store.json")))["users"].Children<JProperty>()
-                .Select(p => (JObject)p.Value).FirstOrDefault(u => (string)u["username"] == name);
+        /// <summary>The server's store as its file holds it now.</summary>
+        protected JObject ServerStore() => JObject.Parse(File.ReadAllText(Path.Combine(ServerDir, "store.json")));
+
+        protected static JObject ServerUser(JObject store, string name) =>
+            store["users"].Children<JProperty>().Select(p => (JObject)p.Value).FirstOrDefault(u => (string)u["username"] == name);
+
+        protected JObject ServerUser(string name) => ServerUser(ServerStore(), name);
+
+        /// <summary>The player hires F1's manager in the main menu's managers list, then goes back.</summary>
+        protected void HireManager()
+        {
+            Game.Step(0.2f);
+            Assert.True(Game.Tap("Canvas/Bottom/MenuButton"));
+            Assert.True(Game.Tap("Canvas/Windows/MainMenu/ManagersButton"));
+            Assert.True(Game.Tap("CityCanvas/City/Floors/Floor1/Menus/_managerView/_hireButton"));
+            Assert.True(Game.Tap("Canvas/Bottom/CloseButton"));
+        }
+
+        /// <summary>Where a test class takes xunit's output, Screen() writes the screen there too.</summary>
+        protected ITestOutputHelper Out;
+
+        /// <summary>The screen as Show() prints it.</summary>
+        protected string Screen()
+        {
+            string screen = Game.Show();
+            Out?.WriteLine(screen);
+            return screen;
+        }
 
         protected static GameManager Manager => GameManager.instance;
         protected static City City => GameManager.instance.GetCurrentCityOnlyForBotTest();

@@ -10,15 +10,7 @@ namespace Game.Tests
         const string Confirm = "Canvas/Windows/ResetConfirmation/";
         const string Result = "Canvas/Windows/ResetResult/";
 
-        readonly ITestOutputHelper _out;
-        public ResetTests(ITestOutputHelper o) { _out = o; }
-
-        string Screen()
-        {
-            string screen = Game.Show();
-            _out.WriteLine(screen);
-            return screen;
-        }
+        public ResetTests(ITestOutputHelper o) { Out = o; }
 
         /// <summary>Menu, then the population window, then its reset button; gives the population window as shown.</summary>
         string TapReset()

@@ -65,8 +65,6 @@ namespace Game.Tests
             File.WriteAllText(path, content.ToString());
         }
 
-        JObject Store() { return JObject.Parse(File.ReadAllText(Path.Combine(ServerDir, "store.json"))); }
-
         /// <summary>Changes the server's store as its own requests do: under its lock file.</summary>
         void ChangeStore(Action<JObject> change)
         {
@@ -79,17 +77,15 @@ namespace Game.Tests
             }
             using (fileLock)
             {
-                JObject store = Store();
+                JObject store = ServerStore();
                 change(store);
                 File.WriteAllText(path, store.ToString());
             }
         }
 
-        JObject User(JObject store, string name) { return store["users"].Children<JProperty>().Select(p => (JObject)p.Value).First(u => (string)u["username"] == name); }
+        JObject PlayerData(JObject store, string name) { return (JObject)store["classes"]["PlayerData"][(string)ServerUser(store, name)["DataCode"]]; }
 
-        JObject PlayerData(JObject store, string name) { return (JObject)store["classes"]["PlayerData"][(string)User(store, name)["DataCode"]]; }
-
-        JObject State(JObject store, string name) { return (JObject)store["state"][(string)User(store, name)["objectId"]]; }
+        JObject State(JObject store, string name) { return (JObject)store["state"][(string)ServerUser(store, name)["objectId"]]; }
 
         /// <summary>The league gems the server holds for a player (bought in the mine).</summary>
         void Gems(string name, int gems) { ChangeStore(s => PlayerData(s, name)["gem"] = gems); }
@@ -134,7 +130,7 @@ namespace Game.Tests
             Pass(0.5f);
             Game.Type(W + "EmailArea/Email", email);
             Game.Tap(W + "EmailArea/SendButton");
-            Wait(() => (string)User(Store(), user)["email"] == email);
+            Wait(() => (string)ServerUser(user)["email"] == email);
             Assert.True(Game.Verify(email));
         }
 
@@ -168,7 +164,7 @@ namespace Game.Tests
             Start();
             SignUp("mayor");
 
-            JObject store = Store();
+            JObject store = ServerStore();
             JObject data = PlayerData(store, "mayor");
             Assert.Equal("mayor", (string)data["owner"]);
             Assert.False((bool)data["cheated"]);
@@ -179,8 +175,8 @@ namespace Game.Tests
 
             TakeDailyReward();
             Pass(UserManager.instance.syncInterval - 1);
-            Wait(() => (string)PlayerData(Store(), "mayor")["shemsh"] == "5", 2);
-            Assert.Equal("5", (string)PlayerData(Store(), "mayor")["shemsh"]);
+            Wait(() => (string)PlayerData(ServerStore(), "mayor")["shemsh"] == "5", 2);
+            Assert.Equal("5", (string)PlayerData(ServerStore(), "mayor")["shemsh"]);
         }
 
         [Fact]
@@ -200,9 +196,9 @@ namespace Game.Tests
             Start();
             Wait(() => Open("NewVersionAlert"));
             Assert.StartsWith("The device time was changed", Text(W + "NewVersionAlert/_label"));
-            Wait(() => (bool?)PlayerData(Store(), "mayor")["cheated"] == true);
-            Assert.True((bool)PlayerData(Store(), "mayor")["cheated"]);
-            Assert.Equal("0", (string)PlayerData(Store(), "mayor")["shemsh"]);
+            Wait(() => (bool?)PlayerData(ServerStore(), "mayor")["cheated"] == true);
+            Assert.True((bool)PlayerData(ServerStore(), "mayor")["cheated"]);
+            Assert.Equal("0", (string)PlayerData(ServerStore(), "mayor")["shemsh"]);
             Assert.True(UserManager.instance.isCheated);
 
             Game.Tap(W + "NewVersionAlert/_button");
@@ -356,7 +352,7 @@ namespace Game.Tests
             ClickThrough(W + "LeagueResult/_clickablePanel", () => Manager.GetShemshCount() == 20);
             Assert.Equal(20, Manager.GetShemshCount());
             Wait(() => Engine.FindByPath(W + "LeagueResult/_closeButton").GetComponent<Button>().interactable);
-            Assert.Null(State(Store(), "mayor")["leagueResult"]);
+            Assert.Null(State(ServerStore(), "mayor")["leagueResult"]);
             Game.Tap(W + "LeagueResult/_closeButton");
             Quit();
 
@@ -518,7 +514,7 @@ namespace Game.Tests
                 Assert.True(Engine.FindByPath(W + "EnterInvitationCode/_okBtn").activeSelf);
                 Game.Tap(W + "Alert/_closeButton");
             }
-            Assert.Null(State(Store(), "mayor")["invitedBy"]);
+            Assert.Null(State(ServerStore(), "mayor")["invitedBy"]);
         }
 
         // ---- J37 prize tokens
@@ -532,7 +528,7 @@ namespace Game.Tests
             Restart();
             Wait(() => Open("LeagueResult"));
             ClickThrough(W + "LeagueResult/_clickablePanel", () => Manager.GetShemshCount() == 20);
-            string token = (string)State(Store(), "mayor")["tokens"][0];
+            string token = (string)State(ServerStore(), "mayor")["tokens"][0];
 
             Game.Tap("Canvas/Bottom/MenuButton");
             Game.Tap(W + "MainMenu/PrizeButton");
