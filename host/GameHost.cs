@@ -224,8 +224,9 @@ namespace Host
         /// <summary>The player follows the link of the verification mail sent to that e-mail: the server marks it verified.</summary>
         public bool Verify(string email)
         {
-            bool verified = Parse.Server.LocalServer.VerifyEmail(email.Trim());
-            Output.WriteLine(verified ? "verified " + email.Trim() : "no account has the e-mail " + email.Trim());
+            email = email.Trim();
+            bool verified = Parse.Server.LocalServer.VerifyEmail(email);
+            Output.WriteLine(verified ? "verified " + email : "no account has the e-mail " + email);
             return verified;
         }
 

@@ -659,8 +659,9 @@ namespace Parse.Server
         private static int BonusSteps(string formula, int followers)
         {
             int steps = 0;
+            var table = new DataTable();
             // Whole followers, as the game counts them (it truncates the formula's value).
-            while (followers >= (int)Convert.ToDouble(new DataTable().Compute(string.Format(CultureInfo.InvariantCulture, formula, steps + 1), null), CultureInfo.InvariantCulture))
+            while (followers >= (int)Convert.ToDouble(table.Compute(string.Format(CultureInfo.InvariantCulture, formula, steps + 1), null), CultureInfo.InvariantCulture))
                 steps++;
             return steps;
         }
