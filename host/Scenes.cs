@@ -292,7 +292,7 @@ namespace Host
             SharedTypes.Add(typeof(IdCardView));
             SharedTypes.Add(typeof(LimitedBoostOffersView));
             ScenesBoost.Build(gui, cities[0].dayJumpers.Union(cities[1].dayJumpers).ToList());
-            ScenesReset.Build(gui, M<ResetManager>(), city.gameObject);
+            ScenesReset.Build(gui, M<ResetManager>(), city.gameObject, links);
             ScenesCity.BuildWindows(gui, prefabs, money);
             // The mine shop's count, price and buttons sit in its UI section, hidden while the gems are unsynced.
             GameObject mineUi = Obj("_uiSection", gui._mineShopView.gameObject);

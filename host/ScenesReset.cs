@@ -11,8 +11,15 @@ namespace Host
     {
         const int Dynamites = 3;
 
-        public static void Build(GUIManager gui, ResetManager manager, GameObject city)
+        public static void Build(GUIManager gui, ResetManager manager, GameObject city, SceneLinks links)
         {
+            // The reset result window is left through its panel (OnMainPanelFall), never by a close
+            // button of its own: the scene leaves that field empty.
+            links.afterFill.Add(() =>
+            {
+                Object.Destroy(Get<Button>(gui._resetResultView, "_closeButton").gameObject);
+                Set(gui._resetResultView, "_closeButton", null);
+            });
             Set(gui._resetView, "residentalPopulation", Add<MoneyView>("Residents", gui._resetView.gameObject));
             Set(gui._resetView, "potentialPopulation", Add<MoneyView>("Potential", gui._resetView.gameObject));
 

@@ -22,6 +22,7 @@ public class LetterView : MonoBehaviour
         {
             linkTitle.SetText(item.linkTitle);
             this.onLinkClicked = onLinkClicked;
+            linkButton.onClick.RemoveAllListeners();
             linkButton.onClick.AddListener(() =>
             {
                 // The callback is the parameter captured by the lambda, checked for null at click

@@ -145,12 +145,12 @@ public class ResetView : BaseWindow
                            chartsAnimationTime, "easetype", iTween.EaseType.linear, "onupdate", "PotentialPopulationUpdate"));
     }
 
-    void ResPopulationUpdate(double resPopValue)
+    void ResPopulationUpdate(float resPopValue)
     {
         residentalPopulation.SetValue(resPopValue);
     }    
 
-    void PotentialPopulationUpdate(double potenPopValue)
+    void PotentialPopulationUpdate(float potenPopValue)
     {
         potentialPopulation.SetValue(potenPopValue);
     }

@@ -224,8 +224,8 @@ namespace UnityEngine
         }
 
         /// <summary>The platform user: the one the device is signed in to, named by the device setting
-        /// GAME_PLATFORM_USER (without it signing in fails), with an id kept with the device
-        /// ("local-" + SystemInfo.deviceUniqueIdentifier).</summary>
+        /// GAME_PLATFORM_USER (without it signing in fails), with an id that is the user's own on every
+        /// device ("local-" + the user's name).</summary>
         sealed class LocalUser : ILocalUser
         {
             bool m_Authenticated;
@@ -238,7 +238,7 @@ namespace UnityEngine
 
             public string id
             {
-                get { return m_Authenticated ? "local-" + SystemInfo.deviceUniqueIdentifier : ""; }
+                get { return m_Authenticated ? "local-" + m_Name : ""; }
             }
 
             public void Authenticate(Action<bool> callback)

@@ -337,11 +337,10 @@ namespace Game.Tests
             Until(() => User != null, "the platform sign-up");
             Assert.Equal("kian", User.username);
             Until(() => ServerHasSave(User.username), "the first sync");
-            Game.Tap("Canvas/Windows/MainMenu/LogOutButton");
             Game.Quit();
 
-            // The next start: that user exists now, so the sign-up is refused and it logs in.
-            Start();
+            // Another device: that user exists now, so the sign-up is refused and it logs in.
+            StartOtherDevice();
             Game.Step(0.5f);
             Assert.Null(User);
             Assert.True(Game.Tap(Platform));

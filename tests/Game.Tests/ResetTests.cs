@@ -50,7 +50,10 @@ namespace Game.Tests
             Earn(1e15);
             // 150 * sqrt(1e15 / 1e15)
             Assert.Equal(150, Manager.GetCurrentCityPotentialPopulation());
-            Assert.Contains("Start over now to multiply it by  4.00", TapReset());
+            string window = TapReset();
+            Assert.Contains("Start over now to multiply it by  4.00", window);
+            // The window counts the new residents up to them.
+            Assert.Contains("Canvas/Windows/Reset/Potential/onlyMoneyLabel/_label: 150\n", window);
             Assert.True(Game.Tap(Confirm + "acceptButton"));
             Explode();
 
@@ -86,8 +89,10 @@ namespace Game.Tests
             Assert.Equal(10, Manager.GetShemshCount());
             Assert.Equal(6, F1.GetFactoryLevel());
             Assert.True(Manager.GetCurrentCityMoney() >= money);
-            // The result window: a tap pops its balloons and it falls away, giving the city back.
+            // The result window, with no close button of its own: a tap pops its balloons and it falls
+            // away, giving the city back.
             Game.Step(5);
+            Assert.DoesNotContain(Result + "_closeButton", Screen());
             Assert.True(Game.Tap(Result + "_clickablePanel"));
             Game.Step(2);
             string screen = Screen();

@@ -284,11 +284,15 @@ namespace Game.Tests
             Assert.Equal(25, Manager.GetShemshCount());
             Assert.False(Open("Inbox"));
 
-            // The second letter comes with the next update.
-            Quit();
-            Restart();
+            // The second letter comes with the next update (on resume); its link pays only its chips.
+            int chips = Manager.GetChipCount();
+            Game.Pause();
+            Game.Resume();
             Wait(() => Open("Inbox"));
             Assert.Equal("Casino chips", Text(W + "Inbox/letter/title"));
+            Game.Tap(W + "Inbox/letter/linkButton");
+            Assert.Equal(chips + 5, Manager.GetChipCount());
+            Assert.Equal(25, Manager.GetShemshCount());
         }
 
         [Fact]
