@@ -61,7 +61,7 @@ namespace Parse
             lock (mutex)
                 configuration = current;
             if (configuration == null)
-                throw new InvalidOperationException("You must call ParseClient.Initialize before using the Parse library.");
+                throw new InvalidOperationException("ParseClient.Initialize has not been called yet");
 
             string server = configuration.Value.Server;
             Uri uri;

@@ -27,7 +27,7 @@ namespace Parse
         public ParseObject(string className)
         {
             if (string.IsNullOrEmpty(className))
-                throw new ArgumentException("You must specify a Parse class name when creating a new ParseObject.");
+                throw new ArgumentException("A ParseObject needs a class name");
             ClassName = className;
         }
 
@@ -261,7 +261,7 @@ namespace Parse
             return ParseClient.Run(token =>
             {
                 if (obj.ObjectId == null)
-                    throw new InvalidOperationException("Cannot refresh an object that hasn't been saved to the server.");
+                    throw new InvalidOperationException("FetchAsync: this object has no ObjectId yet, as it was never saved");
                 JObject answer = LocalServer.GetObject(obj.ClassName, obj.ObjectId, token);
                 obj.MergeFromServer(answer, true);
                 obj.OnFetched();

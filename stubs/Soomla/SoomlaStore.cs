@@ -31,7 +31,7 @@ namespace Soomla.Store
         {
             if (Initialized)
             {
-                Debug.LogError("SOOMLA SoomlaStore: SoomlaStore is already initialized. You can't initialize it twice!");
+                Debug.LogError("SoomlaStore.Initialize: the store is set up already; a second call does nothing");
                 return false;
             }
             foreach (VirtualCurrency currency in storeAssets.GetCurrencies())

@@ -250,7 +250,7 @@ namespace UnityEngine
         internal static Component AddComponent(GameObject go, Type type)
         {
             if (type == null) throw new ArgumentNullException(nameof(type));
-            if (go.m_Destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.");
+            if (go.m_Destroyed) throw new MissingReferenceException("AddComponent on a GameObject that is destroyed already");
             if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
             {
                 ReportError("AddComponent: '" + type.FullName + "' is not a component that can be added");
@@ -556,7 +556,7 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             if (mb.m_Destroyed || mb.m_GameObject == null || mb.m_GameObject.m_Destroyed || !mb.m_GameObject.activeInHierarchy)
             {
-                ReportError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
+                ReportError("StartCoroutine: '" + mb.name + "' is inactive or destroyed, so the coroutine does not run");
                 return null;
             }
             var co = new Coroutine { m_Owner = mb, m_Routine = routine, m_MethodName = methodName };
@@ -578,7 +578,7 @@ namespace UnityEngine
                 }
             if (m == null)
             {
-                ReportError("Coroutine '" + methodName + "' couldn't be started!");
+                ReportError("StartCoroutine: no coroutine method '" + methodName + "' to run");
                 return null;
             }
             object r = Call(mb, m, m.GetParameters().Length == 0 ? null : new[] { value }, mb.GetType().Name + "." + methodName);
@@ -694,7 +694,7 @@ namespace UnityEngine
         {
             if (repeatRate > 0f && repeatRate <= 0.00001f)
             {
-                ReportError("Invoke repeat rate has to be larger than 0.00001F)");
+                ReportError("InvokeRepeating: a repeat rate of 0.00001 s or less is refused");
                 return;
             }
             MethodInfo m = FindMethod(mb.GetType(), name, null);
@@ -770,7 +770,7 @@ namespace UnityEngine
                     MarkDestroyed(go);
                     break;
                 case Transform _:
-                    ReportError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+                    ReportError("Destroy: a Transform cannot be destroyed on its own; destroy its GameObject");
                     break;
                 case Component c:
                     if (c is Behaviour b)
@@ -821,7 +821,7 @@ namespace UnityEngine
             SceneEntry scene = s_Scenes.Find(s => name != null ? s.name == name : s.index == index);
             if (scene == null)
             {
-                ReportError("Scene '" + (name ?? index.ToString()) + "' couldn't be loaded because it has not been added to the build settings");
+                ReportError("LoadScene: '" + (name ?? index.ToString()) + "' is not among the scenes the host registered");
                 return;
             }
             if (op != null) s_PendingLoads.Add(new PendingLoad { scene = scene, op = op, frame = Time.frameCount });
