@@ -59,8 +59,7 @@ public class BlindView : BaseView
     /// </summary>
     protected override void Awake()
     {
-        // Base Awake is not called, so this view registers for day time only through its own
-        // override being called elsewhere.
+        base.Awake();
         var isCafeBazaar = GameManager.instance._targetMarket == GameManager.TargetMarket.CafeBazaar;
         
         // CafeBazaar builds show Telegram and contact icons; every other market shows the app
@@ -87,8 +86,6 @@ public class BlindView : BaseView
     public override void RegisterInChatRoom()
     {
         base.RegisterInChatRoom();
-        // Only reached if something calls RegisterInChatRoom, since Awake here skips the base
-        // call.
         ChatRoom.Register(this, ChatType.DayTime);
     }
 

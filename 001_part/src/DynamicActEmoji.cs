@@ -52,6 +52,10 @@ public class DynamicActEmoji : DynamicAct
     /// </summary>
     public override void OnClicked()
     {
+        if (dynamicObj.mouth == null)
+        {
+            return;
+        }
         if (isShowing)
         {
             LoadEmoji();
@@ -66,6 +70,10 @@ public class DynamicActEmoji : DynamicAct
     public override void EndAct(bool forceFinish)
     {
         base.EndAct(forceFinish);
+        if (dynamicObj.mouth == null)
+        {
+            return;
+        }
         _bubbleObject.transform.localScale = firstScale;
         _bubbleObject.transform.SetParent(transform);
         _bubbleObject.SetActive(false);

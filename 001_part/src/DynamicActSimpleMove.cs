@@ -32,11 +32,11 @@ public class DynamicActSimpleMove : DynamicAct
             moveTo = nodes.Length - 1;
         }
 
-        originalXScale = dynamicObj.transform.localScale.x;
+        originalXScale = Mathf.Abs(dynamicObj.transform.localScale.x);
     }
 
     /// <summary>
-    /// Faces the character toward the endpoint by mirroring x scale; equal x leaves scale at 0.
+    /// Faces the character toward the endpoint by mirroring x scale; equal x keeps its facing.
     /// </summary>
     void TryToMove()
     {
@@ -45,7 +45,7 @@ public class DynamicActSimpleMove : DynamicAct
             LocateObject(moveFrom);
         }
         endpoint = new Vector3(nodes[moveTo].transform.localPosition.x, dynamicObj.transform.localPosition.y);
-        float newXScale = 0;
+        float newXScale = dynamicObj.transform.localScale.x;
         if (endpoint.x > dynamicObj.transform.localPosition.x)
         {
             newXScale = originalXScale;

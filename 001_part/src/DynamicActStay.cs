@@ -14,6 +14,7 @@ public class DynamicActStay : DynamicAct
     private DynamicObject.State stayState = DynamicObject.State.Idle;
 
     bool showingSuprise;
+    bool isStaying;
 
     float timer;
     float supriseTimer;
@@ -115,6 +116,7 @@ public class DynamicActStay : DynamicAct
 
         SetAnimation();
 
+        isStaying = true;
         if (timeToStay != 0 || showingSuprise)
         {
             ChatRoom.Register(this, ChatType.GlobalTick);
@@ -128,8 +130,13 @@ public class DynamicActStay : DynamicAct
         {
             SupriseSetActive(false);
         }
+        isStaying = false;
         base.EndAct(forceFinish);
-        ChatRoom.UnRegister(this, ChatType.GlobalTick);
+        // A looping behaviour starts this act again from onEnd; the new stay keeps its tick.
+        if (!isStaying)
+        {
+            ChatRoom.UnRegister(this, ChatType.GlobalTick);
+        }
     }
 
     /// <summary>

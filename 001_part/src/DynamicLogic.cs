@@ -339,9 +339,8 @@ public class DynamicLogic : BaseView
         switch (selectedBehaviour.GetFloorType())
         {
             case FloorType.general:
-                // Callers must ensure availableSlots is non-empty. With zero entries, Random.Range
-                // returns 0 and the index throws.
-                properFloor = availableSlots[Random.Range(0, availableSlots.Count)];
+                if (availableSlots.Count > 0)
+                    properFloor = availableSlots[Random.Range(0, availableSlots.Count)];
                 break;
             case FloorType.BezanBesaz:
                 properFloor = bezanBesazFloor;
@@ -411,7 +410,7 @@ public class DynamicLogic : BaseView
             timer = 0;
 
             // If we have already maximum number of dynamic objects dont show new one
-            if (numberOfCurrentDynamicObjects > density.max)
+            if (numberOfCurrentDynamicObjects >= density.max)
                 return;
             bool start = false;
             // Below min, a spawn is always attempted, with no roll.

@@ -339,6 +339,9 @@ namespace Game.Tests
             string screen = Game.Show();
             Assert.Contains("[sprite] CityCanvas/City/Sky/" + (day ? "DaySky" : "NightSky") + ":", screen);
             Assert.DoesNotContain(day ? "NightSky" : "DaySky", screen);
+            // The main menu's blind takes the day's or the night's colour.
+            Assert.Equal(day ? Color.white : new Color(0.35f, 0.4f, 0.6f),
+                Engine.FindByPath("Canvas/Windows/MainMenu/Blind").GetComponent<UnityEngine.UI.Image>().color);
         }
 
         // ---------------------------------------------------------------- the rules
