@@ -55,8 +55,9 @@ public class BlinkingLamp : MonoBehaviour
     {
         _counter = 0;
         _shouldBlink = true;
-        // Calling this while already blinking starts a second coroutine, making the phase advance
-        // twice as fast.
+        // A blink already running, or not yet ended by StopBlinking, is stopped so only one
+        // advances the phase.
+        StopAllCoroutines();
         StartCoroutine(Blink());
     }
 

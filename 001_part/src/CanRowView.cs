@@ -38,13 +38,14 @@ public class CanRowView : MonoBehaviour
     
     /// <summary>
     /// Called by CanView through SendMessageUpwards when a can hits the wall. The can is moved to
-    /// the last child so it re-enters at the far end of the layout.
+    /// the last child (the first when the row moves RIGHT) so it re-enters at the far end of the
+    /// layout.
     /// </summary>
     private void ChangeCanIndex(GameObject can)
     {
         print(can.name);
         can.GetComponent<LayoutElement>().ignoreLayout = true;
-        can.transform.SetSiblingIndex(cansRow.transform.childCount - 1);
+        can.transform.SetSiblingIndex((int)direction == 0 ? cansRow.transform.childCount - 1 : 0);
         can.GetComponent<LayoutElement>().ignoreLayout = false;
     }
 

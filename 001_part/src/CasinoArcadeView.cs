@@ -236,6 +236,7 @@ public class CasinoArcadeView : MonoBehaviour
         else
             DeselectArcade();
         
+        timeRemaining = 0;
         DataAccessManager.DeleteStringFromDisk(infoTextKey + "timeRemaining");
         
         if (!GUIManager.instance._casinoView.gameObject.activeSelf)

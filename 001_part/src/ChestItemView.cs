@@ -31,8 +31,8 @@ public class ChestItemView : MonoBehaviour {
     }
     public void SetInfo(int rewardedGems, System.Action clicked)
     {
-        // A listener is added on every SetInfo call, so reusing the item stacks listeners and a
-        // click awards the gems more than once.
+        // The listener of an earlier SetInfo is removed, so a reused item awards the gems once.
+        _button.onClick.RemoveAllListeners();
         _button.onClick.AddListener(()=> { Clicked(true); });
         gemCounter = rewardedGems;
         _clickAction = clicked;

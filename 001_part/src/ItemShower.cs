@@ -46,6 +46,8 @@ public class ItemShower : BaseView
     {
         gameObject.SetActive(true);
         _shouldRotate = true;
+        // MoveTowards runs Init again after the public Init: the light keeps one rotation.
+        StopAllCoroutines();
         StartCoroutine(RotateIt());
         Reset();
     }

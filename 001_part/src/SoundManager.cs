@@ -332,12 +332,12 @@ public class SoundManager : MonoBehaviour {
             }
         }
 
-        // Takes the first slot that reports it can be stopped. If none can, the index runs past
-        // the array and throws.
+        // Takes the first slot that reports it can be stopped. If none can, the effect is not
+        // played.
         if (!playInEmptySpot && replaceIfNeeded == true)
         {
             int i = 0;
-            while (playInEmptySpot != true)
+            while (playInEmptySpot != true && i < _soundEffects.Length)
             {
                 if(_soundEffects[i].CanStop() == true )
                 {

@@ -149,7 +149,7 @@ public class WheelOfFortuneLogic : BaseWindow,IMiniGame
 
     /// <summary>
     /// With one factory both Branch slots show the same factory. With three or more, two different
-    /// random indices are drawn. With zero factories the random branch runs on an empty array.
+    /// random indices are drawn. With zero factories both names stay null.
     /// </summary>
     private string[] FindFactoriesName()
     {
@@ -165,7 +165,7 @@ public class WheelOfFortuneLogic : BaseWindow,IMiniGame
             result[0] = facts[0].GetName();
             result[1] = facts[1].GetName();
         }
-        else
+        else if (facts.Length > 2)
         {
             int index1 = UnityEngine.Random.Range(0, facts.Length);
             int index2;

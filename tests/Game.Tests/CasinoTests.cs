@@ -168,13 +168,17 @@ namespace Game.Tests
         public void ArcadeSessions_RunOut_CountdownThenGoldAndVideoOptions()
         {
             StartSignedInCasino();
-            for (int i = 0; i < 3; i++)
+            void PlayAll()
             {
-                Assert.True(Game.Tap(Casino + "Tower/PlayButton"));
-                Game.Step(1.5f);
-                Assert.True(Game.Tap(Casino + "Tower/Game/_closeButton"));
-                Game.Step(0.5f);
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.True(Game.Tap(Casino + "Tower/PlayButton"));
+                    Game.Step(1.5f);
+                    Assert.True(Game.Tap(Casino + "Tower/Game/_closeButton"));
+                    Game.Step(0.5f);
+                }
             }
+            PlayAll();
             // No session left: the refill countdown (3600 s) runs; gold and video are offered.
             Assert.Null(TextAt(Game, Casino + "Tower/sessionCounterText"));
             Game.Step(2);
@@ -215,6 +219,13 @@ namespace Game.Tests
             Assert.Equal(0, Manager.GetShemshCount());
             Assert.Equal("3", TextAt(Game, Casino + "Tower/sessionCounterText"));
             Assert.Null(TextAt(Game, Casino + "Tower/timerObject/timerText"));
+            // The refill ends the wait: a save schedules no casino notice, and the next wait is the full hour.
+            Game.Pause();
+            Game.Resume();
+            lock (Engine.DeviceLog) Assert.DoesNotContain(Engine.DeviceLog, l => l.Contains(LocalizationManager.instance.GetString("Local_Notification_Casino")));
+            PlayAll();
+            Game.Step(2);
+            Assert.StartsWith("59:5", TextAt(Game, Casino + "Tower/timerObject/timerText"));
         }
 
         [Fact]
