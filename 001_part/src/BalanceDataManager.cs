@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 using GameAnalyticsSDK;
@@ -90,7 +91,7 @@ public class BalanceDataManager
 	private static float GetFloatValue (string data)
 	{
 		float result;
-		if (float.TryParse (data, out result)) {
+		if (float.TryParse (data, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result)) {
 			return result;
 		}
 		Debug.LogErrorFormat ("Can't parse {0} to float ...", data);
@@ -105,7 +106,7 @@ public class BalanceDataManager
 	private static double GetDoubleValue (string data)
 	{
 		double result;
-		if (double.TryParse (data, out result)) {
+		if (double.TryParse (data, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result)) {
 			return result;
 		}
 		Debug.LogErrorFormat ("Can't parse {0} to double ...", data);

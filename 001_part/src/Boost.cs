@@ -176,7 +176,7 @@ public class Boost : BaseUpgrade , IParticipant{
 
 	public void Start(Action< Boost > finishAction){
         // A deserialized boost is not initialized. Cinema boosts reload current balance data,
-        // offers restore their saved values, and any other type falls back to fixed defaults.
+        // and every other type restores its saved values.
         if( !isInited ){
 			targetName = savedTargetName;
 			if(this.type == BoostType.CinemaBoost){
@@ -184,7 +184,7 @@ public class Boost : BaseUpgrade , IParticipant{
 			}else if(this.type == BoostType.Offers){
 				SetInfo(type, savedNeededGem, savedTargetName, savedTargetTyped, savedMultiplier, savedTargetEffect.ToString(), savedIsTemporary, savedMaxTime);
 			}else{
-				SetInfo(BoostType.Temporary_2xRevenue , 0 , "F1" , TargetType.FACTORY , 1 , "REVENUE" , true , 1);
+				SetInfo(type, savedNeededGem, savedTargetName, savedTargetTyped, savedMultiplier, savedTargetEffect.ToString(), savedIsTemporary, savedMaxTime);
 			}
 			// Clamps the loaded time to maxTime. For example, a saved 500 s with a maxTime of 300
 			// s resumes at 300 s.

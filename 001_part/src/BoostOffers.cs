@@ -49,14 +49,14 @@ public class BoostOffers : BaseView
 
 	private void OnBoostOffersResult(string dataResult)
 	{
+		_isSendingRequest = false;
+		MakeData(dataResult);
 		// The flag is set before the view is fed because TryToPassCardsDataToView shows "fetching"
 		// while it is false.
 		_isReceivedDataValid = true;
-		MakeData(dataResult);
 		TryToPassCardsDataToView();
 		// The tick starts only after data arrives; registering twice is prevented by _hasTick.
 		RegisterTickForChatroom();
-		_isSendingRequest = false;
 	}
 
 	private void OnBoostOffersFailed(string error)

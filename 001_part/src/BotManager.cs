@@ -351,7 +351,7 @@ public class BotManager : MonoBehaviour
             {
                 FindBestLevelUp();
             }
-            if(currentCity.GetMoney() >= currentBestLevelUpFactory.GetFactoryLevelUpPrice(1))
+            if(currentBestLevelUpFactory != null && currentCity.GetMoney() >= currentBestLevelUpFactory.GetFactoryLevelUpPrice(1))
             {
                 AddMoneyToDic(time - 1, currentCity.GetMoney());
                 currentBestLevelUpFactory.LevelUpCommand(1);

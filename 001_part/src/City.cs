@@ -276,18 +276,17 @@ public class City : IParticipant
 	}
 
 	/// <summary>
-	/// addedMoney adds up within one global tick; earnings are counted only while that running sum
-	/// is positive.
+	/// addedMoney adds up within one global tick; only positive amounts count as earnings.
 	/// </summary>
 	private void AddMoney (double value)
 	{
 		realMoney += value;
 		addedMoney += value;
 
-		if (Mathf.Sign((float)addedMoney) == 1)
+		if (Mathf.Sign((float)value) == 1)
 		{		
-			sessionEarning += addedMoney;
-			lifetimeEarning += addedMoney;
+			sessionEarning += value;
+			lifetimeEarning += value;
 		}
 	}
 

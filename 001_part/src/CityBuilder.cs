@@ -26,7 +26,7 @@ public class CityBuilder
 			}
 		}
 
-		if (instKir)
+		if (instKir || city == null)
 			city = new City (type, residentPopulation);
 		else
 			city.SetInfo (loadOldCity ? residentPopulation : -1);

@@ -162,9 +162,8 @@ public class FactoryShopItemView : BaseView
             _buyButton.onClick.RemoveAllListeners();
 
             _buyButton.onClick.AddListener(() => {
-                // For a building bought before, this passes true, so the money-availability check
-                // is skipped and the buy goes straight through.
-                FactoryBought(GameManager.instance.IsFactoryBoughtBefore(_factory.GetName()));
+                // A building bought before is rebuilt for money, so it goes through the same checks.
+                FactoryBought(false);
             });
         }
         else
@@ -222,7 +221,7 @@ public class FactoryShopItemView : BaseView
         {
             return false;
         }
-        else if (_factory.GetFactoryRequirementPopulation() > _gameManager.GetCurrentCityPopulation())
+        else if (_factory.GetFactoryRequirementPopulation() > _gameManager.GetCurrentCityPopulation() && !_gameManager.IsFactoryBoughtBefore(_factory.GetName()))
         {
             return false;
         }

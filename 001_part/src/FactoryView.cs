@@ -207,6 +207,7 @@ public class FactoryView : BaseView {
         iTween.Stop(gameObject);
         _progressBar.value = 0;
         _animatingProgressBar = false;
+        _progressAnimation.gameObject.SetActive(false);
         if (hasBoostEffect)
         {
             OnEndBoostTimer();

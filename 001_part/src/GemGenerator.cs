@@ -54,9 +54,9 @@ public class GemGenerator : IParticipant
 
         RegisterInChatRoom();
 
-        // A fresh generator, or one whose timer ran out without a prize waiting, restarts the full
-        // countdown.
-        if (_remainingTimeSecure <= 0 && !_needToCollectSecure)
+        // A fresh generator (no time, no clicks, no prize waiting) starts the full countdown; a
+        // timer that clicks ran out gives its prize at the next tick.
+        if (_remainingTimeSecure <= 0 && !_needToCollectSecure && _clickCountSecure == 0)
         {
             _remainingTimeSecure = timeToGenerate;
         }

@@ -165,7 +165,10 @@ public class GochaManager : IParticipant
 				FactoryLoaded(receivedArgs.stringValue[0], receivedArgs.intValue);
 				break;
 			case ChatType.gocha:
-				Gochaed(receivedArgs.gochaValue.GetTargetName());
+				// The owning factory's milestones advance, whatever factory the gocha targets.
+				foreach (var gochas in factoryGochas)
+					if (System.Array.IndexOf(gochas.Value, receivedArgs.gochaValue) >= 0)
+						Gochaed(gochas.Key);
 				break;
 			case ChatType.StartToLoadCity:
 			case ChatType.ResetCity:

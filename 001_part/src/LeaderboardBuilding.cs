@@ -86,15 +86,15 @@ public class LeaderboardBuilding : BaseView
     {
         if (needUpdate)
         {
-            // The counter only counts upward. A lower target, or a step that overshot it, snaps to
-            // targetValue and stops.
-            if (targetValue - addedGem < 0)
+            // The counter only counts upward, never past targetValue. A lower or reached target
+            // snaps to targetValue and stops.
+            if (targetValue - addedGem <= 0)
             {
                 addedGem = targetValue;
                 needUpdate = false;
             }
             else
-                addedGem += Mathf.Max(1, (int)(Time.deltaTime * speed));
+                addedGem = Mathf.Min(targetValue, addedGem + Mathf.Max(1, (int)(Time.deltaTime * speed)));
 
             _gemCounterLabel.SetText(false, addedGem.ToString());
         }

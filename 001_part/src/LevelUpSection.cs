@@ -30,6 +30,7 @@ public class LevelUpSection : MonoBehaviour, IParticipant
     private void Initialize()
     {
         factoryStatus = new Dictionary<string, bool>();
+        StopNotification();
         SetLevelUpAmount(minLevelUpAmount);
         _levelUpAmountBtn.onClick.RemoveAllListeners();
         _levelUpAmountBtn.onClick.AddListener(() =>

@@ -82,9 +82,9 @@ public class MineBuilding : MonoBehaviour,IParticipant {
         {
             BuyResult re = JsonConvert.DeserializeObject<BuyResult>(result);
             SendGemChat(re.totalGem,sourcePos);
-            // Sends spentMoney minus the held amount; zero when the server spent exactly what was
-            // held.
-            SendMoneyChat(re.spentMoney-(double)_blockedMoney);
+            // Gives back the held amount minus spentMoney; zero when the server spent exactly what
+            // was held.
+            SendMoneyChat((double)_blockedMoney-re.spentMoney);
             onSucceed();
             ClearData();
         },(exception)=>

@@ -163,6 +163,7 @@ public class OfflineActivityResultView : BaseWindow
 
         _revenueDoubled = false;
         _requestToPlayVideo = false;
+        _closeButton.interactable = true;
         SetInfo(offlineRevenue, offlineTime, city);
         _mentorView.StartAnimation();
         // Above 36000 seconds (10 hours) offline, the ad offer is never shown, and video
@@ -204,14 +205,13 @@ public class OfflineActivityResultView : BaseWindow
         // The window unregisters here so that late availability replies cannot re-show the button
         // while it is closed.
         ChatRoom.UnRegister(this, ChatType.VideoAvailablityStatus);
-        ResetADButton();
 
-        // This runs after ResetADButton has deactivated the button, so it sees the button as
-        // inactive.
+        // This runs before ResetADButton deactivates the button, so it sees an offer left unused.
         if (_adButton.interactable && _adButton.gameObject.activeSelf)
         {
             GameAnalytics.NewDesignEvent("Double Offline Money Canceled");
         }
+        ResetADButton();
         base.Close();
     }
 

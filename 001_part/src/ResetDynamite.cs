@@ -32,6 +32,7 @@ public class ResetDynamite : BaseView {
 	public void Appear (float delay, Action onAppearDone = null)
 	{
 		_onAppearDone = onAppearDone;
+		_cantAppearInSecondFloor = false;
 		// On floor 2, with no occupied floor above index 0, the dynamite never appears. Its later
 		// Explode call is then skipped, and onAppearDone never fires.
 		if (GUIManager.instance.lastOccupiedFloorIndex < 1 && _floorIndex == 2)

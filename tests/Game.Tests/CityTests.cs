@@ -198,8 +198,11 @@ namespace Game.Tests
         [Fact]
         public void J7_LevelUp_x1_x10_x100_AndNothingWithoutMoney()
         {
+            // A device whose numbers take a decimal comma reads the balance file's dot decimals all the same.
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fa-IR");
             StartCity();
             Factory f1 = City.GetFactoryObjectWithName("F1");
+            Assert.Equal(4 * (1 + 1.07), f1.GetFactoryLevelUpPrice(2), 4);
             string levelUp = Floors + "Floor1/Factory/F1_View/LevelUp/LevelUpButton";
             Tap("Canvas/Bottom/LevelUpModeButton");
             Game.Step(0.5f);

@@ -47,7 +47,9 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             Game.Step(1);
-            Earn(1e15);
+            // Two earnings within one tick (two factories' revenues) count once each.
+            ChatRoom.Chat(new ChatEventArgs(ChatType.RevenueGenerated) { doubleValue = 5e14 });
+            Earn(5e14);
             // 150 * sqrt(1e15 / 1e15)
             Assert.Equal(150, Manager.GetCurrentCityPotentialPopulation());
             string window = TapReset();

@@ -176,6 +176,14 @@ namespace Game.Tests
             Assert.Contains("Not enough money.", TextAt(Game, Alert));
             Assert.Equal(0, Field<int>(Manager, "gemCount"));
             Assert.Equal(before, Manager.GetCurrentCityMoney());
+
+            // At a price below the held money the buy goes through, and the rest of the held money comes back.
+            content["gemPrice"]["start"] = 180;
+            ChangeServerStore(_ => File.WriteAllText(Path.Combine(ServerDir, "content.json"), content.ToString()));
+            Assert.True(Game.Tap("Canvas/Windows/Alert/_closeButton"));
+            Assert.True(Game.Tap(Mine + "_buyButton"));
+            Until(() => Field<int>(Manager, "gemCount") == 1);
+            Assert.Equal(before - System.Math.Pow(1.05f, 180f + 25), Manager.GetCurrentCityMoney(), 0);
         }
 
         [Fact]
