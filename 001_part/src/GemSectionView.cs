@@ -66,8 +66,8 @@ public class GemSectionView : BaseView
     {
         if (needUpdate)
         {
-            // An overshoot or a drop snaps to the target and stops animating.
-            if (targetValue - addedShemsh < 0)
+            // A reached target or a drop snaps to the target and stops animating.
+            if (targetValue - addedShemsh <= 0)
             {
                 addedShemsh = targetValue;
                 needUpdate = false;
@@ -75,14 +75,14 @@ public class GemSectionView : BaseView
             else if (targetValue - addedShemsh > 60)
             {
                 // Large gaps close at a rate proportional to the gap, e.g. a gap of 600 at 60 fps
-                // adds 10 per frame.
-                addedShemsh += (int)((targetValue - addedShemsh) * Time.deltaTime);
+                // adds 10 per frame; at least 1 at any frame rate.
+                addedShemsh += Mathf.Max(1, (int)((targetValue - addedShemsh) * Time.deltaTime));
             }
             else
             {
-                // Small gaps add about speed*deltaTime, e.g. 100*0.016 truncates to 1 per frame;
-                // it stops only once it passes the target.
-                addedShemsh += (int)(Time.deltaTime * speed);
+                // Small gaps add about speed*deltaTime, e.g. 100*0.016 truncates to 1 per frame
+                // (at least 1), never past the target.
+                addedShemsh = Mathf.Min(targetValue, addedShemsh + Mathf.Max(1, (int)(Time.deltaTime * speed)));
             }
             _gemCounter.SetText(false, addedShemsh.ToString());
         }
