@@ -68,8 +68,8 @@ public class AppConfig : MonoBehaviour, IParticipant {
 			return;
 		}
 
+		waitingForResult = true;
 		Loom.StartSingleThread (() => {
-			waitingForResult = true;
 			ParseConfig.GetAsync().ContinueWith(t => {
 				if(!t.IsCanceled && !t.IsFaulted) {
 					_config = t.Result;

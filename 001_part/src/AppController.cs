@@ -69,6 +69,8 @@ public class AppController : MonoBehaviour, IParticipant {
 	private IEnumerator GetIPAddress(){
 		WWW request = new WWW("https://api.ipify.org/?format=json");
 		yield return request;
+		if (!string.IsNullOrEmpty(request.error))
+			yield break;
 
 		WIP ipInfo = JsonConvert.DeserializeObject<WIP>(request.text);	
 		ParseHelper.SendInstallationInfo(ipInfo.ip);

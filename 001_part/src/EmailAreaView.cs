@@ -10,7 +10,8 @@ public class EmailAreaView : BaseWindow
     private string email;
 
     /// <summary>
-    /// Stores the address only when editing ends; Send uses that stored value.
+    /// Stores the address when editing ends or the field is filled from the account; Send uses that
+    /// stored value.
     /// </summary>
     void Start()
     {
@@ -30,9 +31,9 @@ public class EmailAreaView : BaseWindow
         if (!string.IsNullOrEmpty(UserManager.instance.currentUser.email))
         {
             // An email already on file switches the text to the verification prompt and fills the
-            // field.
+            // field and the stored address.
             _desc.SetText(true, "validateEmail");
-            _emailInput.text = UserManager.instance.currentUser.email;
+            email = _emailInput.text = UserManager.instance.currentUser.email;
         }
     }
 

@@ -33,7 +33,8 @@ public class ForgetPasswordView : BaseWindow
         base.Open();
 
         // UI
-        _emailInput.text = string.Empty;
+        _emailInput.text = email = string.Empty;
+        ChangeInteractibility(true);
         // Set on every open so the platform keyboard shows the email layout.
         _emailInput.contentType = InputField.ContentType.EmailAddress;
 
@@ -60,7 +61,8 @@ public class ForgetPasswordView : BaseWindow
 
         // Sending the request.
         UserManager.instance.ForgetPassword(email, () => SendSucceed(), (string exceptionStr) => SendFailed(exceptionStr));
-        // Input and button stay locked after success; only the failure callback unlocks them.
+        // Input and button stay locked after success until the form is opened again; the failure
+        // callback unlocks them.
         ChangeInteractibility(false);
     }
 

@@ -24,8 +24,8 @@ public class OpenIDView : BaseView
     {
         _gameCenterIDButton.interactable = false;
         _loadingObject.StartLoading();
-        // The button stays disabled and loading continues until either this callback fails or a
-        // player register status message arrives.
+        // The button stays disabled and loading continues until either this callback fails or the
+        // player register status message of a success or of the failed log-in arrives.
         Social.localUser.Authenticate((bool succeed) =>
         {
             if (succeed)
@@ -49,7 +49,7 @@ public class OpenIDView : BaseView
     /// <summary>
     /// A reply without a current user but with an error means sign-up failed, likely because the
     /// account exists. The first such failure retries as a log-in. Only a second failure is shown
-    /// to the player.
+    /// to the player, and the button is given back for a fresh attempt.
     /// </summary>
     private void ReceivedResponse(ChatEventArgs receivedArgs)
     {
@@ -72,8 +72,9 @@ public class OpenIDView : BaseView
             }
             else
             {
-                // This indexes the first character of stringValue, so the alert receives only one
-                // character.
+                _loadingObject.StopLoading();
+                _gameCenterIDButton.interactable = true;
+                tryToLogin = false;
                 string str = receivedArgs.stringValue[0];
                 GUIManager.instance._alertView.Open(str, null);
             }

@@ -78,6 +78,8 @@ public class ParseHelper
 
                         if (r.IsCanceled || r.IsFaulted)
                         {
+                            if (onFailed != null)
+                                onFailed(false);
                         }
                         else
                         {
@@ -95,6 +97,11 @@ public class ParseHelper
                                         onFailed(true);
                                     LogOut();
                                 }
+                            }
+                            else
+                            {
+                                if (onFailed != null)
+                                    onFailed(false);
                             }
                         }
                     });
@@ -287,6 +294,7 @@ public class ParseHelper
 
     public static void LogOut()
     {
+        playerData = null;
         Loom.StartSingleThread(
             () =>
             {
@@ -747,7 +755,7 @@ public class ParseHelper
                                 string sShemsh;
                                 playerData.TryGetValue("shemsh", out sShemsh);
                                 if (onSucceed != null)
-                                    onSucceed(Utilities.DeCompress(data), string.IsNullOrEmpty(second_cityData) ? second_cityData : Utilities.DeCompress(second_cityData), double.Parse(pop), int.Parse(sShemsh));
+                                    onSucceed(Utilities.DeCompress(data), string.IsNullOrEmpty(second_cityData) ? second_cityData : Utilities.DeCompress(second_cityData), string.IsNullOrEmpty(pop) ? 0 : double.Parse(pop), string.IsNullOrEmpty(sShemsh) ? 0 : int.Parse(sShemsh));
                             }
                             else
                             {

@@ -290,7 +290,7 @@ public class PlayerIdCardView : IdCardView
 
     private void ChangeUIInteractivity(bool newStatus)
     {
-        _cityName.interactable = newStatus;
+        _cityName.interactable = newStatus && !_info.isUsernameChanged;
         _playerName.interactable = newStatus;
         _chooseAvatar.interactable = newStatus;
         _acceptChanges.interactable = newStatus;

@@ -50,10 +50,9 @@ public class RegisterView : BaseWindow {
 		base.Open();
 		this.loginAct = login;
 		_label.Clear();
-		// The fields are cleared here, but username and password keep their old values until the
-		// next end-edit.
-		_userNameInput.text = string.Empty;
-		_passwordInput.text = string.Empty;
+		// The fields are cleared here, and username and password with them.
+		_userNameInput.text = username = string.Empty;
+		_passwordInput.text = password = string.Empty;
 		SendOpenEvent();
 	}
 

@@ -38,9 +38,10 @@ public class UserBehaviourTracker : MonoBehaviour, IParticipant {
 	}
 
 	/// <summary>
-	/// Keyed by DateTime.Now, so two actions in the same clock tick throw on Add.
+	/// Keyed by DateTime.Now; an action in the same clock tick as another takes the next free tick.
 	/// </summary>
 	private Dictionary<DateTime, UserBehaviour> userBehaviours;
+	private List<DateTime> sentBehaviours;
 
 	/// <summary>
 	/// Loading happens before registering, so no tracking message arrives before the saved history
@@ -58,7 +59,9 @@ public class UserBehaviourTracker : MonoBehaviour, IParticipant {
 		if (userBehaviours == null) {
 			userBehaviours = new Dictionary<DateTime, UserBehaviour>();
 		}
-		userBehaviours.Add(DateTime.Now, new UserBehaviour(GameManager.instance.GetCurrentCityType(),
+		DateTime time = DateTime.Now;
+		while (userBehaviours.ContainsKey(time)) time = time.AddTicks(1);
+		userBehaviours.Add(time, new UserBehaviour(GameManager.instance.GetCurrentCityType(),
 		                                                   type, actionCount, GameManager.instance.GetCurrentCityPotentialPopulation(),
 		                                                   GameManager.instance.GetShemshCount(), strData
 		                                                   )
@@ -66,20 +69,21 @@ public class UserBehaviourTracker : MonoBehaviour, IParticipant {
 	}
 
 	/// <summary>
-	/// After a save that does not go to disk, both the history and the stored copy are erased half
+	/// After a save that does not go to disk, the actions it sent and the stored copy are erased half
 	/// a second later.
 	/// </summary>
 	private void Save(bool saveInDisk) {
 		if (userBehaviours != null && userBehaviours.Count > 0) {
 			DataAccessManager.Serialize(userBehaviours, "UserBehaviourHistory", saveInDisk);
 			if (!saveInDisk) {
+				sentBehaviours = new List<DateTime>(userBehaviours.Keys);
 				Invoke("Delete" , 0.5f);
 			}
 		}
 	}
 
 	private void Delete() {
-		userBehaviours.Clear();
+		foreach (DateTime time in sentBehaviours) userBehaviours.Remove(time);
 		DataAccessManager.DeleteStringFromDisk("UserBehaviourHistory");
 	}
 

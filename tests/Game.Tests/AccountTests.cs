@@ -214,6 +214,20 @@ namespace Game.Tests
             Until(() => User != null && City.GetMoney() > 0, "the server's save");
             Assert.Equal(money, City.GetMoney(), 3);
             Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)ServerUser("mayor")["UDID"]);
+            Game.Quit();
+
+            // The server's operator keeps the record without its population; the first device signs in to it again.
+            JObject store = ServerStore();
+            ((JObject)store["classes"]["PlayerData"][(string)ServerUser(store, "mayor")["DataCode"]]).Remove("population");
+            File.WriteAllText(Path.Combine(ServerDir, "store.json"), store.ToString());
+            Start();
+            Until(() => TextAt(Alert + "_label") == Say("differentUDID"), "the refusal");
+            Read();
+            Game.Tap(Alert + "_closeButton");
+            OpenRegister(true);
+            Submit("mayor", "secret");
+            Until(() => User != null && City.GetMoney() > 0, "the server's save without its population");
+            Assert.Equal(money, City.GetMoney(), 3);
         }
 
         [Fact]
@@ -309,6 +323,18 @@ namespace Game.Tests
             Until(() => TextAt(Alert + "_label") == Say("validateEmail"), "the server's answer");
             Assert.Equal("mayor@example.org", (string)ServerUser("mayor")["email"]);
 
+            // Next start the window shows the address on file, and Send sends it as it stands.
+            Game.Quit();
+            Start();
+            Until(() => User != null, "the silent login");
+            Assert.True(Game.Tap("Canvas/Header/UserButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap(Card + "EmailButton"));
+            Game.Step(0.5f);
+            Assert.True(Game.Tap("Canvas/Windows/EmailArea/SendButton"));
+            Assert.NotEqual(Say("enterEmail"), TextAt(Alert + "_label"));
+            Until(() => TextAt(Alert + "_label") == Say("validateEmail"), "the server's answer");
+
             // The player follows the mail's link; the app comes back and the ID card drops the button.
             Assert.True(Game.Verify("mayor@example.org"));
             UserInfo before = User;
@@ -351,6 +377,7 @@ namespace Game.Tests
         [Fact]
         public void PlatformSignIn_WithoutThePlatformsUser_ShowsTheError()
         {
+            AccountMadeElsewhere("kian", "secret", null);
             Environment.SetEnvironmentVariable("GAME_MARKET", "AppStore");
             TutorialsDone();
             Start();
@@ -360,6 +387,20 @@ namespace Game.Tests
             Assert.Equal(Say("errorConnectingGameCenter"), TextAt(Alert + "_label"));
             Assert.True(Engine.FindByPath(Platform).GetComponent<Button>().interactable);
             Assert.Null(User);
+
+            // The platform's user has a name that another account holds: sign-up and log-in refused, the button back for a retry.
+            Environment.SetEnvironmentVariable("GAME_PLATFORM_USER", "kian");
+            for (int attempt = 0; attempt < 2; attempt++)
+            {
+                Game.Tap(Alert + "_closeButton");
+                Assert.True(Game.Tap(Platform));
+                Until(() => TextAt(Alert + "_label") != null, "the refusal");
+                Read();
+                Assert.Contains("Invalid username/password.", TextAt(Alert + "_label"));
+                Assert.True(Engine.FindByPath(Platform).GetComponent<Button>().interactable);
+                Assert.False(Active("Canvas/Windows/MainMenu/PlatformSignIn/Loading"));
+                Assert.Null(User);
+            }
         }
 
         // ---------------------------------------------------------------- J45
@@ -412,6 +453,7 @@ namespace Game.Tests
             TutorialsDone();
             Start();
             SignUp("mayor");
+            string code = (string)ServerUser("mayor")["DataCode"];
             Game.Tap(Settings + "_closeButton");
             Assert.True(Game.Tap("Canvas/Windows/MainMenu/LogOutButton"));
             Until(() => ParseUser.CurrentUser == null && !ServerUser("mayor")["_sessions"].Any(), "the session's end");
@@ -420,6 +462,12 @@ namespace Game.Tests
             Assert.True(Game.Tap("Canvas/Header/UserButton"));
             Game.Step(0.5f);
             Assert.True(Active(Settings + "SignUpPanel/SignUpButton"));
+
+            // Another player signs up here: a record of their own, the first player's kept.
+            Game.Tap(Settings + "_closeButton");
+            SignUp("deputy");
+            Assert.NotEqual(code, (string)ServerUser("deputy")["DataCode"]);
+            Assert.Equal("mayor", (string)ServerStore()["classes"]["PlayerData"][code]["owner"]);
         }
     }
 }
