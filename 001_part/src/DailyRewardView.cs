@@ -60,9 +60,8 @@ public class DailyRewardView : BaseWindow
             double timeZoneoffset = 4.5 * 60 * 60;
             double oneDay = 24 * 60 * 60;
             double notificationHour = 21 * 60 * 60;
-            // With no saved time the current time is used, so the first branch applies when today
-            // started more than UTC+4:30 ago.
-            double lastTime = double.Parse(DataAccessManager.LoadStringFromDisk ("DailyRewardTime", TimeManager.UnixTimeNow ().ToString ()));
+            // With no saved time the current time is used, so the first branch applies.
+            double lastTime = double.Parse(DataAccessManager.LoadStringFromDisk ("DailyRewardTime", TimeManager.UnixTimeNow ().ToString ())) + timeZoneoffset;
             double timeNow = TimeManager.UnixTimeNow () + timeZoneoffset;
             // Start of the current day in UTC+4:30 seconds.
             double temp = System.Math.Floor (timeNow/oneDay) * oneDay; 

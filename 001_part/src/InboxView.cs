@@ -14,6 +14,7 @@ public class InboxView : BaseWindow
         {
             if (items == null || items.Length == 0)
             {
+                ChatRoom.Chat(new ChatEventArgs(ChatType.UpdateChatProcessed));
                 return;
             }
             for (int i =0; i<items.Length; i++)
@@ -24,9 +25,11 @@ public class InboxView : BaseWindow
                     letter.Init(items[i], OnLinkClicked);
                     GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Message shown to player with ID", items[i].id);
                     // Only one message is shown per call.
-                    break;
+                    return;
                 }
             }
+            // Nothing unread: no window opens, so the next update goes on at once.
+            ChatRoom.Chat(new ChatEventArgs(ChatType.UpdateChatProcessed));
         }
     }
 

@@ -20,6 +20,7 @@ public class LeagueBannerView : MonoBehaviour
     {
         // The first character of leagueType is the category. An empty string throws here.
         var category = leagueType[0].ToString();
+        SelectBanner(category);
 
         _leagueHeader.SetText(true ,leagueType);
 

@@ -43,6 +43,7 @@ public class LeagueResultView : BaseWindow
         _resultData = resultData;
         SoundManager.instance.PlaySoundEffect(SoundEffectType.LeagueResult);
         SetClickablePanel(true);
+        _currentState = States.None;
         GoToNextState();
         // Closing is blocked until the sequence reaches a final state.
         _closeButton.interactable = false;
@@ -115,6 +116,7 @@ public class LeagueResultView : BaseWindow
                 _clickablePanel.interactable = true;
                 break;
             case States.RewardSection:
+                _clickablePanel.interactable = false;
                 _tokenObject.SetActive(false);
                 _leagueImage.gameObject.SetActive(false);
                 _infoText.text = string.Empty;
@@ -126,6 +128,7 @@ public class LeagueResultView : BaseWindow
                 _clickablePanel.interactable = true;
                 break;
             case States.SendingRewardRequest:
+                _clickablePanel.interactable = false;
                 _loadingObject.StartLoading();
                 _result.SendPrizeRequest(OnPrizeResultCome);
                 break;

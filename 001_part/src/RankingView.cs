@@ -196,6 +196,8 @@ public class RankingView : BaseWindow {
 			_headerObject.SetActive(true);
 			_leagueHeader.gameObject.SetActive(true);
 			leaderboardInfo = result;
+			spentTime = 0;
+			isTops = false;
 			ShowLeagueLeaderboard();
 		}else{
 			_leagueClosedSection.SetActive(true);
@@ -258,7 +260,7 @@ public class RankingView : BaseWindow {
         // throws.
         _leagueHeader.SetText(true, leaderboardInfo.leagueType.Substring(0, leaderboardInfo.leagueType.IndexOf('#')));
         _timeRemainingLabel.gameObject.SetActive(true);
-		Tick();
+		SetTime(leaderboardInfo.timeRemaining - spentTime);
 
 		string leagueName = leaderboardInfo.leagueType.Substring(0, leaderboardInfo.leagueType.IndexOf('#'));
 		
@@ -363,8 +365,8 @@ public class RankingView : BaseWindow {
 
 	void Tick()
 	{
-		// spentTime starts at -1, so the first Tick shows timeRemaining exactly; each further tick
-		// takes one more second off. Example: timeRemaining 3600, after three ticks shows 3598.
+		// spentTime restarts at 0 with each fetched timeRemaining; each tick takes one more second
+		// off. Example: timeRemaining 3600, after three ticks shows 3597.
 		if (leaderboardInfo != null)
 			SetTime(leaderboardInfo.timeRemaining - (spentTime += 1));
 	}

@@ -353,11 +353,30 @@ namespace Game.Tests
             Restart();
             Wait(() => Open("LeagueResult"));
             Assert.False(Open("DailyReward"));
-            ClickThrough(W + "LeagueResult/_clickablePanel", () => Manager.GetShemshCount() == 20);
+            // Up to the chest: a second tap while it appears, or while the prize is asked for, does nothing.
+            string panel = W + "LeagueResult/_clickablePanel";
+            ClickThrough(panel, () => Text(W + "LeagueResult/_infoText") == "");
+            Assert.False(Game.Tap(panel));
+            Wait(() => Engine.FindByPath(panel).GetComponent<Button>().interactable);
+            Assert.NotNull(State(ServerStore(), "mayor")["leagueResult"]);
+            Assert.True(Game.Tap(panel));
+            Assert.False(Game.Tap(panel));
+            ClickThrough(panel, () => Manager.GetShemshCount() == 20);
             Assert.Equal(20, Manager.GetShemshCount());
             Wait(() => Engine.FindByPath(W + "LeagueResult/_closeButton").GetComponent<Button>().interactable);
             Assert.Null(State(ServerStore(), "mayor")["leagueResult"]);
             Game.Tap(W + "LeagueResult/_closeButton");
+
+            // Another week passes while the game runs: the next result opens on the same window and comes to its end.
+            TakeDailyReward();
+            Wait(() => Open("Inbox"));
+            Game.Tap(W + "Inbox/_closeButton");
+            Game.Pause();
+            ChangeContent(c => c["league"]["epochUnix"] = (double)c["league"]["epochUnix"] - (double)c["league"]["periodSeconds"]);
+            Game.Resume();
+            Until(() => Open("LeagueResult"), "the next result");
+            ClickThrough(panel, () => Engine.FindByPath(W + "LeagueResult/_closeButton").GetComponent<Button>().interactable);
+            Assert.True(Engine.FindByPath(W + "LeagueResult/_closeButton").GetComponent<Button>().interactable);
             Quit();
 
             // The rival stays in league F: no chest, and the result comes once.
@@ -384,6 +403,13 @@ namespace Game.Tests
             Game.Tap("CityCanvas/City/Leaderboard/LeaderboardButton");
             Wait(() => Engine.FindByPath(W + "Ranking/Rows")?.transform.childCount == 2);
             var rows = Engine.FindByPath(W + "Ranking/Rows").transform;
+            double Remaining()
+            {
+                int[] p = Text(Engine.PathOf(SceneKit.Get<TextLocalization>(GUIManager.instance._rankingView, "_timeRemainingLabel").gameObject)).Split(' ')[0].Split(':').Select(int.Parse).Reverse().ToArray();
+                return p[0] + 60 * p[1] + 3600 * p.ElementAtOrDefault(2) + 86400 * p.ElementAtOrDefault(3);
+            }
+            double remaining = Remaining();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             string Row(int i, string label) { return SceneKit.Get<TextLocalization>(rows.GetChild(i).GetComponent<RankingItemView>(), label).GetComponent<Text>().text; }
             Assert.Equal("rival", Row(0, "_usernamelabel"));
             Assert.Equal("12", Row(0, "_gemCountlabel"));
@@ -401,6 +427,15 @@ namespace Game.Tests
             // The top list: both players, best first.
             Game.Tap(Engine.PathOf(SceneKit.Get<Button>(GUIManager.instance._rankingView, "_switchLeaderboards_right").gameObject));
             Assert.Equal("rival", Row(0, "_usernamelabel"));
+            Assert.Equal("Most successful mayors", Text(Engine.PathOf(SceneKit.Get<TextLocalization>(GUIManager.instance._rankingView, "_leagueHeader").gameObject)));
+
+            // Closed on the top list half a minute later and opened again: the league with the server's time left, then the switch to the top list.
+            Pass(30);
+            Game.Tap(W + "Ranking/_closeButton");
+            Game.Tap("CityCanvas/City/Leaderboard/LeaderboardButton");
+            Until(() => rows.GetChild(0).gameObject.activeSelf, "the league list again");
+            Assert.InRange(remaining - Remaining(), 0, clock.Elapsed.TotalSeconds + 2);
+            Game.Tap(Engine.PathOf(SceneKit.Get<Button>(GUIManager.instance._rankingView, "_switchLeaderboards_right").gameObject));
             Assert.Equal("Most successful mayors", Text(Engine.PathOf(SceneKit.Get<TextLocalization>(GUIManager.instance._rankingView, "_leagueHeader").gameObject)));
         }
 
