@@ -21,7 +21,10 @@ public class AlphaAnimation : MonoBehaviour {
 		}
 		alphaTarget = alphaRatio;
 		finishAction = callback;
+		// A fade still running is stopped, so its completion does not end this one early.
+		iTween.StopByName(gameObject, "alphaAnim");
 		iTween.ValueTo(gameObject, iTween.Hash(
+			"name", "alphaAnim",
 			"from", _canvasGroup.alpha,
 			"to", alphaTarget,
 			"time", duration,

@@ -34,9 +34,8 @@ public class ItweenAnimator : MonoBehaviour
     void StopLoading()
     {
         isRunning = false;
-        // iTween.Stop is only called while the object is still active.
-        if (gameObject.activeSelf)
-            iTween.Stop(firstLayer);
+        CancelInvoke("StartAnimating");
+        iTween.Stop(firstLayer);
     }
 
     private void StartAnimating()

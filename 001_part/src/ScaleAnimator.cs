@@ -44,9 +44,10 @@ public class ScaleAnimator : MonoBehaviour
     }
 
     public void StopAnimation(){
-        // The flag stops the next Invoke; iTween.Stop ends a pulse in progress, which may leave
-        // the object partly scaled.
+        // The flag and CancelInvoke stop the next pulse; iTween.Stop ends a pulse in progress, which
+        // may leave the object partly scaled.
         isStoped = true;
+        CancelInvoke("Forth");
         iTween.Stop(gameObject);
     }
 

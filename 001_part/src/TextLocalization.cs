@@ -109,9 +109,9 @@ public class TextLocalization : MonoBehaviour {
 		
 		string result = string.Empty;
 		// The arguments are saved as strings so Initialize can rebuild the same text later.
-		arguments = new string[args.Length];
-		for (int i = 0; i < args.Length; i++) {
-			arguments[i] = args[i].ToString();
+		arguments = new string[args == null ? 0 : args.Length];
+		for (int i = 0; i < arguments.Length; i++) {
+			arguments[i] = Convert.ToString(args[i]);
 		}
 		if (this.localize) {
 			if (args == null || args.Length == 0) {

@@ -74,6 +74,7 @@ public class TutStateAgreement : TutorialState
                 boostButton.transform.parent.gameObject.SetActive(false);
                 menuButton.interactable = false;
                 cinemaButton.interactable = false;
+                leaderboard.interactable = false;
                 levelUpButton.interactable = false;
                 // The city is cleared before the agreement so play starts from an empty city.
                 UserManager.instance.ClearCity();

@@ -67,6 +67,7 @@ public class TutStateCinema : TutorialState
                 });
 
                 tutorialFrameView.Appear();
+                tutorialFrameView.SetInfo("Tut_Cinema_DialogIntro");
                 shopButton.interactable = false;
                 boostButton.interactable = false;
 

@@ -172,8 +172,9 @@ public class TutStateManager : TutorialState {
 				if (managerViewClosed) {
 					flesh.gameObject.SetActive(false);
 					// Re-enables every control locked in the earlier steps, including
-					// signOfThirdFloor, which was locked at ShowMenuButton_Intro. A control added
-					// to those locks must also be added here.
+					// signOfThirdFloor, which was locked at ShowMenuButton_Intro, but not
+					// leagueButton, which stays locked until the cinema tutorial gives it back. A
+					// control added to those locks must also be added here.
 					rateButton.interactable = true;
 					shopButton.interactable = true;
 					boostButton.interactable = true;

@@ -91,6 +91,7 @@ public class TutStateRate : TutorialState
                 menuButton.interactable = false;
                 cinemaButton.interactable = false;
 
+                panelOfButtons.SetActive(true);
                 tutorialFrameView.Appear();
                 tutorialFrameView.SetInfo("Tut_Rate_Dialog");
                 blackPanel.SetActive(true);
@@ -111,11 +112,12 @@ public class TutStateRate : TutorialState
                     leaderboard.interactable = true;
                     cinemaButton.interactable = true;
                     panelOfButtons.SetActive(false);
-                    // "Not now" restores the UI but stays in the waiting step without finishing.
+                    // "Not now" restores the UI and ends the tutorial mode without finishing.
                     // _isFinished stays false, so the prompt can appear again after a later Begin.
                     if (notNowClicked)
                     {
-                        
+                        notNowClicked = false;
+                        EndTutorial();
                         return;
                     }
                     if (okClicked)

@@ -26,6 +26,9 @@ public class TutorialFlesh : MonoBehaviour {
     }
 
     private void Init() {
+        if(centerOfTarget != null) {
+            Destroy(centerOfTarget);
+        }
         centerOfTarget = new GameObject();
         centerOfTarget.transform.SetParent(transform.parent);
         centerOfTarget.transform.position = target.position;
@@ -65,7 +68,7 @@ public class TutorialFlesh : MonoBehaviour {
     }
 
     /// <summary>
-    /// Each call rotates the arrow further from its current angle and creates another helper
+    /// Each call rotates the arrow further from its current angle and replaces the helper
     /// GameObject.
     /// </summary>
     internal void SetTarget(Transform target) {

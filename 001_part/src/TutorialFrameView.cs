@@ -32,7 +32,7 @@ public class TutorialFrameView : MonoBehaviour {
 
     /// <summary>
     /// Without an alpha animation, the frame is hidden straight away and the caller's callback is
-    /// never invoked.
+    /// invoked at once.
     /// </summary>
     public void Disappear(Action disappeared = null) {
         // Fades to the almost-transparent alpha, which is 0.25 by default, unless set to disappear
@@ -45,6 +45,9 @@ public class TutorialFrameView : MonoBehaviour {
         }, () => {
             _mentor.StopAnimation();
             ForceDisappear();
+            if(disappeared != null) {
+                disappeared();
+            }
         });
     }
 

@@ -36,6 +36,7 @@ public class TutorialManager : MonoBehaviour, IParticipant {
 
 	private bool isMineOpen;
 	private bool doingSignUp;
+	private bool doingPopulation;
 	private bool doingManager;
 	private bool agreementDone;
 	private bool ticketWasEnable;
@@ -304,10 +305,10 @@ public class TutorialManager : MonoBehaviour, IParticipant {
 		}
 		
 		// Strictly more than numberOfPopulation; with the default 10, a potential population of 11
-		// triggers the step.
-		if (GameManager.instance.GetCurrentCityPotentialPopulation () > numberOfPopulation) {
+		// triggers the step, once; FactoryLevelUp stays registered for the sign-up step.
+		if (!doingPopulation && GameManager.instance.GetCurrentCityPotentialPopulation () > numberOfPopulation) {
 			ProccessRequest (StateType.PopulationMenu);
-			ChatRoom.UnRegister (this, ChatType.FactoryLevelUp);
+			doingPopulation = true;
 		}
 	}
 	private void OnGochaOpen(FactorMenu menuType){

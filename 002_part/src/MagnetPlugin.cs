@@ -27,7 +27,7 @@ public class MagnetPlugin : MonoBehaviour {
     {
 
 		// The branches are not exclusive. A single event string can contain several tags; for
-		// example, REWARDFAILED also contains FAILED.
+		// example, REWARDFAILED also contains FAILED, so the load-failure branch leaves it out.
 		if (strEvent.Contains(Magnet.ReceivedEvent))
         {
             //do some thing when adunit load successfully and ready to show
@@ -53,7 +53,7 @@ public class MagnetPlugin : MonoBehaviour {
         {
             //Do some thing when Preload occured 
         }
-		if (strEvent.Contains(Magnet.LoadFailed))
+		if (strEvent.Contains(Magnet.LoadFailed) && !strEvent.Contains(Magnet.RewardFailedEvent))
         {
 			string[] result = strEvent.Split(Delimeter);
 			string adUnitId = result[1];

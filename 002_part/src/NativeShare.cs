@@ -1,4 +1,6 @@
 using UnityEngine;
+using System.Collections;
+using System.IO;
 
 public class NativeShare : MonoBehaviour {
 
@@ -9,7 +11,15 @@ public class NativeShare : MonoBehaviour {
 		// A relative screenshot name is written under persistentDataPath on Android, so the full
 		// path is built from it.
 		string screenShotPath = Application.persistentDataPath + "/" + ScreenshotName;
+		// The screenshot is written at the end of the frame, so the share waits for the new file.
+		File.Delete (screenShotPath);
 		Application.CaptureScreenshot (ScreenshotName);
+			StartCoroutine (ShareWhenSaved (text, screenShotPath));
+		}
+		IEnumerator ShareWhenSaved (string text, string screenShotPath)
+		{
+			while (!File.Exists (screenShotPath))
+				yield return null;
 			Share (text, screenShotPath, string.Empty, string.Empty);
 		}
 	 public void ShareOnlyText (string text, string subject = "") 
@@ -31,8 +41,8 @@ public class NativeShare : MonoBehaviour {
 	       	 intentObject.Call<AndroidJavaObject> ("putExtra", intentClass.GetStatic<string> ("EXTRA_STREAM"), uriObject);
 	        }
 	     
-	        // The type is always image/png, even when sharing text only.
-	        intentObject.Call<AndroidJavaObject> ("setType", "image/png");
+	        // Text only is shared as plain text, so text-only targets are offered too.
+	        intentObject.Call<AndroidJavaObject> ("setType", string.IsNullOrEmpty (imagePath) ? "text/plain" : "image/png");
 	        intentObject.Call<AndroidJavaObject> ("putExtra", intentClass.GetStatic<string> ("EXTRA_TEXT"), shareText);
 	        intentObject.Call<AndroidJavaObject> ("putExtra", intentClass.GetStatic<string> ("EXTRA_SUBJECT"), subject);
 	

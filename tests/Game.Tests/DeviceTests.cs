@@ -161,6 +161,7 @@ namespace Game.Tests
 
             Assert.True(Game.Tap("Canvas/Windows/Referral/_shareBtn"));
             Assert.Single(Log("AndroidJava android.content.Intent Call setAction android.intent.action.SEND"));
+            Assert.Single(Log("AndroidJava android.content.Intent Call setType text/plain"));
             string text = Assert.Single(Log("AndroidJava android.content.Intent Call putExtra android.intent.extra.TEXT "));
             Assert.EndsWith("extra.TEXT " + Say("ShareInvitationCode").Split("{0}")[0] + code, text.Substring(0, text.IndexOf(code) + code.Length));
             Assert.Single(Log("AndroidJava android.content.Intent Call putExtra android.intent.extra.SUBJECT " + Say("ReferralViewHeader")));

@@ -257,6 +257,7 @@ namespace Game.Tests
             StartSaved(2e6, Upto("ComeBack"));
             BuildFloorsUpTo(6);
             Assert.True(InTutorial);
+            Assert.Contains("Frame/_infoLabel: " + LocalizationManager.instance.GetString("Tut_Cinema_DialogIntro"), Info);
             Next();
             Game.Step(2);
             Tap("CityCanvas/City/Cinema/CinemaButton");
@@ -286,7 +287,16 @@ namespace Game.Tests
         [Fact]
         public void SignUpRunsOnALevelUpOnceTheCinemaIsOpen()
         {
-            StartSaved(1000, Upto("Mine"));
+            // Population done and eleven people to come: a level-up before the cinema opens leaves the sign-up for after it.
+            StartSaved(2e6, [.. Upto("ComeBack"), "Population"], "sessionEarning", 2e14);
+            LevelUpFirstFactory();
+            Tap(LevelUpMode);
+            Assert.False(InTutorial);
+            BuildFloorsUpTo(6);
+            Next();
+            Game.Step(2);
+            Tap("CityCanvas/City/Cinema/CinemaButton");
+            Game.Step(1);
             LevelUpFirstFactory();
             Assert.True(InTutorial);
             Next();
@@ -309,7 +319,9 @@ namespace Game.Tests
             Next();
             Next();
             Tap(Menu);
-            Game.Step(1);
+            // The prize button, held back by the tutorial from here, stops pulsing.
+            Vector3 prize = GUIManager.instance._PrizeButton.transform.localScale;
+            for (int i = 0; i < 10; i++) { Game.Step(0.1f); Assert.Equal(prize, GUIManager.instance._PrizeButton.transform.localScale); }
             Tap(MainMenu + "PopulationButton");
             Game.Step(1);
             Next();
@@ -325,20 +337,25 @@ namespace Game.Tests
         [Fact]
         public void RateNotNowLeavesItForTheNextManagerAndOkOpensTheRatingPage()
         {
-            StartSaved(3e8, Upto("Gocha"), shemsh: 100);
-            BuildFloorsUpTo(7);
+            StartSaved(3e9, Upto("Gocha"), shemsh: 100);
+            BuildFloorsUpTo(8);
             HireManager(6);
             Assert.Contains("Canvas/Tutorial/Rate/Frame/Panel/NotNowButton", Info);
             Tap("Canvas/Tutorial/Rate/Frame/Panel/NotNowButton");
             Game.Step(1);
             Assert.DoesNotContain("NotNowButton", Info);
+            Assert.False(InTutorial);
             Game.Quit();
             Assert.Equal("False", Flag("Rate"));
 
             Start();
             Game.Step(1);
-            int logged = Engine.DeviceLog.Count;
+            // Not now once more; the next manager in the same session asks again.
             HireManager(7);
+            Tap("Canvas/Tutorial/Rate/Frame/Panel/NotNowButton");
+            Game.Step(1);
+            HireManager(8);
+            int logged = Engine.DeviceLog.Count;
             Tap("Canvas/Tutorial/Rate/Frame/Panel/OkButton");
             Game.Step(1);
             Assert.True(Engine.DeviceLog.Count > logged);
