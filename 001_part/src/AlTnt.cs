@@ -45,9 +45,10 @@ public class AlTnt : MonoBehaviour {
 	public void Boom(System.Action onBoom) {
 		this.onBoom = onBoom;
 		animator.SetTrigger(States.Boom.ToString());
-		// Reads the clip that is playing now; right after SetTrigger that may still be the
-		// previous clip, not the boom clip.
-		var stateInfo = animator.GetCurrentAnimatorClipInfo(0)[0];
+		// The update applies the trigger; the boom clip is then the one the transition leads to,
+		// or the one playing once the transition has ended.
+		animator.Update(0);
+		var stateInfo = (animator.IsInTransition(0) ? animator.GetNextAnimatorClipInfo(0) : animator.GetCurrentAnimatorClipInfo(0))[0];
 		Invoke("OnBoomDone", stateInfo.clip.length);
 	}
 

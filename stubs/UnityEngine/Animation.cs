@@ -55,6 +55,22 @@ namespace UnityEngine
             return new[] { new AnimatorClipInfo(clip) };
         }
 
+        /// <summary>States change when a trigger or bool is set, so an update has nothing left to apply.</summary>
+        public void Update(float deltaTime)
+        {
+        }
+
+        /// <summary>States change at once, never through a transition.</summary>
+        public bool IsInTransition(int layerIndex)
+        {
+            return false;
+        }
+
+        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
+        {
+            return new AnimatorClipInfo[0];
+        }
+
         // ---------------------------------------------------------------- stand-in members
 
         /// <summary>Stand-in: when the trigger is set or the state entered, message is sent to this
