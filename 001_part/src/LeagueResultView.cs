@@ -199,14 +199,16 @@ public class LeagueResultView : BaseWindow
     }
 
     /// <summary>
-    /// True shows the panel with a click listener that advances the state but starts
-    /// non-interactive. False resets it and removes all listeners.
+    /// True shows the panel with one click listener that advances the state but starts
+    /// non-interactive; a listener left by a result closed midway (back key) is removed first.
+    /// False resets it and removes all listeners.
     /// </summary>
     private void SetClickablePanel(bool value)
     {
         if (value)
         {
             _clickablePanel.gameObject.SetActive(true);
+            _clickablePanel.onClick.RemoveAllListeners();
             _clickablePanel.onClick.AddListener(() => { GoToNextState(); });
             _clickablePanel.interactable = false;
         }

@@ -375,6 +375,17 @@ namespace Game.Tests
             ChangeContent(c => c["league"]["epochUnix"] = (double)c["league"]["epochUnix"] - (double)c["league"]["periodSeconds"]);
             Game.Resume();
             Until(() => Open("LeagueResult"), "the next result");
+            // The back key leaves it midway; on the week after's result, a tap still goes one step on.
+            Game.Key("Escape");
+            Game.Step(0.1f);
+            Assert.False(Open("LeagueResult"));
+            Game.Pause();
+            ChangeContent(c => c["league"]["epochUnix"] = (double)c["league"]["epochUnix"] - (double)c["league"]["periodSeconds"]);
+            Game.Resume();
+            Until(() => Open("LeagueResult"), "the week after's result");
+            Wait(() => Engine.FindByPath(panel).GetComponent<Button>().interactable);
+            Assert.True(Game.Tap(panel));
+            Assert.False(Game.Tap(panel));
             ClickThrough(panel, () => Engine.FindByPath(W + "LeagueResult/_closeButton").GetComponent<Button>().interactable);
             Assert.True(Engine.FindByPath(W + "LeagueResult/_closeButton").GetComponent<Button>().interactable);
             Quit();
