@@ -228,7 +228,8 @@ public class ReferralPrizeView : BaseWindow
         if (value)
         {
             _clickablePanel.gameObject.SetActive(true);
-            // Each call adds another listener; End removes them all.
+            // One listener: one left by a prize closed midway (back key) is removed; End removes it.
+            _clickablePanel.onClick.RemoveAllListeners();
             _clickablePanel.onClick.AddListener(() =>
             {
                 GoToNextState();
