@@ -1,4 +1,4 @@
-// MainScene2's windows for the server-driven jobs (daily reward, ranking, prize tokens): the parts
+// MainScene2's windows for the server-driven jobs (daily reward, ranking and its league table, prize tokens): the parts
 // their scene file carries that the engine's fill cannot make (array sizes, row prefabs kept out
 // of the hierarchy, the visible lists the rows go into).
 using UnityEngine;
@@ -25,6 +25,17 @@ namespace Host
             GameObject profile = Obj("GoToProfile", ranking.gameObject, false);
             Set(ranking, "_goToPlayerProfile", profile);
             Set(ranking, "_goToPlayerProfileButton", Add<Button>("ProfileButton", profile));
+
+            // The league table behind the ranking's league icon: a banner a league of the server's.
+            LeagueSequenceView leagues = Add<LeagueSequenceView>("LeagueSequence", ranking.transform.parent.gameObject, false);
+            var banners = new LeagueBannerView[6];
+            for (int i = 0; i < banners.Length; i++)
+            {
+                banners[i] = Add<LeagueBannerView>("Banner" + (i + 1), leagues.gameObject);
+                Set(banners[i], "_leagueHeader", PersianLabel("Header", banners[i].gameObject));
+            }
+            Set(leagues, "_banners", banners);
+            Set(ranking, "_leagueSequenceView", leagues);
 
             // The prize section: token rows go into the list inside its view object.
             PrizeSectionView prize = gui._prizeSectionView;

@@ -448,6 +448,12 @@ namespace Game.Tests
             Assert.InRange(remaining - Remaining(), 0, clock.Elapsed.TotalSeconds + 2);
             Game.Tap(Engine.PathOf(SceneKit.Get<Button>(GUIManager.instance._rankingView, "_switchLeaderboards_right").gameObject));
             Assert.Equal("Most successful mayors", Text(Engine.PathOf(SceneKit.Get<TextLocalization>(GUIManager.instance._rankingView, "_leagueHeader").gameObject)));
+
+            // The league icon opens the league table: the F league's banner has one chest, the others two with ribbons.
+            Assert.True(Game.Tap(W + "Ranking/_iconButton"));
+            Assert.Equal("Legend league", Text(W + "LeagueSequence/Banner1/Header"));
+            Assert.True(Open("LeagueSequence/Banner1/_FChestView") && !Open("LeagueSequence/Banner1/_leftChestView"));
+            Assert.True(Open("LeagueSequence/Banner2/_rightRebon") && !Open("LeagueSequence/Banner2/_FChestView"));
         }
 
         [Fact]
