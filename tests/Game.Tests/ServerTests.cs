@@ -322,6 +322,9 @@ namespace Game.Tests
 
         // ---- J33 league result
 
+        /// <summary>The server's league period closes: its start moves a period back.</summary>
+        void WeekPasses() { ChangeContent(c => c["league"]["epochUnix"] = (double)c["league"]["epochUnix"] - (double)c["league"]["periodSeconds"]); }
+
         /// <summary>Two players of league F this week (mayor ahead); then a week passes on the server.</summary>
         void LeagueWeek(int mayorGems, int otherGems, bool weekPasses)
         {
@@ -343,7 +346,7 @@ namespace Game.Tests
             Quit();
             Gems("mayor", mayorGems);
             Gems("rival", otherGems);
-            if (weekPasses) ChangeContent(c => c["league"]["epochUnix"] = (double)c["league"]["epochUnix"] - (double)c["league"]["periodSeconds"]);
+            if (weekPasses) WeekPasses();
         }
 
         [Fact]
@@ -372,7 +375,7 @@ namespace Game.Tests
             Wait(() => Open("Inbox"));
             Game.Tap(W + "Inbox/_closeButton");
             Game.Pause();
-            ChangeContent(c => c["league"]["epochUnix"] = (double)c["league"]["epochUnix"] - (double)c["league"]["periodSeconds"]);
+            WeekPasses();
             Game.Resume();
             Until(() => Open("LeagueResult"), "the next result");
             // The back key leaves it midway; on the week after's result, a tap still goes one step on.
@@ -380,7 +383,7 @@ namespace Game.Tests
             Game.Step(0.1f);
             Assert.False(Open("LeagueResult"));
             Game.Pause();
-            ChangeContent(c => c["league"]["epochUnix"] = (double)c["league"]["epochUnix"] - (double)c["league"]["periodSeconds"]);
+            WeekPasses();
             Game.Resume();
             Until(() => Open("LeagueResult"), "the week after's result");
             Wait(() => Engine.FindByPath(panel).GetComponent<Button>().interactable);
