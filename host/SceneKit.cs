@@ -128,7 +128,7 @@ namespace Host
             return false;
         }
 
-        /// <summary>The game's data folder (001_part/data, copied to the output as data/).</summary>
+        /// <summary>The game's data folder (game/data, copied to the output as data/).</summary>
         public static string DataDir
         {
             get
@@ -137,7 +137,7 @@ namespace Host
                 if (Directory.Exists(copied)) return copied;
                 for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
                 {
-                    string candidate = Path.Combine(dir, "001_part", "data");
+                    string candidate = Path.Combine(dir, "game", "data");
                     if (Directory.Exists(candidate)) return candidate;
                 }
                 return copied;
