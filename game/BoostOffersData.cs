@@ -1,30 +1,34 @@
-using CodeStage.AntiCheat.ObscuredTypes;
-using System;
-
 /// <summary>
-/// Obscured copy of one offer card; index is its position in the offer list.
+/// Plain JSON shape of one card as the server returns it.
 /// </summary>
-public class BoostCardDataSafe
+public class BoostCardData
 {
-	public int index;
-	public ObscuredInt countSafe;
-	public ObscuredInt shemshSafe;
-	public ObscuredInt durationSafe;
-	public ObscuredInt effectMultiplierSafe;
-	public ObscuredBool isTemporarySafe;
-	public ObscuredFloat maxTimeSafe;
-	public ObscuredString targetNameSafe;
-	public ObscuredString effectPropertySafe;
+	public int count;
+	public int shemsh;
+	public int duration;
+	public int effectMultiplier;
+	public bool isTemporary;
+	public float maxTime;
+	public string targetName;
+	public string effectProperty;
 	public BoostOffersValue value;
 	public BaseUpgrade.TargetType targetType;
 }
 
-/// <summary>
-/// Offer state held in memory; onExecute receives the card index.
-/// </summary>
-public class BoostOffersDataSafe
+public class BoostOffersData
 {
-	public ObscuredFloat offersRemainingTimeSafe;
-	public BoostCardDataSafe[] boostCardDatasSafe;
-	public Action<int> onExecute;
+	/// <summary>
+	/// The server's remaining time for the offers; it is counted down per second on the client.
+	/// </summary>
+	public float offersRemainingTime;
+	public BoostCardData[] boostCardDatas;
+	/// <summary>
+	/// Defaults to true when the field is missing from the JSON.
+	/// </summary>
+	public bool isNew = true;
+}
+
+public class BuyBoostResult
+{
+	public int index;
 }
