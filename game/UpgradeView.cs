@@ -47,14 +47,14 @@ public class UpgradeView : BaseWindow {
     }
 
     private List<Upgrade> SortUpgradeList(Upgrade[] upgrades) {
-        Upgrade tUpgrade = new Upgrade();
+        Upgrade swap = new Upgrade();
         // An in-place exchange sort, cheapest first. It reorders the caller's array as well.
         for(int i = 0; i < upgrades.Length - 1; i++) {
             for(int j = i + 1; j < upgrades.Length; j++) {
                 if(upgrades[i].GetPrice() > upgrades[j].GetPrice()) {
-                    tUpgrade = upgrades[i];
+                    swap = upgrades[i];
                     upgrades[i] = upgrades[j];
-                    upgrades[j] = tUpgrade;
+                    upgrades[j] = swap;
                 }
             }
         }
@@ -82,12 +82,12 @@ public class UpgradeView : BaseWindow {
     private void MakeGridObject() {
 
         // Only adds item objects, up to numberOfItemsInGrid. Extra children are never removed.
-        int temp = numberOfItemsInGrid - grid.transform.childCount;
-        for(int i = 0; i < temp; i++) {
-            GameObject Temp = Instantiate(itemTemplate);
-            Temp.transform.SetParent(grid.transform);
-            Temp.transform.localScale = Vector3.one;
-            Temp.SetActive(false);
+        int missingItemCount = numberOfItemsInGrid - grid.transform.childCount;
+        for(int i = 0; i < missingItemCount; i++) {
+            GameObject item = Instantiate(itemTemplate);
+            item.transform.SetParent(grid.transform);
+            item.transform.localScale = Vector3.one;
+            item.SetActive(false);
         }
     }
 
@@ -156,16 +156,16 @@ public class UpgradeView : BaseWindow {
 
     private IEnumerator ScrollRectForceUpdate() {
         yield return new WaitForEndOfFrame();
-        float temp = scrollRect.verticalNormalizedPosition;
+        float position = scrollRect.verticalNormalizedPosition;
         // A tiny nudge, 1/10000 of the current position, toward the middle, to make the scroll
         // rect update.
-        float change = temp / 10000;
-        if(temp > 0.5) {
-            temp -= change;
+        float change = position / 10000;
+        if(position > 0.5) {
+            position -= change;
         } else {
-            temp += change;
+            position += change;
         }
-        scrollRect.verticalNormalizedPosition = temp;
+        scrollRect.verticalNormalizedPosition = position;
     }
 
     public override void Close() {
