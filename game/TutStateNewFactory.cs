@@ -93,9 +93,9 @@ public class TutStateNewFactory : TutorialState
 
 			firstLockButton.interactable = true;
 
-			GameObject comp = FindObjectForTutorial (TutorialFinder.Tags.LabooSign);
-			if (comp) {
-				levelUpSignForLaboo = comp.GetComponent<Button> ();
+			GameObject labooSign = FindObjectForTutorial (TutorialFinder.Tags.LabooSign);
+			if (labooSign) {
+				levelUpSignForLaboo = labooSign.GetComponent<Button> ();
 			} else {
 				levelUpSignForLaboo = null;
 			}
@@ -161,9 +161,9 @@ public class TutStateNewFactory : TutorialState
 
 			// The sign is looked up again here, so a sign created after the intro step still gets
 			// locked.
-			comp = FindObjectForTutorial (TutorialFinder.Tags.LabooSign);
-			if (comp) {
-				levelUpSignForLaboo = comp.GetComponent<Button> ();
+			labooSign = FindObjectForTutorial (TutorialFinder.Tags.LabooSign);
+			if (labooSign) {
+				levelUpSignForLaboo = labooSign.GetComponent<Button> ();
 			} else {
 				levelUpSignForLaboo = null;
 			}

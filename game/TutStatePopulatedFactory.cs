@@ -71,9 +71,9 @@ public class TutStatePopulatedFactory : TutorialState
 			GUIManager.instance.BuildSignClicked ();
 
 
-			GameObject comp = FindObjectForTutorial (TutorialFinder.Tags.LabooSign);
-			if (comp) {
-				levelUpSignForLaboo = comp.GetComponent<Button> ();
+			GameObject labooSign = FindObjectForTutorial (TutorialFinder.Tags.LabooSign);
+			if (labooSign) {
+				levelUpSignForLaboo = labooSign.GetComponent<Button> ();
 			} else {
 				levelUpSignForLaboo = null;
 			}
