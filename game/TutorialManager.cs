@@ -100,10 +100,9 @@ public class TutorialManager : MonoBehaviour, IParticipant {
 		// stale flag; saving is allowed only once both NewFactory and BeginOfTheGame are finished.
 		FindState(StateType.NewFactory).CheckFinished();
 		FindState(StateType.BeginOfTheGame).CheckFinished();
-		// The names are swapped: this flag reads NewFactory and the next reads BeginOfTheGame.
-		bool cinemaFinished = FindState(StateType.NewFactory).isFinished;
-		bool backFinished = FindState(StateType.BeginOfTheGame).isFinished;
-		return cinemaFinished && backFinished;
+		bool newFactoryFinished = FindState(StateType.NewFactory).isFinished;
+		bool beginOfTheGameFinished = FindState(StateType.BeginOfTheGame).isFinished;
+		return newFactoryFinished && beginOfTheGameFinished;
 	}
 
 	public bool IsCinemaOpen(){
