@@ -80,8 +80,7 @@ public class WheelOfFortuneLogic : BaseWindow,IMiniGame
 
     public void StartTheGame()
     {
-        int index = ChooseRandomItem();
-        _selectedItem = _items[index];
+        _selectedItem = _items[ChooseRandomItem()];
 
         _rotator.StartRotating(_selectedItem.helperForCenter, RotationEnd);
     }
@@ -154,33 +153,33 @@ public class WheelOfFortuneLogic : BaseWindow,IMiniGame
     private string[] FindFactoriesName()
     {
         string[] result = new string[2];
-        Factory[] facts = GameManager.instance.GetCurrentCityAvailableFactories();
+        Factory[] factories = GameManager.instance.GetCurrentCityAvailableFactories();
 
-        if (facts.Length == 1)
+        if (factories.Length == 1)
         {
-            result[0] = result[1] = facts[0].GetName();
+            result[0] = result[1] = factories[0].GetName();
         }
-        else if (facts.Length == 2)
+        else if (factories.Length == 2)
         {
-            result[0] = facts[0].GetName();
-            result[1] = facts[1].GetName();
+            result[0] = factories[0].GetName();
+            result[1] = factories[1].GetName();
         }
-        else if (facts.Length > 2)
+        else if (factories.Length > 2)
         {
-            int index1 = UnityEngine.Random.Range(0, facts.Length);
+            int index1 = UnityEngine.Random.Range(0, factories.Length);
             int index2;
             // Redraws until the second index differs from the first; this needs at least two
             // factories to end.
             while (true)
             {
-                index2 = UnityEngine.Random.Range(0, facts.Length);
+                index2 = UnityEngine.Random.Range(0, factories.Length);
                 if (index1 !=index2)
                 {
                     break;
                 }
             }
-            result[0] = facts[index1].GetName();
-            result[1] = facts[index2].GetName();
+            result[0] = factories[index1].GetName();
+            result[1] = factories[index2].GetName();
         }
 
 

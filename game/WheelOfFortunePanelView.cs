@@ -86,11 +86,11 @@ public class WheelOfFortunePanelView : BaseView {
 
     private void CheckAvailability()
     {
-        bool condition= GameManager.instance.GetChipCount() >= wheelPrice;
+        bool canAfford= GameManager.instance.GetChipCount() >= wheelPrice;
 
         for (int i = 0; i < blinkingItems.Length; i++)
         {
-            if (condition)
+            if (canAfford)
             {
                 blinkingItems[i].StartBlinking();
             }
