@@ -42,12 +42,12 @@ public class TutorialFlesh : MonoBehaviour {
         centerOfTarget.transform.position += new Vector3(-xOffsetAccordingToSybChildPivot / 2, -yOffsetAccordingToSybChildPivot / 2);
 
         Vector3 pole = origin.position - transform.position;
-        Vector3 v = centerOfTarget.transform.position - transform.position;
-        float angle = Vector3.Angle(pole, v);
+        Vector3 toTarget = centerOfTarget.transform.position - transform.position;
+        float angle = Vector3.Angle(pole, toTarget);
 
         // Vector3.Angle has no sign, so the sign of the cross product's z value decides whether to
         // turn clockwise or counter-clockwise.
-        if(Vector3.Cross(pole, v).z < 0) {
+        if(Vector3.Cross(pole, toTarget).z < 0) {
             angle = -angle;
         }
 
