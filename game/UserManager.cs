@@ -200,11 +200,11 @@ public class UserManager : MonoBehaviour, IParticipant {
 		BeginToSyncData();
 		GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Player Signed Up");
 		
-		ChatEventArgs t_newChat = new ChatEventArgs();
-		t_newChat.chatType = ChatType.TrackBehaviour;
-		t_newChat.stringValue = new string[]{GameManager.instance.GetCurrentCityPopulation().ToString()};
-		t_newChat.behaviourType = UserBehaviourTracker.ActionType.New_Account;
-		ChatRoom.Chat(t_newChat);
+		ChatEventArgs newAccountChat = new ChatEventArgs();
+		newAccountChat.chatType = ChatType.TrackBehaviour;
+		newAccountChat.stringValue = new string[]{GameManager.instance.GetCurrentCityPopulation().ToString()};
+		newAccountChat.behaviourType = UserBehaviourTracker.ActionType.New_Account;
+		ChatRoom.Chat(newAccountChat);
 	}
 
 	void SilenceLoginSucceed(ParseUser user){
@@ -313,16 +313,16 @@ public class UserManager : MonoBehaviour, IParticipant {
 			loadDict = new Dictionary<string, string> {{"reset" , "true"}};
             GameManager.instance.RemoveCache();
         }else{
-			Dictionary<string, string> d1 = JsonConvert.DeserializeObject<Dictionary<string, string>>(data);
+			Dictionary<string, string> dataEntries = JsonConvert.DeserializeObject<Dictionary<string, string>>(data);
 
-			foreach (KeyValuePair<string, string> pair in d1) {
+			foreach (KeyValuePair<string, string> pair in dataEntries) {
 				loadDict.Add (pair.Key, pair.Value);
 			}
 
             // Keys in second_data override the same keys from data.
             if(!string.IsNullOrEmpty(second_data)){
-                Dictionary<string, string> d2 = JsonConvert.DeserializeObject<Dictionary<string, string>>(second_data);
-                foreach (KeyValuePair<string, string> pair in d2) {
+                Dictionary<string, string> secondDataEntries = JsonConvert.DeserializeObject<Dictionary<string, string>>(second_data);
+                foreach (KeyValuePair<string, string> pair in secondDataEntries) {
                     if(loadDict.ContainsKey(pair.Key)){
                         print(pair.Key + "    " + pair.Value);
                         loadDict[pair.Key] = pair.Value;
@@ -441,30 +441,30 @@ public class UserManager : MonoBehaviour, IParticipant {
         // inbox, followers, shop offer.
         this.updateChatQueue = new Queue<ChatEventArgs>(5);
        
-        ChatEventArgs t_chat = new ChatEventArgs();
-        t_chat.chatType = ChatType.GetLeagueResultInfo;
-        t_chat.stringValue = new string[]{playerUpdateInfo.leagueResult};
-        this.updateChatQueue.Enqueue(t_chat);
+        ChatEventArgs updateChat = new ChatEventArgs();
+        updateChat.chatType = ChatType.GetLeagueResultInfo;
+        updateChat.stringValue = new string[]{playerUpdateInfo.leagueResult};
+        this.updateChatQueue.Enqueue(updateChat);
 
-        t_chat = new ChatEventArgs();
-        t_chat.chatType = ChatType.GetDailyRewardInfo;
-        t_chat.stringValue = new string[]{playerUpdateInfo.dailyReward};
-        this.updateChatQueue.Enqueue(t_chat);
+        updateChat = new ChatEventArgs();
+        updateChat.chatType = ChatType.GetDailyRewardInfo;
+        updateChat.stringValue = new string[]{playerUpdateInfo.dailyReward};
+        this.updateChatQueue.Enqueue(updateChat);
 
-        t_chat = new ChatEventArgs();
-        t_chat.chatType = ChatType.GetInboxInfo;
-        t_chat.stringValue = new string[]{playerUpdateInfo.inbox};
-        this.updateChatQueue.Enqueue(t_chat);
+        updateChat = new ChatEventArgs();
+        updateChat.chatType = ChatType.GetInboxInfo;
+        updateChat.stringValue = new string[]{playerUpdateInfo.inbox};
+        this.updateChatQueue.Enqueue(updateChat);
 
-        t_chat = new ChatEventArgs();
-        t_chat.chatType = ChatType.GetFollowersInfo;
-        t_chat.stringValue = new string[]{playerUpdateInfo.followerPrize};
-        this.updateChatQueue.Enqueue(t_chat);
+        updateChat = new ChatEventArgs();
+        updateChat.chatType = ChatType.GetFollowersInfo;
+        updateChat.stringValue = new string[]{playerUpdateInfo.followerPrize};
+        this.updateChatQueue.Enqueue(updateChat);
 
-        t_chat = new ChatEventArgs();
-        t_chat.chatType = ChatType.GetShopOfferInfo;
-        t_chat.stringValue = new string[]{playerUpdateInfo.shopOffer};
-        this.updateChatQueue.Enqueue(t_chat);
+        updateChat = new ChatEventArgs();
+        updateChat.chatType = ChatType.GetShopOfferInfo;
+        updateChat.stringValue = new string[]{playerUpdateInfo.shopOffer};
+        this.updateChatQueue.Enqueue(updateChat);
 
         ProcessUpdateChatQueue();
     }
@@ -474,8 +474,7 @@ public class UserManager : MonoBehaviour, IParticipant {
         // An empty queue is a no-op. The queue is null until the first update has succeeded.
         if(this.updateChatQueue.Count <= 0) return;
         
-        ChatEventArgs t_chat = this.updateChatQueue.Dequeue();
-        ChatRoom.Chat(t_chat);
+        ChatRoom.Chat(this.updateChatQueue.Dequeue());
 
     }
 
