@@ -80,11 +80,11 @@ public class MineBuilding : MonoBehaviour,IParticipant {
 		SendMoneyChat(-(double)_blockedMoney);
       	ParseHelper.BuyGem(currentCityMoney,gemCount,(result)=>
         {
-            BuyResult re = JsonConvert.DeserializeObject<BuyResult>(result);
-            SendGemChat(re.totalGem,sourcePos);
+            BuyResult buyResult = JsonConvert.DeserializeObject<BuyResult>(result);
+            SendGemChat(buyResult.totalGem,sourcePos);
             // Gives back the held amount minus spentMoney; zero when the server spent exactly what
             // was held.
-            SendMoneyChat((double)_blockedMoney-re.spentMoney);
+            SendMoneyChat((double)_blockedMoney-buyResult.spentMoney);
             onSucceed();
             ClearData();
         },(exception)=>
@@ -125,12 +125,12 @@ public class MineBuilding : MonoBehaviour,IParticipant {
 
 	private void SaveData()
 	{
-		double __addedGem = _addedGem;
-		double __currentGem = _currentGem;
-		double __blockedMoney = _blockedMoney;
-		DataAccessManager.SaveStringToDisk(__addedGem.ToString(),"addedGem");
-		DataAccessManager.SaveStringToDisk(__currentGem.ToString(),"currentGem");
-		DataAccessManager.SaveStringToDisk(__blockedMoney.ToString(),"blockedMoney");
+		double addedGem = _addedGem;
+		double currentGem = _currentGem;
+		double blockedMoney = _blockedMoney;
+		DataAccessManager.SaveStringToDisk(addedGem.ToString(),"addedGem");
+		DataAccessManager.SaveStringToDisk(currentGem.ToString(),"currentGem");
+		DataAccessManager.SaveStringToDisk(blockedMoney.ToString(),"blockedMoney");
 	}
 
 	private void LoadData()
