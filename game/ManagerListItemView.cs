@@ -98,11 +98,11 @@ public class ManagerListItemView : BaseView
 			_managerCost.gameObject.SetActive(true);
 			_tag.sprite = SpriteProvider.instance.managerNotWorking;
 			
-			double blockedMoney = _gameManager.GetCurrentCityMoney();
+			double cityMoney = _gameManager.GetCurrentCityMoney();
 			double factoryManagerPrice = _factory.GetManagerPrice();
 			// Hiring is allowed when the price is at most the current city money; an equal amount
 			// enables the button.
-			if (factoryManagerPrice > blockedMoney)
+			if (factoryManagerPrice > cityMoney)
 			{
 				if (_hireButton.interactable)
 				{
