@@ -78,12 +78,12 @@ public class RankingItemView : MonoBehaviour {
 	}
 
 	void Clicked(){
-		IdCardView.IdCardInfo _cardInfo = new IdCardView.IdCardInfo();
-		_cardInfo.cityName = _info.username;
-		_cardInfo.avatarName = _info.avatar;
+		IdCardView.IdCardInfo cardInfo = new IdCardView.IdCardInfo();
+		cardInfo.cityName = _info.username;
+		cardInfo.avatarName = _info.avatar;
 		// population arrives as a string; double.Parse throws if it is empty or not numeric.
-		_cardInfo.population = double.Parse(_info.population);
-        _cardInfo.playerName = string.Empty;
-		GUIManager.instance._idCardView.Open(_cardInfo);
+		cardInfo.population = double.Parse(_info.population);
+        cardInfo.playerName = string.Empty;
+		GUIManager.instance._idCardView.Open(cardInfo);
 	}
 }
