@@ -75,8 +75,7 @@ public class OpenIDView : BaseView
                 _loadingObject.StopLoading();
                 _gameCenterIDButton.interactable = true;
                 tryToLogin = false;
-                string str = receivedArgs.stringValue[0];
-                GUIManager.instance._alertView.Open(str, null);
+                GUIManager.instance._alertView.Open(receivedArgs.stringValue[0], null);
             }
         }
     }

@@ -164,8 +164,7 @@ public class RegisterView : BaseWindow {
 		if (UserManager.instance.currentUser != null) {
 			Close ();
 		} else if (receivedArgs.stringValue != null) {
-			var code = receivedArgs.stringValue [0];
-			_label.SetText (true, code);
+			_label.SetText (true, receivedArgs.stringValue [0]);
 		}
 	}
 	
