@@ -36,7 +36,7 @@ public class RegisterButton : BaseView {
 
 	#endregion
 
-	private void IsPlayerRegistered()
+	private void ShowUserSettingTitle()
 	{
 		_titleLabel.SetText(true, "UserSettingPanel");
 	}
@@ -62,7 +62,7 @@ public class RegisterButton : BaseView {
 
 		if (receivedArgs.chatType == ChatType.playerRegisterStatus)
 		{
-			IsPlayerRegistered();
+			ShowUserSettingTitle();
 		}
 	}
 	#endregion
