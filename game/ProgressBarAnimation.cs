@@ -110,17 +110,17 @@ public class ProgressBarAnimation : BaseView
     /// </summary>
     public void StartAnimating(double time)
     {
-        AnimationSpeed _currentSpeed;
+        AnimationSpeed speed;
         if (time >= 0.5)
-            _currentSpeed = AnimationSpeed.Slow;
+            speed = AnimationSpeed.Slow;
         else if (time >= 0.25)
-            _currentSpeed = AnimationSpeed.Normal;
+            speed = AnimationSpeed.Normal;
         else if (time >= 0.125)
-            _currentSpeed = AnimationSpeed.Fast;
+            speed = AnimationSpeed.Fast;
         else
-            _currentSpeed = AnimationSpeed.VeryFast;
+            speed = AnimationSpeed.VeryFast;
 
-        StartAnimating(_currentSpeed);
+        StartAnimating(speed);
     }
 
     private void AnimateNextItem()
