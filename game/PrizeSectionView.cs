@@ -51,13 +51,13 @@ public class PrizeSectionView : BaseWindow
 
     private bool fetchingResult;
 
-    private List<PrizeTokenView> rankingItemsAray;
+    private List<PrizeTokenView> tokenViews;
 
     private PlayerTokenResult tokensInfo;
 
     protected override void Awake()
     {
-        rankingItemsAray = new List<PrizeTokenView>(16);
+        tokenViews = new List<PrizeTokenView>(16);
 
         _goToPlayerProfileButton.onClick.AddListener(delegate()
         {
@@ -131,9 +131,9 @@ public class PrizeSectionView : BaseWindow
         UserManager.instance.GetPrizeToken(DataIsReady, FailedToGetData);
     }
 
-    private void ErrorExcuse(string str)
+    private void ErrorExcuse(string textKey)
     {
-        _descLabel.SetText(true, str);
+        _descLabel.SetText(true, textKey);
     }
 
     private void FailedToGetData(string exceptionStr)
@@ -167,11 +167,11 @@ public class PrizeSectionView : BaseWindow
         _moreInfoButton.onClick.RemoveAllListeners();
         _moreInfoButton.onClick.AddListener(() => Application.OpenURL(tokensInfo.prizeDescInfo));
 
-        bool isActive = UserManager.instance.currentUser.isVerified;
-        _registerEmailSection.SetActive(!isActive);
+        bool isVerified = UserManager.instance.currentUser.isVerified;
+        _registerEmailSection.SetActive(!isVerified);
         // Tokens are listed only for verified users. A verified user with no tokens sees the email
         // section reused as a "tokens required" notice, with its button hidden.
-        if (isActive)
+        if (isVerified)
         {
             if (tokensInfo.tokens.Length > 0)
             {
@@ -193,10 +193,10 @@ public class PrizeSectionView : BaseWindow
     {
         if (timeStamp > 0)
         {
-            string str = UnityPersianSupport.PersianFixer.FixText(LocalizationManager.instance.GetString("TimeRemaningToResult"));
+            string label = UnityPersianSupport.PersianFixer.FixText(LocalizationManager.instance.GetString("TimeRemaningToResult"));
             // The format puts the label before the time: the localized text goes first, then the
             // formatted duration.
-            _timeRemainingLabel.text = string.Format("{1} {0}", Utilities.ConvertToTimeFormat(timeStamp), str);
+            _timeRemainingLabel.text = string.Format("{1} {0}", Utilities.ConvertToTimeFormat(timeStamp), label);
         }
         else
         {
@@ -223,7 +223,7 @@ public class PrizeSectionView : BaseWindow
         _viewObject.SetActive(false);
         GUIManager.instance._headerView.CloseHeader();
         _descLabel.Clear();
-        foreach (PrizeTokenView tokenItem in rankingItemsAray)
+        foreach (PrizeTokenView tokenItem in tokenViews)
         {
             tokenItem.gameObject.SetActive(false);
         }
@@ -237,16 +237,16 @@ public class PrizeSectionView : BaseWindow
     private PrizeTokenView CreateAnItem(string info, int index)
     {
         PrizeTokenView tokenView;
-        if (rankingItemsAray.Count < index + 1)
+        if (tokenViews.Count < index + 1)
         {
             tokenView = Instantiate(_tokenItem);
             tokenView.transform.SetParent(_view);
             tokenView.transform.localScale = Vector3.one;
-            rankingItemsAray.Add(tokenView);
+            tokenViews.Add(tokenView);
         }
         else
         {
-            tokenView = rankingItemsAray[index];
+            tokenView = tokenViews[index];
             tokenView.gameObject.SetActive(true);
         }
         // The displayed counter starts at 1.
