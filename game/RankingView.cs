@@ -216,8 +216,8 @@ public class RankingView : BaseWindow {
 		
 		_timeRemainingLabel.gameObject.SetActive(false);
 		
-		foreach (var v in rankingItemsAray) {
-			v.gameObject.SetActive(false);
+		foreach (var item in rankingItemsAray) {
+			item.gameObject.SetActive(false);
 		}
 	}
 
@@ -413,9 +413,9 @@ public class RankingView : BaseWindow {
 		GUIManager.instance._alertView.Open(exceptionStr);
 	}
 
-	private void ErrorExcuse(string str)
+	private void ErrorExcuse(string textKey)
 	{
-		_descLabel.SetText(true, str);
+		_descLabel.SetText(true, textKey);
 	}
 
 	public override void Close(){
