@@ -88,12 +88,12 @@ public class ParticleManager : MonoBehaviour
         list = new List<ParticleSystem>();
         for (int i = 0; i < parentNode.childCount; i++)
         {
-            ParticleSystem temp = parentNode.GetChild(i).GetComponent<ParticleSystem>();
-            if (temp == null)
+            ParticleSystem particle = parentNode.GetChild(i).GetComponent<ParticleSystem>();
+            if (particle == null)
             {
                 Debug.LogError("Objects under particle node should all be particle system");
             }
-            list.Add(temp);
+            list.Add(particle);
         }
         for (int i = 0; i < list.Count; i++)
         {
