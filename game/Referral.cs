@@ -58,22 +58,22 @@ public class Referral : BaseView
 	/// </summary>
 	private int CalculateNumberOfBonusReached(ReferralData refData)
 	{
-		CodeStage.AntiCheat.ObscuredTypes.ObscuredInt exponenet = 1;
+		CodeStage.AntiCheat.ObscuredTypes.ObscuredInt exponentBefore = 1;
 		int followers = refData.followersCount;
 		int newFollowers = refData.newFollowers;
 		string formula = refData.bonusRewardFormula;
 
-		while (followers-newFollowers >= CalculateFormula(formula, exponenet))
+		while (followers-newFollowers >= CalculateFormula(formula, exponentBefore))
 		{
-			exponenet++;
+			exponentBefore++;
 		}
 
-		CodeStage.AntiCheat.ObscuredTypes.ObscuredInt exponenet2 = 1;
-		while (followers >= CalculateFormula(formula, exponenet2))
+		CodeStage.AntiCheat.ObscuredTypes.ObscuredInt exponentAfter = 1;
+		while (followers >= CalculateFormula(formula, exponentAfter))
 		{
-			exponenet2++;
+			exponentAfter++;
 		}
-		return (int)exponenet2 - (int)exponenet;
+		return (int)exponentAfter - (int)exponentBefore;
 
 
 	}  
