@@ -33,12 +33,12 @@ public class MineShopView : BaseWindow
 		InternetConnectionChecker.instance.OnInternetConnectionChanged += Instance_OnInternetConnectionChanged;
 	}
 
-	public void Open(MineBuilding _mineBuilding)
+	public void Open(MineBuilding mineBuilding)
 	{
 		base.Open();
 		SoundManager.instance.PlaySoundEffect(SoundEffectType.MineClicked);
 		_gemCount = 0;
-		this._mineBuilding = _mineBuilding;
+		this._mineBuilding = mineBuilding;
 
 		// A negative gem count is read as not yet synced: shows the spinner until DataSynced
 		// arrives.
