@@ -105,7 +105,7 @@ public class OfflineActivityResultView : BaseWindow
                                                 {
                                                     doubleValue = _firstRevenue,
                                                 });
-                                                ShouldDoubleIt();
+                                                AnimateDoubledRevenue();
                                                 GameAnalytics.NewDesignEvent("Double Offline Money Succeed");
                                             }
                                             else
@@ -130,7 +130,7 @@ public class OfflineActivityResultView : BaseWindow
     /// This plays a one-second punch after a one-second delay. When it completes, iTween calls
     /// RevenueUpdatedFinished by name on this object, so that method must not be renamed.
     /// </summary>
-    private void ShouldDoubleIt()
+    private void AnimateDoubledRevenue()
     {
         iTween.PunchScale(_offlineMoneyLabel.gameObject, iTween.Hash(
             "amount", Vector3.one / 2,
