@@ -39,8 +39,8 @@ public class Magnet
 		// Created once on first use and bound to the activity currently running the Unity player.
 		if(DefaultPlugin == null)
 		{
-			AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-			DefaultPlugin = new Magnet(UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"));
+			AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+			DefaultPlugin = new Magnet(unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"));
 		}
 		
 		return DefaultPlugin;
