@@ -70,16 +70,16 @@ public class MoneyView : MonoBehaviour, IParticipant
 		if (multiply != null) multiply.color = color;
 	}
 
-	private void ChangeMoneyLabels(bool value)
+	private void ChangeMoneyLabels(bool showSplitLayout)
 	{
-		onlyMoneyLabel.gameObject.SetActive(!value);
+		onlyMoneyLabel.gameObject.SetActive(!showSplitLayout);
 		if (onlyMoneyUnit != null)
 		{
-			onlyMoneyUnit.gameObject.SetActive(!value);
+			onlyMoneyUnit.gameObject.SetActive(!showSplitLayout);
 		}
 
-		moneyUnitLabel.gameObject.SetActive(value);
-		moneyNumberLabel.gameObject.SetActive(value);
+		moneyUnitLabel.gameObject.SetActive(showSplitLayout);
+		moneyNumberLabel.gameObject.SetActive(showSplitLayout);
 	}
 
 	#region IParticipant
