@@ -26,11 +26,11 @@ public class ParseHelper
 
     public static void Init()
     {
-        ParseInitializeBehaviour pib = new GameObject("ParseInitializeBehaviour").AddComponent<ParseInitializeBehaviour>();
-        pib.applicationID = GameManager.instance.applicationID;
-        pib.dotnetKey = GameManager.instance.dotNetKey;
+        ParseInitializeBehaviour parseBehaviour = new GameObject("ParseInitializeBehaviour").AddComponent<ParseInitializeBehaviour>();
+        parseBehaviour.applicationID = GameManager.instance.applicationID;
+        parseBehaviour.dotnetKey = GameManager.instance.dotNetKey;
 
-        pib.gameObject.AddComponent<PushBehaviour>();
+        parseBehaviour.gameObject.AddComponent<PushBehaviour>();
         ParseClient.Initialize(new ParseClient.Configuration
         {
             Server = GameManager.instance.serverAddress,
@@ -682,16 +682,16 @@ public class ParseHelper
             playerData.AddToList("UserBehaviourHistory", data["UserBehaviourHistory"]);
         if (!cheated)
         {
-            CityType[] cityType = GameManager.instance.GetCityTypesList();
+            CityType[] cityTypes = GameManager.instance.GetCityTypesList();
             CityType currentCityType = GameManager.instance.GetCurrentCityType();
 
-            if (currentCityType == cityType[0])
+            if (currentCityType == cityTypes[0])
             {
                 if (data.ContainsKey("population"))
                     playerData["population"] = data["population"];
                 playerData["data"] = Utilities.Compress(JsonConvert.SerializeObject(data));
             }
-            else if (currentCityType == cityType[1])
+            else if (currentCityType == cityTypes[1])
             {
                 if (data.ContainsKey("population"))
                     playerData["second_population"] = data["population"];
@@ -750,12 +750,12 @@ public class ParseHelper
                             {
                                 string second_cityData;
                                 playerData.TryGetValue("second_data", out second_cityData);
-                                string pop;
-                                playerData.TryGetValue("population", out pop);
-                                string sShemsh;
-                                playerData.TryGetValue("shemsh", out sShemsh);
+                                string population;
+                                playerData.TryGetValue("population", out population);
+                                string shemsh;
+                                playerData.TryGetValue("shemsh", out shemsh);
                                 if (onSucceed != null)
-                                    onSucceed(Utilities.DeCompress(data), string.IsNullOrEmpty(second_cityData) ? second_cityData : Utilities.DeCompress(second_cityData), string.IsNullOrEmpty(pop) ? 0 : double.Parse(pop), string.IsNullOrEmpty(sShemsh) ? 0 : int.Parse(sShemsh));
+                                    onSucceed(Utilities.DeCompress(data), string.IsNullOrEmpty(second_cityData) ? second_cityData : Utilities.DeCompress(second_cityData), string.IsNullOrEmpty(population) ? 0 : double.Parse(population), string.IsNullOrEmpty(shemsh) ? 0 : int.Parse(shemsh));
                             }
                             else
                             {
@@ -965,7 +965,7 @@ public class ParseHelper
         });
     }
 
-    public static void GetLeagueType(Action<string> leagueType, Action<string> failed)
+    public static void GetLeagueType(Action<string> onSucceed, Action<string> failed)
     {
         if (ParseUser.CurrentUser == null)
             return;
@@ -973,8 +973,8 @@ public class ParseHelper
         string type = string.Empty;
         if (playerData != null && playerData.TryGetValue("leagueType", out type))
         {
-            if (leagueType != null)
-                leagueType(type);
+            if (onSucceed != null)
+                onSucceed(type);
         }
         else
         {
@@ -998,8 +998,8 @@ public class ParseHelper
                     {
                         Loom.DispatchToMainThread(() =>
                         {
-                            if (leagueType != null)
-                                leagueType(t.Result);
+                            if (onSucceed != null)
+                                onSucceed(t.Result);
                         });
 
                     }
@@ -1008,7 +1008,7 @@ public class ParseHelper
         }
     }
 
-    public static void GetLeagueData(Action<string> tops, Action<string> failed)
+    public static void GetLeagueData(Action<string> onSucceed, Action<string> failed)
     {
         if (ParseUser.CurrentUser == null)
             return;
@@ -1036,8 +1036,8 @@ public class ParseHelper
                     {
                         Loom.DispatchToMainThread(() =>
                         {
-                            if (tops != null)
-                                tops(t.Result);
+                            if (onSucceed != null)
+                                onSucceed(t.Result);
                         });
 
                     }
