@@ -69,9 +69,9 @@ public class CasinoTower : BaseWindow, IMiniGame
 
 	private int _wormPos;
 
-	private int _nextTurnWormLength = 3;
+	private int _nextTurnWormLength = WORM_INIT_LENGTH;
 
-	private ObscuredFloat _wormMoveSpeed = 3f;
+	private ObscuredFloat _wormMoveSpeed = WORM_INIT_MOVESPEED;
 
 	private ObscuredFloat _moveTimeCounter;
 
@@ -155,7 +155,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 		this.RestartGame();
 		// Best score is stored as a string; RestartGame runs first, so a score of 0 cannot
 		// overwrite the stored best before it is loaded.
-		this.SetBestScore(int.Parse(DataAccessManager.LoadStringFromDisk("CasinoTowerBest", "0")));
+		this.SetBestScore(int.Parse(DataAccessManager.LoadStringFromDisk(NAME__BEST_SCORE, "0")));
 		SoundManager.instance.PlaySoundEffect(SoundEffectType.CasinoTowerIntro, null);
 		SoundManager.instance.MuteBackgroundMusic(true);
 	}
@@ -215,7 +215,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 			if (this._freezeStepTimeCounter <= 0f)
 			{
 				this.ResetFreezeStepTimerCounter();
-				bool flag = true;
+				bool allBlocksStable = true;
 				for (int i = 0; i < this._worm.Count; i++)
 				{
 					// On the bottom row every block lands where it is; nothing can overhang the
@@ -227,7 +227,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 					}
 					else if (!this._worm[i].IsStable)
 					{
-						flag = false;
+						allBlocksStable = false;
 						if (!this._worm[i].IsDead)
 						{
 							this._worm[i].IsStable = true;
@@ -247,9 +247,9 @@ public class CasinoTower : BaseWindow, IMiniGame
 				}
 				// The next row is started only after a step in which no block was still unstable,
 				// so falling bricks finish before play resumes.
-				if (flag)
+				if (allBlocksStable)
 				{
-					if (this._curActiveRow + 1 < 8)
+					if (this._curActiveRow + 1 < ROW_COUNT)
 					{
 						this.SetCurActiveRow(this._curActiveRow + 1);
 					}
@@ -260,10 +260,10 @@ public class CasinoTower : BaseWindow, IMiniGame
 						// at 7.
 						this.AddBloxToPool(this._grid[0]);
 						this._grid.RemoveAt(0);
-						this._grid.Add(new CasinoTowerBlock[7]);
+						this._grid.Add(new CasinoTowerBlock[COL_COUNT]);
 						// After the shift the label for the bottom row follows the score; with
 						// score 9 the labels start at 3, since the oldest rows have scrolled away.
-						this.SetNumTxts((int)this._score - 8 + 2);
+						this.SetNumTxts((int)this._score - ROW_COUNT + 2);
 						for (int j = 0; j < this._grid.Count; j++)
 						{
 							this.RelocateRow(this._grid[j], j);
@@ -296,8 +296,8 @@ public class CasinoTower : BaseWindow, IMiniGame
 		this.SetScore(0);
 		this.SetCurActiveRow(0);
 		this._wormPos = 0;
-		this._nextTurnWormLength = 3;
-		this._wormMoveSpeed = 3f;
+		this._nextTurnWormLength = WORM_INIT_LENGTH;
+		this._wormMoveSpeed = WORM_INIT_MOVESPEED;
 		this._wormMoveSideIsRight = true;
 		this._shouldStartFromRight = true;
 		this.SetNumTxts(1);
@@ -317,9 +317,9 @@ public class CasinoTower : BaseWindow, IMiniGame
 		this._grid.Clear();
 		this._grid = null;
 		this._grid = new List<CasinoTowerBlock[]>();
-		for (int k = 0; k < 8; k++)
+		for (int k = 0; k < ROW_COUNT; k++)
 		{
-			this._grid.Add(new CasinoTowerBlock[7]);
+			this._grid.Add(new CasinoTowerBlock[COL_COUNT]);
 		}
 		// The previous worm's blocks are pooled before a new worm is drawn; blocks already stored
 		// in the grid were pooled above.
@@ -356,7 +356,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 		{
 			// Reverses once the worm's right end reaches column 6, then moves in the same tick via
 			// the recursive call, so no tick is spent standing still.
-			if (this._wormPos + this._worm.Count >= 7)
+			if (this._wormPos + this._worm.Count >= COL_COUNT)
 			{
 				this._wormMoveSideIsRight = false;
 				this.MoveWorm();
@@ -394,7 +394,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 		}
 		this._curGameState = CasinoTower.GameState.Freezed;
 		this.ResetFreezeStepTimerCounter();
-		bool flag = false;
+		bool anyBlockOverhangs = false;
 		for (int i = 0; i < this._worm.Count; i++)
 		{
 			this._worm[i].SetIsGhost(false);
@@ -402,7 +402,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 			// row loses one block.
 			if (this._curActiveRow != 0 && this._grid[this._curActiveRow - 1][this._worm[i].ColIndex] == null)
 			{
-				flag = true;
+				anyBlockOverhangs = true;
 				this._worm[i].SetIsDead(true);
 				this._nextTurnWormLength--;
 			}
@@ -415,7 +415,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 		}
 		else
 		{
-			if (flag)
+			if (anyBlockOverhangs)
 			{
 				SoundManager.instance.PlaySoundEffect(SoundEffectType.CasinoTowerBrickMiss, null);
 			}
@@ -455,32 +455,32 @@ public class CasinoTower : BaseWindow, IMiniGame
 		return list;
 	}
 
-	private void AddBloxToPool(List<CasinoTowerBlock> blx)
+	private void AddBloxToPool(List<CasinoTowerBlock> blocks)
 	{
-		for (int i = 0; i < blx.Count; i++)
+		for (int i = 0; i < blocks.Count; i++)
 		{
-			if (blx[i] != null)
+			if (blocks[i] != null)
 			{
-				this.AddBlockToPool(blx[i]);
+				this.AddBlockToPool(blocks[i]);
 			}
 		}
 	}
 
-	private void AddBloxToPool(CasinoTowerBlock[] blx)
+	private void AddBloxToPool(CasinoTowerBlock[] blocks)
 	{
-		for (int i = 0; i < blx.Length; i++)
+		for (int i = 0; i < blocks.Length; i++)
 		{
-			if (blx[i] != null)
+			if (blocks[i] != null)
 			{
-				this.AddBlockToPool(blx[i]);
+				this.AddBlockToPool(blocks[i]);
 			}
 		}
 	}
 
-	private void AddBlockToPool(CasinoTowerBlock blk)
+	private void AddBlockToPool(CasinoTowerBlock block)
 	{
-		(blk.transform as RectTransform).anchoredPosition = new Vector2(-100000f, -100000f);
-		this.bloxPool.Add(blk);
+		(block.transform as RectTransform).anchoredPosition = new Vector2(-100000f, -100000f);
+		this.bloxPool.Add(block);
 	}
 
 	private void RelocateRow(CasinoTowerBlock[] row, int rowIndex)
@@ -498,7 +498,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 	{
 		block.RowIndex = row;
 		block.ColIndex = col;
-		(block.transform as RectTransform).anchoredPosition = this.gridBotLeftPosRectTr.anchoredPosition + new Vector2((float)block.ColIndex, (float)block.RowIndex) * (float)this.blockLength;
+		(block.transform as RectTransform).anchoredPosition = this.gridBotLeftPosRectTr.anchoredPosition + new Vector2(block.ColIndex, block.RowIndex) * (float)this.blockLength;
 	}
 
 	private void CreateWorm(int row, int length)
@@ -509,7 +509,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 		this._wormMoveSideIsRight = this._shouldStartFromRight;
 		// Starting from the left puts the worm at column 0; from the right its right end sits on
 		// column 6, e.g. length 3 starts at column 4.
-		this._wormPos = ((!this._wormMoveSideIsRight) ? (7 - this._worm.Count) : 0);
+		this._wormPos = ((!this._wormMoveSideIsRight) ? (COL_COUNT - this._worm.Count) : 0);
 		for (int i = 0; i < this._worm.Count; i++)
 		{
 			this._worm[i].IsStable = false;
@@ -539,7 +539,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 	private void SetBestScore(int val)
 	{
 		this._bestScore = val;
-		DataAccessManager.SaveStringToDisk(this._bestScore.ToString(), "CasinoTowerBest");
+		DataAccessManager.SaveStringToDisk(this._bestScore.ToString(), NAME__BEST_SCORE);
 		this.txtlBestScore.SetText(false, this._bestScore.ToString(), new object[0]);
 	}
 
