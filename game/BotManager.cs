@@ -34,7 +34,7 @@ public class BotManager : MonoBehaviour
     private Dictionary<double, double> data_Money = new Dictionary<double, double>();
 
     private List<double> moneyInDays = new List<double>();
-    private List<int> gemsInDays_gem = new List<int>();
+    private List<int> gemsInDays = new List<int>();
     private List<Factory> newFactoryToBuy;
 
     private double previousPopulation = 0;
@@ -88,7 +88,7 @@ public class BotManager : MonoBehaviour
                 {
                     numOfDays++;
                     moneyInDays.Add(maxReachedMoney);
-                    gemsInDays_gem.Add(gems);
+                    gemsInDays.Add(gems);
                 }
 
                 if (numOfDays > 14)
@@ -208,7 +208,7 @@ public class BotManager : MonoBehaviour
 
             writer = new StreamWriter(UnityEngine.Application.dataPath + "/Data-Files/GemCounts.txt");
 
-            foreach (int item in gemsInDays_gem)
+            foreach (int item in gemsInDays)
             {
                 writer.WriteLine(item);
             }
@@ -311,7 +311,7 @@ public class BotManager : MonoBehaviour
         }
 
         bool done = false;
-        Factory done_Fac = null;
+        Factory leveledUpFactory = null;
 
         if (playingStyle == PlayingStyle.LowerFactoryFirst)
         {
@@ -323,7 +323,7 @@ public class BotManager : MonoBehaviour
                     item.LevelUpCommand(1);
                     AddMoneyToDic(time, currentCity.GetMoney());
                     done = true;
-                    done_Fac = item;
+                    leveledUpFactory = item;
                     break;
                 }
             }
@@ -339,7 +339,7 @@ public class BotManager : MonoBehaviour
                     availableFactories[i].LevelUpCommand(1);
                     AddMoneyToDic(time, currentCity.GetMoney());
                     done = true;
-                    done_Fac = availableFactories[i];
+                    leveledUpFactory = availableFactories[i];
                     break;
                 }
             }
@@ -356,7 +356,7 @@ public class BotManager : MonoBehaviour
                 AddMoneyToDic(time - 1, currentCity.GetMoney());
                 currentBestLevelUpFactory.LevelUpCommand(1);
                 AddMoneyToDic(time, currentCity.GetMoney());
-                done_Fac = currentBestLevelUpFactory;
+                leveledUpFactory = currentBestLevelUpFactory;
                 currentBestLevelUpFactory = null;
                 done = true;
             }
@@ -365,7 +365,7 @@ public class BotManager : MonoBehaviour
         if (done == true)
         {
             CountRPS();
-            Debug.Log(("LevelUp Done: " + done_Fac.GetName() + " New Level:  " + done_Fac.GetFactoryLevel()));
+            Debug.Log(("LevelUp Done: " + leveledUpFactory.GetName() + " New Level:  " + leveledUpFactory.GetFactoryLevel()));
         }
 
     }
@@ -412,26 +412,26 @@ public class BotManager : MonoBehaviour
 
     private void FindBestLevelUp()
     {
-        double store = 0;
+        double levelUpPrice = 0;
         double profit = 0;
-        double[] _possibleTime = new double[availableFactories.Length];
+        double[] possibleTimes = new double[availableFactories.Length];
 
         for (int i = 0; i < availableFactories.Length; i++)
         {
-            store = availableFactories[i].GetFactoryLevelUpPrice(1);
+            levelUpPrice = availableFactories[i].GetFactoryLevelUpPrice(1);
             profit = availableFactories[i].GetFactoryRevenueForNextLvl() - availableFactories[i].GetFactoryRevenue();
-            _possibleTime[i] = store / rps + store / profit;
+            possibleTimes[i] = levelUpPrice / rps + levelUpPrice / profit;
         }
 
-        double _bestTime = Mathf.Infinity;
+        double bestTime = Mathf.Infinity;
         int factoryId = 0;
         bool hasAnyOption = false;
 
-        for (int i = 0; i < _possibleTime.Length; i++)
+        for (int i = 0; i < possibleTimes.Length; i++)
         {
-            if (_possibleTime[i] < _bestTime)
+            if (possibleTimes[i] < bestTime)
             {
-                _bestTime = _possibleTime[i];
+                bestTime = possibleTimes[i];
                 factoryId = i;
                 hasAnyOption = true;
             }
@@ -465,26 +465,25 @@ public class BotManager : MonoBehaviour
 
     void MoneyEvent(double value)
     {
-        var e = new ChatEventArgs()
+        ChatRoom.Chat(new ChatEventArgs()
         {
             chatType = ChatType.RevenueGenerated,
             doubleValue = value
-        };
-        ChatRoom.Chat(e);
+        });
     }
 
     private Upgrade[] SortUpgradeList (Upgrade[] upgrades)
     {
-        Upgrade help = new Upgrade();
+        Upgrade swap = new Upgrade();
         for (int i = 0; i < upgrades.Length - 1; i++)
         {
             for (int j = i + 1; j < upgrades.Length; j++)
             {
                 if (upgrades[i].GetPrice() > upgrades[j].GetPrice())
                 {
-                    help = upgrades[i];
+                    swap = upgrades[i];
                     upgrades[i] = upgrades[j];
-                    upgrades[j] = help;
+                    upgrades[j] = swap;
                 }
             }
         }
