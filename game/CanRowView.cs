@@ -33,7 +33,7 @@ public class CanRowView : MonoBehaviour
         if (!isWorking)
                 return;
 
-        cansRow.Translate(speed * Time.deltaTime * ((int)direction == 0 ? -1 : 1), 0, 0);
+        cansRow.Translate(speed * Time.deltaTime * (direction == HorizontalDirection.LEFT ? -1 : 1), 0, 0);
     }
     
     /// <summary>
@@ -45,11 +45,11 @@ public class CanRowView : MonoBehaviour
     {
         print(can.name);
         can.GetComponent<LayoutElement>().ignoreLayout = true;
-        can.transform.SetSiblingIndex((int)direction == 0 ? cansRow.transform.childCount - 1 : 0);
+        can.transform.SetSiblingIndex(direction == HorizontalDirection.LEFT ? cansRow.transform.childCount - 1 : 0);
         can.GetComponent<LayoutElement>().ignoreLayout = false;
     }
 
-    IEnumerator DDD(GameObject can)
+    IEnumerator MoveCanToRowEnd(GameObject can)
     {
         cansRow.pivot = new Vector2(1, 0.5f);
         can.SetActive(false);
