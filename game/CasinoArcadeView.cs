@@ -288,7 +288,7 @@ public class CasinoArcadeView : MonoBehaviour
         }
         else if (score >= minScore && score < maxScore)
         {
-            reward = (int)(Mathf.CeilToInt(minChip + ((score - minScore) / (maxScore - minScore) * (maxChip - minChip))));
+            reward = Mathf.CeilToInt(minChip + ((score - minScore) / (maxScore - minScore) * (maxChip - minChip)));
         }
         else
         {
