@@ -66,23 +66,23 @@ class AndroidLocalNotification
     private int GenerateID()
     {
 		int ID;
-        bool noCovering;
+        bool isDuplicate;
 
         do
         {
             // The upper bound is exclusive, so int.MaxValue is never produced.
             ID = rand.Next(int.MinValue, int.MaxValue);
 
-            noCovering = false;
+            isDuplicate = false;
 
             foreach (int number in IDs.ID)
             {
                 if (ID == number)
                 {
-                    noCovering = true;
+                    isDuplicate = true;
                 }
             }
-        } while (noCovering);
+        } while (isDuplicate);
 
 		return ID;
     }
@@ -101,7 +101,7 @@ class AndroidLocalNotification
         
         pluginClass.CallStatic("SetNotification", new object[]
                 {
-				    ID, (long)delay * 1000, title, message, message,
+				    ID, delay * 1000, title, message, message,
                     sound?1:0, vibrate?1:0, lights?1:0, "app_icon", "notify_icon_small",
                     bgColor.r * 65536 + bgColor.g * 256 + bgColor.b, (int)executeMode,
                     mainActivityClassName
