@@ -47,15 +47,15 @@ public class BaseUpgrade{
 
 public class BoostBuilder{
 	public static Boost Instantiate(BoostType boostType){
-		Boost t_newBoost = new Boost(BalanceDataManager.GetBoostTimeWithBoostType(boostType));
-		InitCreatedBoost( t_newBoost ,  boostType);
-		return t_newBoost;
+		Boost newBoost = new Boost(BalanceDataManager.GetBoostTimeWithBoostType(boostType));
+		InitCreatedBoost( newBoost ,  boostType);
+		return newBoost;
 	}
 
 	public static Boost Instantiate(BoostCardDataSafe data){
-		Boost t_newBoost = new Boost(data.durationSafe);
-		t_newBoost.SetInfo(BoostType.Offers, data.shemshSafe, data.targetNameSafe, data.targetType, data.effectMultiplierSafe, data.effectPropertySafe, data.isTemporarySafe, data.maxTimeSafe);
-		return t_newBoost;
+		Boost newBoost = new Boost(data.durationSafe);
+		newBoost.SetInfo(BoostType.Offers, data.shemshSafe, data.targetNameSafe, data.targetType, data.effectMultiplierSafe, data.effectPropertySafe, data.isTemporarySafe, data.maxTimeSafe);
+		return newBoost;
 	}
 
 	/// <summary>
@@ -63,9 +63,9 @@ public class BoostBuilder{
 	/// are not carried over.
 	/// </summary>
 	public static Boost Instantiate(Boost prevBoost){
-		Boost t_newBoost = new Boost(prevBoost.remainingTime);
-		t_newBoost.SetInfo(prevBoost.GetBoostType(), prevBoost.GetNeededGem(), prevBoost.GetTargetName(), prevBoost.GetTargetType(), prevBoost.GetMultiplier(), prevBoost.GetTargetEffect().ToString(), prevBoost.isTemporary, prevBoost.maxTime);
-		return t_newBoost;
+		Boost newBoost = new Boost(prevBoost.remainingTime);
+		newBoost.SetInfo(prevBoost.GetBoostType(), prevBoost.GetNeededGem(), prevBoost.GetTargetName(), prevBoost.GetTargetType(), prevBoost.GetMultiplier(), prevBoost.GetTargetEffect().ToString(), prevBoost.isTemporary, prevBoost.maxTime);
+		return newBoost;
 	}
 
 	public static void InitCreatedBoost(Boost boost , BoostType boostType){
