@@ -48,8 +48,8 @@ public class AlTnt : MonoBehaviour {
 		// The update applies the trigger; the boom clip is then the one the transition leads to,
 		// or the one playing once the transition has ended.
 		animator.Update(0);
-		var stateInfo = (animator.IsInTransition(0) ? animator.GetNextAnimatorClipInfo(0) : animator.GetCurrentAnimatorClipInfo(0))[0];
-		Invoke("OnBoomDone", stateInfo.clip.length);
+		var clipInfo = (animator.IsInTransition(0) ? animator.GetNextAnimatorClipInfo(0) : animator.GetCurrentAnimatorClipInfo(0))[0];
+		Invoke("OnBoomDone", clipInfo.clip.length);
 	}
 
 	private void WalkToTNTEnd() {

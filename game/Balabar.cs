@@ -119,7 +119,7 @@ public class Balabar : MonoBehaviour
 			// Random slope at the start point, so each item arcs differently.
 			float rate = Random.Range(-Balabaran.instance.m, Balabaran.instance.m);
 
-			Vector3[] items = new Vector3[parts + 1];
+			Vector3[] path = new Vector3[parts + 1];
 			
 			// Solves y = a x² + b x + c through start and end with slope rate at startX; divides
 			// by zero when start and end share an x.
@@ -132,14 +132,14 @@ public class Balabar : MonoBehaviour
 				float curX = startX + ( multiplyer * (k * deltaX) );
 				float curY = (a * curX * curX) + (b * curX) + c;
 
-				items[k] = new Vector3(curX, curY, 1);
+				path[k] = new Vector3(curX, curY, 1);
 			}
 
 			// Staggers launches by 25 ms per item already in flight, e.g. the fourth item waits
 			// 0.075 s.
 			float delay = generatedItems * 0.025f;
 
-			_balaro.MoveUp(_target.position, items, delay, OnCompeleteItemBalaro);
+			_balaro.MoveUp(_target.position, path, delay, OnCompeleteItemBalaro);
 
 			generatedItems++;
 		}

@@ -77,14 +77,14 @@ public class BlinkingLamp : MonoBehaviour
     /// </summary>
     private IEnumerator Blink()
     {
-        var tempCol = Color.white;
+        var lampColor = Color.white;
         while (_shouldBlink)
         {
             // The sine changes sign every 1 / speed seconds, so a speed of 2 lights the lamp for
             // half a second and dims it for half a second.
             _counter += Time.deltaTime * _speed * Mathf.PI;
-            tempCol.a = Mathf.Sin(_counter) > 0 ? 1 : 0;
-            _blinkingImage.color = tempCol;
+            lampColor.a = Mathf.Sin(_counter) > 0 ? 1 : 0;
+            _blinkingImage.color = lampColor;
             yield return null;
         }
     }
