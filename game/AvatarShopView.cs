@@ -137,9 +137,9 @@ public class AvatarShopView : BaseWindow
         });
     }
 
-    private void AvatarSelected(AvatarCellView _avatarView)
+    private void AvatarSelected(AvatarCellView avatarView)
     {
-        SelectAvatar(_avatarView);
+        SelectAvatar(avatarView);
     }
 
     /// <summary>

@@ -25,8 +25,8 @@ public class AvatarsManager {
 	/// avatar is bought again, the server call is retried without charging or asking a second time.
 	/// </summary>
 	public void BuyAvatar(string avatarName, int price, Action onSucceed){
-		InternetConnectionChecker.instance.CkeckInternetConnection(x=>{
-			if(x){
+		InternetConnectionChecker.instance.CkeckInternetConnection(isConnected=>{
+			if(isConnected){
 				var lastAvatar = DataAccessManager.LoadStringFromDisk("BoughtAvatarName", string.Empty);
 				if(lastAvatar == avatarName)
 				{
