@@ -60,7 +60,7 @@ public class BoostSectionView : BaseView
     void ChangeNotification(bool needNotif)
     {
         // Reads whether the badge was showing before it is changed.
-        var currentState = _notification.activeSelf;
+        var wasShowing = _notification.activeSelf;
 
         _notification.SetActive(needNotif);
 
@@ -69,7 +69,7 @@ public class BoostSectionView : BaseView
 
         // Offers are marked as seen only when a visible badge is cleared, not when it was already
         // off.
-        if (currentState && !needNotif)
+        if (wasShowing && !needNotif)
             UserManager.instance.SeeBoostOffers(null, null);
     }
 

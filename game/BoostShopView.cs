@@ -57,8 +57,7 @@ public class BoostShopView : BaseWindow
         base.Open();
         GUIManager.instance._headerView.SetHeader("boostShop_Header");
         // Tells BoostSectionView to clear its new-offer badge.
-        var element = new ChatEventArgs(ChatType.BoostShopOpened);
-        ChatRoom.Chat(element);
+        ChatRoom.Chat(new ChatEventArgs(ChatType.BoostShopOpened));
         SendOpenEvent();
     }
 
@@ -88,8 +87,7 @@ public class BoostShopView : BaseWindow
         for (int i = 0; i < jumpers.Length; i++)
         {
             // Assumes at least as many item views as built jumpers; extra views stay empty.
-            var jumpItem = _jumperBoosters[i];
-            jumpItem.SetInfo(jumpers[i]);
+            _jumperBoosters[i].SetInfo(jumpers[i]);
         }
     }
 
