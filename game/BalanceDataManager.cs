@@ -128,8 +128,7 @@ public class BalanceDataManager
 	{
 		// Parsing ignores case, but an unknown name throws instead of falling back like the
 		// numeric helpers.
-		BaseUpgrade.TargetType result = (BaseUpgrade.TargetType)Enum.Parse (typeof(BaseUpgrade.TargetType), data, true);
-		return result;
+		return (BaseUpgrade.TargetType)Enum.Parse (typeof(BaseUpgrade.TargetType), data, true);
 	}
 
 	public static int GetPopulationEffect ()
