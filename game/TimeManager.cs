@@ -13,15 +13,15 @@ public class TimeManager : MonoBehaviour
     private double nextTickTime;
     private double nextGlobalTickTime;
 
-    private float AccualGlobalTickInterval;
-    private float AccualOneSecTickInterval;
+    private float lastGlobalTickTime;
+    private float lastOneSecTickTime;
 
     void Start()
     {
         nextTickTime = OneSecTickInterval;
         nextGlobalTickTime = GlobalTickInterval;
-        AccualGlobalTickInterval = Time.timeSinceLevelLoad;
-        AccualOneSecTickInterval = Time.timeSinceLevelLoad;
+        lastGlobalTickTime = Time.timeSinceLevelLoad;
+        lastOneSecTickTime = Time.timeSinceLevelLoad;
     }
 
     public void CallFunctionLater(double seconds , Action callback)
@@ -46,8 +46,8 @@ public class TimeManager : MonoBehaviour
             argsOneSec.chatType = ChatType.OneSecTick;
             // Reports the real elapsed time, e.g. ticks at 4.02 and 5.03 seconds give 1.01, so
             // listeners can scale by it.
-            argsOneSec.floatValue = Time.timeSinceLevelLoad - AccualOneSecTickInterval;
-            AccualOneSecTickInterval = Time.timeSinceLevelLoad;
+            argsOneSec.floatValue = Time.timeSinceLevelLoad - lastOneSecTickTime;
+            lastOneSecTickTime = Time.timeSinceLevelLoad;
             nextTickTime = OneSecTickInterval;
             ChatRoom.Chat(argsOneSec);
         }
@@ -59,8 +59,8 @@ public class TimeManager : MonoBehaviour
 
             ChatEventArgs args = new ChatEventArgs();
             args.chatType = ChatType.GlobalTick;
-            args.floatValue = Time.timeSinceLevelLoad - AccualGlobalTickInterval;
-            AccualGlobalTickInterval = Time.timeSinceLevelLoad;
+            args.floatValue = Time.timeSinceLevelLoad - lastGlobalTickTime;
+            lastGlobalTickTime = Time.timeSinceLevelLoad;
             nextGlobalTickTime = GlobalTickInterval;
             ChatRoom.Chat(args);
         }
@@ -73,7 +73,7 @@ public class TimeManager : MonoBehaviour
         // The DateTime has Unspecified kind and is subtracted from UtcNow as-is, giving seconds
         // since the Unix epoch.
         var timeSpan = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0));
-        return (double)timeSpan.TotalSeconds;
+        return timeSpan.TotalSeconds;
     }
 
     /// <summary>
@@ -81,8 +81,6 @@ public class TimeManager : MonoBehaviour
     /// </summary>
     public static double CalculatApsentTimeFrom(double previousTime)
     {
-        double nowTime = UnixTimeNow();
-        double differenceAsSeconds = nowTime - previousTime;
-        return differenceAsSeconds;
+        return UnixTimeNow() - previousTime;
     }
 }
