@@ -75,9 +75,9 @@ public class SlotView : BaseView {
         }
     }
 
-    public void Init(Slot slot, City _City) {
+    public void Init(Slot slot, City city) {
         _slot = slot;
-        _city = _City;
+        _city = city;
 
         // The first entry of this list is the factory the build-sign notification checks against.
         _categoryFactories = _city.GetFactoryListForIndex(_slot.index);
@@ -153,12 +153,12 @@ public class SlotView : BaseView {
             factoryRect.sizeDelta = Vector2.zero;
             _factoryView = factory.GetComponent<FactoryView>();
         }
-        Factory factory2 = _city.GetFactoryObjectWithName(_slot.factoryName);
-        _gochaBannerView.Init(factory2);
+        Factory slotFactory = _city.GetFactoryObjectWithName(_slot.factoryName);
+        _gochaBannerView.Init(slotFactory);
         BoostEffectRequirement boostEffectRequirement = new BoostEffectRequirement();
         boostEffectRequirement.boostTimer = _boostTimer;
         boostEffectRequirement.boostParticleOnFactorySign = _boostParticle;
-        _factoryView.SetInfo(factory2, _levelUpAmountBadgeColor, loadWhileCityLoad, boostEffectRequirement);
+        _factoryView.SetInfo(slotFactory, _levelUpAmountBadgeColor, loadWhileCityLoad, boostEffectRequirement);
         _menusView.Init(_city.GetFactoryObjectWithName(_slot.factoryName));
         _contentsView.Init();
     }
@@ -285,9 +285,9 @@ public class SlotView : BaseView {
     /// flashes red.
     /// </summary>
     private void LockClicked() {
-        int g = GameManager.instance.GetShemshCount();
-        int p = _slot.GetGemRequirement();
-        if(g < p) {
+        int shemshCount = GameManager.instance.GetShemshCount();
+        int requirement = _slot.GetGemRequirement();
+        if(shemshCount < requirement) {
             StartCoroutine(Alert());
         } else {
             _lockSignView.gameObject.SetActive(false);
