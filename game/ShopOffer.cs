@@ -112,24 +112,24 @@ public class ShopOffer : BaseView
 
 	private void OnBuySucceed()
 	{
-		ShopOfferViewHelperPos helperPosList = GUIManager.instance._gemShopView.GetShopOfferView().GetHelperPos();
+		ShopOfferViewHelperPos helperPos = GUIManager.instance._gemShopView.GetShopOfferView().GetHelperPos();
 		if (itemDataSecure.shemsh > 0)
 		{
 			// Same pattern as the league prize: grant, show, then a zero ShemshCrafted.
-			ChatEventArgs secondArg = new ChatEventArgs(ChatType.ShemshCrafted);
-			secondArg.intValue = itemDataSecure.shemsh;
-			ChatRoom.Chat(secondArg);
+			ChatEventArgs shemshCraftedArgs = new ChatEventArgs(ChatType.ShemshCrafted);
+			shemshCraftedArgs.intValue = itemDataSecure.shemsh;
+			ChatRoom.Chat(shemshCraftedArgs);
 
-			Balabaran.instance.BoroBala(Balabaran.Type.Shemsh, helperPosList.shemshPos.position, itemDataSecure.shemsh);
-			secondArg.intValue = 0;
-			ChatRoom.Chat(secondArg);
+			Balabaran.instance.BoroBala(Balabaran.Type.Shemsh, helperPos.shemshPos.position, itemDataSecure.shemsh);
+			shemshCraftedArgs.intValue = 0;
+			ChatRoom.Chat(shemshCraftedArgs);
 
 		}
 
 		if (itemDataSecure.gem > 0)
 		{
 			ChatRoom.Chat(new ChatEventArgs(ChatType.BoughtGem){ intValue = itemDataSecure.gem });
-			Balabaran.instance.BoroBala(Balabaran.Type.Gem, helperPosList.gemPos.position, itemDataSecure.gem);
+			Balabaran.instance.BoroBala(Balabaran.Type.Gem, helperPos.gemPos.position, itemDataSecure.gem);
 		}
 
 		if (itemDataSecure.population > 0)
@@ -137,7 +137,7 @@ public class ShopOffer : BaseView
 			ChatRoom.Chat(new ChatEventArgs(ChatType.GetPopulationReward) { intValue = itemDataSecure.population });
 			// Population is shown as a percentage, for example 10 becomes "10%".
 			string populationText = itemDataSecure.population.ToString() + "%";
-			Balabaran.instance.GenerateInfo(Balabaran.Type.Time, helperPosList.populationPos.position, populationText);
+			Balabaran.instance.GenerateInfo(Balabaran.Type.Time, helperPos.populationPos.position, populationText);
 		}
 	}
 

@@ -148,8 +148,7 @@ public class ShopOfferView : BaseWindow
         else if (!itemGrid.activeSelf)
             itemGrid.SetActive(true);
 
-        string _count = count.ToString() + (needPercent ? "%" : string.Empty);
-        item.SetText(false, _count);
+        item.SetText(false, count.ToString() + (needPercent ? "%" : string.Empty));
     }
 
     internal ShopOfferViewHelperPos GetHelperPos()
