@@ -141,11 +141,11 @@ public class TutStateCinema : TutorialState
         float indPosY = firstFloorIndicatorOBJ.cellSize.y * y_scaler;
 
         floorsOBJ.position = new Vector3(floorsOBJ.position.x, floorsOBJ.position.y - indPosY, floorsOBJ.position.z);
-        Hashtable hash2 = iTween.Hash("y", firstFloorIndicatorOBJ.cellSize.y * y_scaler
+        Hashtable moveBackHash = iTween.Hash("y", firstFloorIndicatorOBJ.cellSize.y * y_scaler
             , "time", 0.5f, "easetype", iTween.EaseType.easeOutCubic, "looptype", iTween.LoopType.none,
             "oncomplete", "ReleaseCompleted", "oncompletetarget", gameObject);
 
-        iTween.MoveAdd(floorsOBJ.gameObject, hash2);
+        iTween.MoveAdd(floorsOBJ.gameObject, moveBackHash);
         DisableAllObjectExceptOne(TutorialFinder.Tags.CinemaBuilding);
         // The click listener is registered only once the cinema is revealed, so earlier clicks are
         // not counted.
