@@ -120,8 +120,8 @@ public class ResetDynamite : BaseView {
 			_slefImg.enabled = false;
 			// Each hole gets a random size from 1.5 to 2.8 and a random turn so repeated holes
 			// look different.
-			var hSize = UnityEngine.Random.Range(1.5f, 2.8f);
-			_hole.transform.localScale = new Vector3(hSize, hSize, hSize);
+			var holeSize = UnityEngine.Random.Range(1.5f, 2.8f);
+			_hole.transform.localScale = new Vector3(holeSize, holeSize, holeSize);
 			_hole.transform.Rotate(Vector3.forward, UnityEngine.Random.Range(-60, 60));
 		}
 
