@@ -321,12 +321,12 @@ public class SoundManager : MonoBehaviour {
             return;
 
 
-        bool playInEmptySpot = false;
+        bool clipPlayed = false;
         for(int i = 0; i < _soundEffects.Length; ++i)
         {
             if (!_soundEffects[i].IsPlaying())
             {
-               playInEmptySpot = true;
+               clipPlayed = true;
                 _soundEffects[i].Play(clip, type, owner);
                 break;
             }
@@ -334,16 +334,16 @@ public class SoundManager : MonoBehaviour {
 
         // Takes the first slot that reports it can be stopped. If none can, the effect is not
         // played.
-        if (!playInEmptySpot && replaceIfNeeded == true)
+        if (!clipPlayed && replaceIfNeeded == true)
         {
             int i = 0;
-            while (playInEmptySpot != true && i < _soundEffects.Length)
+            while (clipPlayed != true && i < _soundEffects.Length)
             {
                 if(_soundEffects[i].CanStop() == true )
                 {
                     _soundEffects[i].Stop();
                     _soundEffects[i].Play(clip, type, owner);
-                    playInEmptySpot = true;
+                    clipPlayed = true;
                 }
                 ++i;
             }
