@@ -185,7 +185,7 @@ public class SlotView : BaseView {
     }
 
     private void SlotClicked() {
-        if(CheckCategoryFactoriesValidation()) {
+        if(AreCategoryFactoriesUnusable()) {
             return;
         }
 
@@ -215,7 +215,7 @@ public class SlotView : BaseView {
     /// can afford it.
     /// </summary>
     private void CheckForFactoryNotification() {
-        if (CheckCategoryFactoriesValidation()){
+        if (AreCategoryFactoriesUnusable()){
             return;
         }
 
@@ -238,10 +238,9 @@ public class SlotView : BaseView {
     }
 
     /// <summary>
-    /// Despite its name, this returns true when the list is unusable: null, empty, or its first
-    /// entry is null.
+    /// Returns true when the list is unusable: null, empty, or its first entry is null.
     /// </summary>
-    private bool CheckCategoryFactoriesValidation() {
+    private bool AreCategoryFactoriesUnusable() {
         return _categoryFactories == null || _categoryFactories.Length <= 0 || _categoryFactories[0] == null;
     }
 
@@ -317,7 +316,7 @@ public class SlotView : BaseView {
             _factoryView = null;
         }
 
-        if(CheckCategoryFactoriesValidation()) {
+        if(AreCategoryFactoriesUnusable()) {
             return;
         }
 
