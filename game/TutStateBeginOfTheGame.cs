@@ -101,11 +101,11 @@ public class TutStateBeginOfTheGame : TutorialState
                 // Header and panel are shifted down by the header height plus one floor-indicator
                 // cell, both scaled by y_scaler. For example, 100 and 150 with a scaler of 1.2
                 // move them by 300 units.
-                float hPosY = headerOBJ.sizeDelta.y * y_scaler;
-                float indPosY = firstFloorIndicatorOBJ.cellSize.y * y_scaler;
+                float headerHeight = headerOBJ.sizeDelta.y * y_scaler;
+                float cellHeight = firstFloorIndicatorOBJ.cellSize.y * y_scaler;
 
                 tutorialFrameView.Appear();
-                Hashtable hash = iTween.Hash("y", indPosY + hPosY
+                Hashtable hash = iTween.Hash("y", cellHeight + headerHeight
                     , "time", 0.5f, "easetype", iTween.EaseType.easeOutCubic, "looptype", iTween.LoopType.none);
 
                 iTween.MoveAdd(headerOBJ.gameObject, hash);

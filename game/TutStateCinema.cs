@@ -138,9 +138,9 @@ public class TutStateCinema : TutorialState
     {
         cinemaFloorObject.SetActive(true);
         cinemaBuildingCenter = FindObjectForTutorial(TutorialFinder.Tags.CinemaBuildingCenter);
-        float indPosY = firstFloorIndicatorOBJ.cellSize.y * y_scaler;
+        float cellHeight = firstFloorIndicatorOBJ.cellSize.y * y_scaler;
 
-        floorsOBJ.position = new Vector3(floorsOBJ.position.x, floorsOBJ.position.y - indPosY, floorsOBJ.position.z);
+        floorsOBJ.position = new Vector3(floorsOBJ.position.x, floorsOBJ.position.y - cellHeight, floorsOBJ.position.z);
         Hashtable moveBackHash = iTween.Hash("y", firstFloorIndicatorOBJ.cellSize.y * y_scaler
             , "time", 0.5f, "easetype", iTween.EaseType.easeOutCubic, "looptype", iTween.LoopType.none,
             "oncomplete", "ReleaseCompleted", "oncompletetarget", gameObject);
