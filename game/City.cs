@@ -108,8 +108,8 @@ public class City : IParticipant
 	{
 		realMoney = 0;
 		sessionEarning = 0;
-		int lockedSlotCount = BalanceDataManager.GetLockedSlotsCountForCity ();;
-		int totalSlotCount = BalanceDataManager.GetTotalSlotsCountForCity ();;
+		int lockedSlotCount = BalanceDataManager.GetLockedSlotsCountForCity ();
+		int totalSlotCount = BalanceDataManager.GetTotalSlotsCountForCity ();
 		
 		slots = new Slot[totalSlotCount];
 		
@@ -465,8 +465,8 @@ public class City : IParticipant
 	private void OnPopulationAdded(int percent)
 	{
 		// Adds a floored percentage; for example, 1000 people at 15 percent gives 150.
-		double oneSixth = System.Math.Floor(realResidentPopulation * (percent / 100f));
-		realResidentPopulation += oneSixth;
+		double addedPopulation = System.Math.Floor(realResidentPopulation * (percent / 100f));
+		realResidentPopulation += addedPopulation;
 	}
 
 	#region IParticipant implementation

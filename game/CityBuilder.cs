@@ -8,7 +8,7 @@ public class CityBuilder
 		City city = DataAccessManager.Deserialize<City> (type.ToString () + "_Data");
 
 		bool existBakcupRecord = !string.IsNullOrEmpty (DataAccessManager.LoadStringFromDisk (type.ToString () + "_Data_Backup"));
-		bool instKir = false;
+		bool createNewCity = false;
 		if (city == null)
 		{
 			// The backup is used only when no population is carried over and the city is not being
@@ -18,15 +18,15 @@ public class CityBuilder
 				if (existBakcupRecord && !resetCity)
 					city = DataAccessManager.Deserialize<City> (type.ToString () + "_Data_Backup");
 				else
-					instKir = true;		
+					createNewCity = true;		
 			}
 			else
 			{
-				instKir = true;		
+				createNewCity = true;		
 			}
 		}
 
-		if (instKir || city == null)
+		if (createNewCity || city == null)
 			city = new City (type, residentPopulation);
 		else
 			city.SetInfo (loadOldCity ? residentPopulation : -1);
