@@ -21,7 +21,7 @@ public class CityView : BaseView
     [SerializeField]
     private GridLayoutGroup _floorsGridLayoutGroup;
 
-    private ObscuredDouble addedMoney;
+    private ObscuredDouble shownMoney;
     private ObscuredDouble targetMoney;
     private ObscuredDouble offlineTime;
     private City _City;
@@ -88,8 +88,8 @@ public class CityView : BaseView
         // BalabaranAchived event.
         if (waitForBalabaran && moneyDecreased)
         {
-            addedMoney = targetMoney;
-            _moneyLabel.SetValue (addedMoney);
+            shownMoney = targetMoney;
+            _moneyLabel.SetValue (shownMoney);
 
             moneyDecreased = false;
 
@@ -100,9 +100,9 @@ public class CityView : BaseView
         {
             // Gaps under 0.5 snap to the target, since easing by a fraction of the gap each frame
             // would never quite reach it.
-            if (targetMoney - addedMoney < 0.5)
+            if (targetMoney - shownMoney < 0.5)
             {
-                addedMoney = targetMoney;
+                shownMoney = targetMoney;
 
                 if (moneyNeedBalabaran)
                 {
@@ -113,10 +113,10 @@ public class CityView : BaseView
             {
                 // Moves a fraction of the gap each frame, e.g. gap 1000, speed 5, deltaTime 0.02
                 // adds 100.
-                addedMoney = (addedMoney + (targetMoney - addedMoney) * Time.deltaTime * speed);
+                shownMoney = (shownMoney + (targetMoney - shownMoney) * Time.deltaTime * speed);
             }
 
-            _moneyLabel.SetValue (addedMoney);
+            _moneyLabel.SetValue (shownMoney);
 
         }
 
@@ -127,12 +127,12 @@ public class CityView : BaseView
     /// </summary>
     private void CheckDayTime()
     {
-        double totalSeconds = 24 * 60 * 60f;
+        double secondsPerDay = 24 * 60 * 60f;
         double timeZoneOffset = 4.5f * 60f * 60f;
         double timeNow = TimeManager.UnixTimeNow () + timeZoneOffset;
-        double division = timeNow/totalSeconds;
+        double days = timeNow/secondsPerDay;
         // Fraction of the current day times 24, e.g. 0.5 of the day gives hour 12.
-        int intHours = (int)((division - Math.Floor(division)) * totalSeconds/3600);
+        int intHours = (int)((days - Math.Floor(days)) * secondsPerDay/3600);
 
         // Day runs from 07:00 to 18:59; hours 6 and 19 count as night.
         isDayTime = intHours < 19 && intHours > 6 ? true : false;
@@ -175,9 +175,9 @@ public class CityView : BaseView
     /// <summary>
     /// Setting the flag also makes the label hold its value until BalabaranAchived clears it.
     /// </summary>
-    private void CheckBalabaran (bool boolValue)
+    private void CheckBalabaran (bool needBalabaran)
     {
-        moneyNeedBalabaran = boolValue;
+        moneyNeedBalabaran = needBalabaran;
         waitForBalabaran = moneyNeedBalabaran ? true : false;
     }
 
