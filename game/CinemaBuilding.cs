@@ -58,12 +58,12 @@ public class CinemaBuilding : IParticipant
 	}
 
 
-	private void CountOfflineTime(double doubleValue)
+	private void CountOfflineTime(double passedTime)
 	{
 		if(cinemaBoost == null) // if we havent watch video till now
 			return;
 
-		cinemaBoost.PassedTime(doubleValue);
+		cinemaBoost.PassedTime(passedTime);
 		OnTimeChanged();
 	}
 

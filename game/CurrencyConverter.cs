@@ -64,15 +64,15 @@ public class CurrencyConverter : MonoBehaviour
         // Looks the label up again because SetNumber can run before Awake.
         GetLabel ();
 
-        string str = Utilities.FormatDouble (localize, value, _type, forPopulation);
+        string formatted = Utilities.FormatDouble (localize, value, _type, forPopulation);
 
         if (localize)
         {
-            _persianLabel.SetText (str);
+            _persianLabel.SetText (formatted);
         }
         else
         {
-            _label.SetText (false, str);
+            _label.SetText (false, formatted);
         }
     }
 }
