@@ -64,29 +64,29 @@ public class DailyRewardItem : MonoBehaviour
     /// </summary>
     private string MakeDayString (int day)
     {
-        string Last = LocalizationManager.instance.GetString ("DailyReward_DayText");
-        string First = string.Empty;
+        string dayText = LocalizationManager.instance.GetString ("DailyReward_DayText");
+        string ordinal = string.Empty;
 
         switch (day)
         {
             case 1:
-                First = LocalizationManager.instance.GetString ("first");
+                ordinal = LocalizationManager.instance.GetString ("first");
                 break;
             case 2:
-                First = LocalizationManager.instance.GetString ("second");
+                ordinal = LocalizationManager.instance.GetString ("second");
                 break;
             case 3:
-                First = LocalizationManager.instance.GetString ("third");
+                ordinal = LocalizationManager.instance.GetString ("third");
                 break;
             case 4:
-                First = LocalizationManager.instance.GetString ("forth");
+                ordinal = LocalizationManager.instance.GetString ("forth");
                 break;
             case 5:
-                First = LocalizationManager.instance.GetString ("fifth");
+                ordinal = LocalizationManager.instance.GetString ("fifth");
                 break;
         }
 
-        return string.Format ("{1} {0}", First, Last);
+        return string.Format ("{1} {0}", ordinal, dayText);
     }
 
     public void SetDone (bool done)

@@ -56,7 +56,7 @@ public class DailyRewardView : BaseWindow
     {
         if (pause)
         {
-            int t = 0;
+            int delaySeconds = 0;
             double timeZoneoffset = 4.5 * 60 * 60;
             double oneDay = 24 * 60 * 60;
             double notificationHour = 21 * 60 * 60;
@@ -64,23 +64,23 @@ public class DailyRewardView : BaseWindow
             double lastTime = double.Parse(DataAccessManager.LoadStringFromDisk ("DailyRewardTime", TimeManager.UnixTimeNow ().ToString ())) + timeZoneoffset;
             double timeNow = TimeManager.UnixTimeNow () + timeZoneoffset;
             // Start of the current day in UTC+4:30 seconds.
-            double temp = System.Math.Floor (timeNow/oneDay) * oneDay; 
-            double tomorrowRewardTime = temp + oneDay;
+            double todayStart = System.Math.Floor (timeNow/oneDay) * oneDay; 
+            double tomorrowRewardTime = todayStart + oneDay;
 
-            if (lastTime > temp && lastTime < tomorrowRewardTime)
+            if (lastTime > todayStart && lastTime < tomorrowRewardTime)
             {
-                t = (int)(tomorrowRewardTime + notificationHour - timeNow);
+                delaySeconds = (int)(tomorrowRewardTime + notificationHour - timeNow);
             }
-            else if (timeNow < temp + notificationHour)
+            else if (timeNow < todayStart + notificationHour)
             {
-                t = (int)(temp + notificationHour - timeNow);
+                delaySeconds = (int)(todayStart + notificationHour - timeNow);
             }
             else
             {
-                t = 3600;
+                delaySeconds = 3600;
             }
 
-            LocalNotificationManager.ScheduleLocalNotification (LocalizationManager.instance.GetString ("Local_Notification_DailyReward"), t);
+            LocalNotificationManager.ScheduleLocalNotification (LocalizationManager.instance.GetString ("Local_Notification_DailyReward"), delaySeconds);
         }
     }
 
