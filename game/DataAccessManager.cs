@@ -16,18 +16,18 @@ public class DataAccessManager
 	public static void Serialize (object target, string key, bool saveInDisk)
 	{
 		// When the object is serialize this method will serialize...
-		string myObject = JsonConvert.SerializeObject (target);
+		string json = JsonConvert.SerializeObject (target);
 
 		// With saveInDisk false nothing is written; a SyncData message carries [key, json] to
 		// whichever participant stores it.
 		if (saveInDisk) {
-			SaveStringToDisk (myObject, key);
+			SaveStringToDisk (json, key);
 		} else {
 			ChatEventArgs chatData = new ChatEventArgs ();
 			chatData.chatType = ChatType.SyncData;
 			chatData.stringValue = new string[2];
 			chatData.stringValue [0] = key;
-			chatData.stringValue [1] = myObject;
+			chatData.stringValue [1] = json;
 			ChatRoom.Chat (chatData);
 		}
 	}
@@ -38,13 +38,12 @@ public class DataAccessManager
 	/// <param name="key">Key.</param>
 	public static T Deserialize<T> (string key)
 	{
-		string myObject = LoadStringFromDisk (key);
+		string json = LoadStringFromDisk (key);
 		// A missing or empty key yields default(T), null for reference types.
-		if (string.IsNullOrEmpty (myObject)) {
+		if (string.IsNullOrEmpty (json)) {
 			return default(T);
 		}
-		T savedObject = JsonConvert.DeserializeObject<T> (myObject);
-		return savedObject;
+		return JsonConvert.DeserializeObject<T> (json);
 	}
 
 	public static string LoadStringFromDisk (string key)

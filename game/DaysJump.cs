@@ -8,7 +8,7 @@ public class DaysJump
     private ObscuredInt _neededGem;
     private ObscuredInt _daysCount;
     int hoursInDay = 24;
-    int hourInSecond = 3600;
+    int secondsInHour = 3600;
 
     public DaysJump()
     {
@@ -103,7 +103,7 @@ public class DaysJump
     /// </summary>
     private double TimeToJump()
     {
-        return hourInSecond * hoursInDay * _daysCount;
+        return secondsInHour * hoursInDay * _daysCount;
     }
 
     /// <summary>
@@ -117,8 +117,7 @@ public class DaysJump
         {
             if (item.GetFactoryManager())
             {
-                double value = item.TryToCalculateRevenueByTime(TimeToJump());
-                sum += value;
+                sum += item.TryToCalculateRevenueByTime(TimeToJump());
             }
         }
         return sum;
