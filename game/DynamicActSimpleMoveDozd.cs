@@ -45,7 +45,7 @@ public class DynamicActSimpleMoveDozd : DynamicActSimpleMove
     void OnGlobalTick()
     {
         // Counts ticks as 0.1 s each, so about 8 ticks pass before tapping is allowed again.
-        timer += 0.1f;
+        timer += TimeManager.GlobalTickInterval;
         if (timer > timeBetweenClicks)
         {
             timer = 0;
