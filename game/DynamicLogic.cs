@@ -459,9 +459,7 @@ public class DynamicLogic : BaseView
         if (proper.isGift && !canGiveGift)
             return false;
 
-        bool result = StartABehaviour(proper);
-
-        return result;
+        return StartABehaviour(proper);
     }
 
     private void OnGetDailyReward(string dailyRewardInfo)
@@ -492,11 +490,11 @@ public class DynamicLogic : BaseView
 
         // EndIt is assumed to call OnBehaviourEnd, which removes from currentUsingBehaviours.
         // Iterating over a copy keeps that removal from disturbing the loop.
-        DynamicBehaviour[] loop = new DynamicBehaviour[currentUsingBehaviours.Count];
-        currentUsingBehaviours.CopyTo(loop);
+        DynamicBehaviour[] runningBehaviours = new DynamicBehaviour[currentUsingBehaviours.Count];
+        currentUsingBehaviours.CopyTo(runningBehaviours);
 
-        for (int i = 0; i < loop.Length; i++)
-            loop[i].EndIt();
+        for (int i = 0; i < runningBehaviours.Length; i++)
+            runningBehaviours[i].EndIt();
 
         // This runs after ending behaviours, so any slots or behaviours they handed back are
         // wiped. Initialize rebuilds everything from scratch.
