@@ -66,7 +66,7 @@ public class EmailAreaView : BaseWindow
         UserManager.instance.SendEmail(email, OnSucceed, OnFailed);
         
         // The input stays locked after sending; only a failure unlocks it.
-        CheckInbox(false);
+        SetInputInteractable(false);
     }
 
     private void OnSucceed()
@@ -79,13 +79,13 @@ public class EmailAreaView : BaseWindow
     {
         GUIManager.instance._alertView.Open(exceptionStr);
         
-        CheckInbox(true);
+        SetInputInteractable(true);
         Clear();
     }
 
-    private void CheckInbox(bool status)
+    private void SetInputInteractable(bool interactable)
     {
-        _sendEmail.interactable = status;
-        _emailInput.interactable = status;
+        _sendEmail.interactable = interactable;
+        _emailInput.interactable = interactable;
     }
 }
