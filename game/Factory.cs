@@ -218,7 +218,7 @@ public class Factory : IParticipant
     /// </summary>
     private double CalculateRevenueByTime(double time)
     {
-        int revenueCount = 0;
+        int paidCycles = 0;
         if (time < workTimeRemaining)
         {
             workTimeRemaining -= time;
@@ -229,21 +229,21 @@ public class Factory : IParticipant
             {
                 time -= workTimeRemaining;
                 workTimeRemaining = 0f;
-                revenueCount++;
+                paidCycles++;
             }
 
             if (hasManager)
             {
-                int tempRevenueCount = (int)(time / revenueTime);
-                time -= tempRevenueCount * revenueTime;
-                revenueCount += tempRevenueCount;
+                int fullCycles = (int)(time / revenueTime);
+                time -= fullCycles * revenueTime;
+                paidCycles += fullCycles;
                 workTimeRemaining = (float)revenueTime - time;
             }
         }
 
         // Multiplies by the current revenue, so the boost multipliers in effect during this slice
         // apply.
-        return revenueCount * (double)this.revenueCount;
+        return paidCycles * (double)this.revenueCount;
     }
 
     /// <summary>
@@ -277,27 +277,27 @@ public class Factory : IParticipant
 
         for (int i = 0; i < boostsToRemove.Count; i++)
         {
-            double tempTime = 0f;
+            double sliceTime = 0f;
             if (boostsToRemove[i].remainingTime < time)
             {
-                tempTime = boostsToRemove[i].remainingTime;
+                sliceTime = boostsToRemove[i].remainingTime;
             }
             else
             {
-                tempTime = time;
+                sliceTime = time;
             }
 
             // The revenue for this slice is computed before the boost is advanced, so the expiring
             // boost's multiplier still counts.
-            revenue += CalculateRevenueByTime(tempTime);
+            revenue += CalculateRevenueByTime(sliceTime);
 
             // Boosts that are still queued are advanced by the same slice. The next iteration then
             // sees only the time that is left for them.
             for (int j = i; j < boostsToRemove.Count; j++)
             {
-                boostsToRemove[j].PassedTime(tempTime);
+                boostsToRemove[j].PassedTime(sliceTime);
             }
-            time -= tempTime;
+            time -= sliceTime;
 
             if (time < 0)
             {
@@ -479,19 +479,19 @@ public class Factory : IParticipant
     /// A boost of a type already present is merged into the existing one instead of adding a second
     /// copy.
     /// </summary>
-    private void AddBoost(Boost tempBoost)
+    private void AddBoost(Boost incomingBoost)
     {
         foreach (Boost boost in boosts)
         {
-            if (boost.GetBoostType() == tempBoost.GetBoostType())
+            if (boost.GetBoostType() == incomingBoost.GetBoostType())
             {
-                boost.UpdateBoost(tempBoost);
+                boost.UpdateBoost(incomingBoost);
                 UpdateBoostTimer();
                 return;
             }
         }
 
-        Boost newBoost = BoostBuilder.Instantiate(tempBoost);
+        Boost newBoost = BoostBuilder.Instantiate(incomingBoost);
         StartBoost(newBoost);
         boosts.Add(newBoost);
         OnBoostChanged(newBoost);
@@ -609,7 +609,7 @@ public class Factory : IParticipant
                 boost.End();
             }
         }
-        boosts.RemoveAll(delegate (Boost boost) { bool x = true; return boost.isTemporary == x; });
+        boosts.RemoveAll(delegate (Boost boost) { return boost.isTemporary; });
     }
 
     private void SaveObject(bool saveInDisk)
