@@ -12,11 +12,9 @@ public class FormulaManager
 	/// <param name="levelUpAmount">Level up amount.</param>
 	public static double FactoryLevelUpCost (double baseCost, float coefficient, int level, int levelUpAmount)
 	{
-		double resultValue = 0;
 		// Geometric series difference: cost of levels level..level+levelUpAmount-1. Example base
 		// 10, coefficient 2, level 1, amount 2: 10*(3-0)=30. Coefficient 1 divides by zero.
-		resultValue = baseCost * ((1 - Math.Pow (coefficient, (level - 1 + levelUpAmount))) / (1 - coefficient) - (1 - Math.Pow (coefficient, level - 1)) / (1 - coefficient));
-		return resultValue;
+		return baseCost * ((1 - Math.Pow (coefficient, (level - 1 + levelUpAmount))) / (1 - coefficient) - (1 - Math.Pow (coefficient, level - 1)) / (1 - coefficient));
 	}
 
 	public static double FactoryManagerCost (double baseRevenue)
@@ -69,77 +67,77 @@ public class FormulaManager
 		// up. Each range starts where the previous ended, so the curve has no jumps.
 		float startCost = 190f;
 		float baseCost = 1.05f;
-		int range_1Start = 10;
-		int range_2Start = 20;
-		int range_3Start = 35;
-		int range_4Start = 50;
-		int range_5SatrtAndRange_1End = 70;
+		int range_1End = 10;
+		int range_2End = 20;
+		int range_3End = 35;
+		int range_4End = 50;
+		int range_5End = 70;
 		int range_1Cof = 25;
 		int range_2Cof = 13;
 		int range_3Cof = 11;
 		int range_4Cof = 9;
-		int range_5CofAndRange_1End = 7;
-		int range_2End = 300;
-		int range_3End = 500;
-		int range_4End = 800;
-		float range_5CofAndRange_2End = 2;
-		float range_3Cof1ANDRange_2End = 1.5f;
-		float range_4Cof1And_3End = 1;
-		float call_6Cof = .8f;
-		float call_7Cof = .6f;
+		int range_5Cof = 7;
+		int range_6End = 300;
+		int range_7End = 500;
+		int range_8End = 800;
+		float range_6Cof = 2;
+		float range_7Cof = 1.5f;
+		float range_8Cof = 1;
+		float range_9Cof = .8f;
+		float range_10Cof = .6f;
 		float resultSum;
 
-		if (nthGem < range_1Start) {
+		if (nthGem < range_1End) {
 			// Example: gem 1 costs 1.05^215.
 			resultSum = startCost + nthGem * range_1Cof;
-		} else if (nthGem < range_2Start) {
-			int n = nthGem - range_1Start;
-			startCost += range_1Start * range_1Cof;
+		} else if (nthGem < range_2End) {
+			int n = nthGem - range_1End;
+			startCost += range_1End * range_1Cof;
 			resultSum = startCost + n * range_2Cof;
-		} else if (nthGem < range_3Start) {
-			int n = nthGem - range_2Start;
-			startCost = startCost + range_1Start * range_1Cof + (range_2Start - range_1Start) * range_2Cof;
+		} else if (nthGem < range_3End) {
+			int n = nthGem - range_2End;
+			startCost = startCost + range_1End * range_1Cof + (range_2End - range_1End) * range_2Cof;
 			resultSum = startCost + n * range_3Cof;
-		} else if (nthGem < range_4Start) {
-			int n = nthGem - range_3Start;
-			startCost = startCost + range_1Start * range_1Cof + (range_2Start - range_1Start) * range_2Cof +
-			(range_3Start - range_2Start) * range_3Cof;
+		} else if (nthGem < range_4End) {
+			int n = nthGem - range_3End;
+			startCost = startCost + range_1End * range_1Cof + (range_2End - range_1End) * range_2Cof +
+			(range_3End - range_2End) * range_3Cof;
 			resultSum = startCost + n * range_4Cof;
-		} else if (nthGem < range_5SatrtAndRange_1End) {
-			int n = nthGem - range_4Start;
-			startCost = startCost + range_1Start * range_1Cof + (range_2Start - range_1Start) * range_2Cof +
-			(range_3Start - range_2Start) * range_3Cof + (range_4Start - range_3Start) * range_4Cof;
-			resultSum = startCost + n * range_5CofAndRange_1End;
+		} else if (nthGem < range_5End) {
+			int n = nthGem - range_4End;
+			startCost = startCost + range_1End * range_1Cof + (range_2End - range_1End) * range_2Cof +
+			(range_3End - range_2End) * range_3Cof + (range_4End - range_3End) * range_4Cof;
+			resultSum = startCost + n * range_5Cof;
 		} else {
-			startCost = startCost + range_1Start * range_1Cof + (range_2Start - range_1Start) * range_2Cof +
-			(range_3Start - range_2Start) * range_3Cof + (range_4Start - range_3Start) * range_4Cof +
-			(range_5SatrtAndRange_1End - range_4Start) * range_5CofAndRange_1End;
+			startCost = startCost + range_1End * range_1Cof + (range_2End - range_1End) * range_2Cof +
+			(range_3End - range_2End) * range_3Cof + (range_4End - range_3End) * range_4Cof +
+			(range_5End - range_4End) * range_5Cof;
 
-			if (nthGem < range_2End) {
-				int n = nthGem - range_5SatrtAndRange_1End;
-				resultSum = startCost + (n) * range_5CofAndRange_2End;
+			if (nthGem < range_6End) {
+				int n = nthGem - range_5End;
+				resultSum = startCost + (n) * range_6Cof;
 				// Returns early; the shared return below gives the same value.
 				return Math.Pow (baseCost, resultSum);
-			} else if (nthGem < range_3End) {
-				int n = nthGem - range_2End;
-				startCost += (range_2End - range_5SatrtAndRange_1End) * range_5CofAndRange_2End;
-				resultSum = startCost + (n) * range_3Cof1ANDRange_2End;
-			} else if (nthGem < range_4End) {
-				int n = nthGem - range_3End;
-				startCost = startCost + (range_2End - range_5SatrtAndRange_1End) * range_5CofAndRange_2End +
-				(range_3End - range_2End) * range_3Cof1ANDRange_2End;
-				resultSum = startCost + (n) * range_4Cof1And_3End;
+			} else if (nthGem < range_7End) {
+				int n = nthGem - range_6End;
+				startCost += (range_6End - range_5End) * range_6Cof;
+				resultSum = startCost + (n) * range_7Cof;
+			} else if (nthGem < range_8End) {
+				int n = nthGem - range_7End;
+				startCost = startCost + (range_6End - range_5End) * range_6Cof +
+				(range_7End - range_6End) * range_7Cof;
+				resultSum = startCost + (n) * range_8Cof;
 			} else if (nthGem < 1200) {
-				int n = nthGem - range_4End;
-				startCost = startCost + (range_2End - range_5SatrtAndRange_1End) * range_5CofAndRange_2End +
-				(range_3End - range_2End) * range_3Cof1ANDRange_2End + (range_4End - range_3End) * range_4Cof1And_3End;
-				resultSum = startCost + (n) * call_6Cof;
+				int n = nthGem - range_8End;
+				startCost = startCost + (range_6End - range_5End) * range_6Cof +
+				(range_7End - range_6End) * range_7Cof + (range_8End - range_7End) * range_8Cof;
+				resultSum = startCost + (n) * range_9Cof;
 			} else {
 				int n = nthGem - 1200;
-				startCost = startCost + (range_2End - range_5SatrtAndRange_1End) * range_5CofAndRange_2End +
-				(range_3End - range_2End) * range_3Cof1ANDRange_2End + (range_4End - range_3End) * range_4Cof1And_3End +
-				(1200 - range_4End) * call_6Cof;
-				resultSum = startCost + (n) * call_7Cof;
+				startCost = startCost + (range_6End - range_5End) * range_6Cof +
+				(range_7End - range_6End) * range_7Cof + (range_8End - range_7End) * range_8Cof +
+				(1200 - range_8End) * range_9Cof;
+				resultSum = startCost + (n) * range_10Cof;
 			}
 		}
 		return Math.Pow (baseCost, resultSum);
@@ -155,7 +153,6 @@ public class FormulaManager
 		double newPopulationBenefit = newPopulation / coefficient;
 		// The ratio of revenue multipliers after and before the new population. Example with
 		// coefficient 20, all 40, new 20: old benefit 2, new 1, result 1.5.
-		double populationBenefit = (oldPopulationBenefit + newPopulationBenefit) / oldPopulationBenefit;
-		return populationBenefit;
+		return (oldPopulationBenefit + newPopulationBenefit) / oldPopulationBenefit;
 	}
 }
