@@ -36,9 +36,9 @@ public class LevelUpSection : MonoBehaviour, IParticipant
         _levelUpAmountBtn.onClick.AddListener(() =>
         {
             // Cycles 1 → 10 → 100 → 1, since 100 * 10 = 1000 exceeds 100.
-            levelUpAmount *= 10;
+            levelUpAmount *= levelUpcoef;
             if (levelUpAmount > 100)
-                levelUpAmount = 1;
+                levelUpAmount = minLevelUpAmount;
             SetLevelUpAmount(levelUpAmount);
             iTween.PunchScale(_levelUpAmountBtn.gameObject, _punchScale, 0.2f);
             SoundManager.instance.PlaySoundEffect(SoundEffectType.ShobeCount);
