@@ -178,7 +178,7 @@ public class FactoryView : BaseView {
 
     private void UpdateFactoryRevenueTimeLabel() {
         SetTimeLabel(_factory.GetFactoryRevenueTime());
-        _progressBar.maxValue = (float)_factory.GetFactoryRevenueTime();
+        _progressBar.maxValue = _factory.GetFactoryRevenueTime();
     }
 
     private void SetTimeLabel(double value)
@@ -336,17 +336,17 @@ public class FactoryView : BaseView {
     }
 
     private void OnSwitchLevelUp() {
-        // This swaps the building view and the level-up view. value is the level-up state before
-        // the swap.
-        var value = _levelUpOBJ.activeSelf;
-        _levelUpOBJ.SetActive(!value);
-        _buildingOBJ.SetActive(value);
+        // This swaps the building view and the level-up view. wasLevelUpShown is the level-up state
+        // before the swap.
+        var wasLevelUpShown = _levelUpOBJ.activeSelf;
+        _levelUpOBJ.SetActive(!wasLevelUpShown);
+        _buildingOBJ.SetActive(wasLevelUpShown);
         if (TutorialManager.instance.CanSave()) {
-            GUIManager.instance._levelUpSection.LevelUpSwitched(!value);
+            GUIManager.instance._levelUpSection.LevelUpSwitched(!wasLevelUpShown);
             UpdateFactorylevelUpPriceLabel();
             UpdateLevelUpButton();
         }
-        if (!value) {
+        if (!wasLevelUpShown) {
             UpdateFactorylevelLabel();
             UpdateFactorylevelUpPriceLabel();
         }
@@ -386,9 +386,9 @@ public class FactoryView : BaseView {
 
     private void ActionButtonClicked() {
 
-        bool res = _factory.GetToWork();
+        bool startedWork = _factory.GetToWork();
         float  amount = 0.3f ;
-        if (res) {
+        if (startedWork) {
             iTween.PunchScale(_buildingOBJ, new Vector3(amount, amount ,amount), 0.3f);
             SoundManager.instance.PlaySoundEffect(SoundEffectType.FactoryClicked);
         }
@@ -397,8 +397,8 @@ public class FactoryView : BaseView {
 
 
 
-    private void CheckBalabaran(bool boolValue) {
-        moneyNeedBalabaran = boolValue;
+    private void CheckBalabaran(bool needBalabaran) {
+        moneyNeedBalabaran = needBalabaran;
     }
 
     /// <summary>
