@@ -80,14 +80,14 @@ public class GemGeneratorView : BaseView
     /// <summary>
     /// The prize amount is ignored; only the view switches to the collect button.
     /// </summary>
-    private void GeneratePrize(int intValue)
+    private void GeneratePrize(int prizeAmount)
     {
         ChangeView(false);
     }
 
-    private void UpdateRemainingTime(int intValue)
+    private void UpdateRemainingTime(int remainingTime)
     {
-        remainingTimeText.SetText(false, Utilities.ConvertToTimeFormat(intValue));
+        remainingTimeText.SetText(false, Utilities.ConvertToTimeFormat(remainingTime));
     }
     #endregion
 

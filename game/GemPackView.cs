@@ -33,12 +33,12 @@ public class GemPackView : MonoBehaviour
         storeID = ID;
         gemCount = count;
         ///////////
-        bool anabase = baseCount != count;
-        if (anabase)
+        bool showBaseCount = baseCount != count;
+        if (showBaseCount)
         {
             _gemBaseCountLabel.SetText(false, baseCount.ToString());
         }
-        _gemBaseCountLabel.gameObject.SetActive(anabase);
+        _gemBaseCountLabel.gameObject.SetActive(showBaseCount);
 
         if (discount <= 0)
         {

@@ -170,14 +170,14 @@ public class GemShopView : BaseWindow
         {
             // Description is expected as "price/discount/baseCount/label"; fewer parts or
             // non-numbers throw here.
-            string[] __arr = gemPacks[i].Description.Split(new char[] { '/' });
+            string[] descriptionParts = gemPacks[i].Description.Split(new char[] { '/' });
             // Assumes at least as many store packs as pack cards.
-            double _price = double.Parse(__arr[0]);
-            int _discount = int.Parse(__arr[1]);
-            int _baseCount = int.Parse(__arr[2]);
-            string _label = __arr[3];
+            double price = double.Parse(descriptionParts[0]);
+            int discount = int.Parse(descriptionParts[1]);
+            int baseCount = int.Parse(descriptionParts[2]);
+            string label = descriptionParts[3];
 
-            _gemPacks[i].SetInfo(_price, gemPacks[i].CurrencyAmount, _baseCount, _discount, gemPacks[i].ItemId, _label);
+            _gemPacks[i].SetInfo(price, gemPacks[i].CurrencyAmount, baseCount, discount, gemPacks[i].ItemId, label);
         }
 
         // Discount Details...
@@ -202,13 +202,13 @@ public class GemShopView : BaseWindow
     #endregion
 
     #region Time
-    private void SetTime(double timeStamp)
+    private void SetTime(double secondsLeft)
     {
         // Seconds until discountTime; zero or less ends the discount.
-        if (timeStamp > 0)
+        if (secondsLeft > 0)
         {
             string timeLeftToEndDiscount = PersianFixer.FixText(LocalizationManager.instance.GetString("TimeRemaningToEndDiscount"));
-            _discountLabel.text = string.Format("{1} {0}", Utilities.ConvertToTimeFormat(timeStamp), timeLeftToEndDiscount);
+            _discountLabel.text = string.Format("{1} {0}", Utilities.ConvertToTimeFormat(secondsLeft), timeLeftToEndDiscount);
         }
         else
         {
