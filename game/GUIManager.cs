@@ -225,8 +225,8 @@ public class GUIManager : MonoBehaviour, IParticipant
     /// </summary>
     public void CloseAllOpenWindows()
     {
-        var _windowCount = _windowsStack.Count;
-        for (int i = 0; i < _windowCount; i++)
+        var windowCount = _windowsStack.Count;
+        for (int i = 0; i < windowCount; i++)
         {
             _windowsStack.Peek().Close();
         }

@@ -426,8 +426,7 @@ public class GameManager : MonoBehaviour, IParticipant
         if (_cache == null)
             return null;
 
-        var timestamps = _cache.caches;
-        return timestamps;
+        return _cache.caches;
     }
 
     public void RemoveCache()
