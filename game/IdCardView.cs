@@ -36,18 +36,18 @@ public class IdCardView : BaseView
             for (int i=0; i<_txtTitles.Length; i++)
             {
                 _txtTitles[i].alignment = TextAnchor.MiddleRight;
-                RectTransform __transform = (RectTransform)_txtTitles[i].transform;
+                RectTransform titleTransform = (RectTransform)_txtTitles[i].transform;
                 // Pivot x of 1 anchors the right edge, so text grows leftward from the helper
                 // position.
-                __transform.pivot = new Vector2(1f, __transform.pivot.y);
-                __transform.anchoredPosition = new Vector2(((RectTransform)_titlesHelperPos.transform).anchoredPosition.x, __transform.anchoredPosition.y);
+                titleTransform.pivot = new Vector2(1f, titleTransform.pivot.y);
+                titleTransform.anchoredPosition = new Vector2(((RectTransform)_titlesHelperPos.transform).anchoredPosition.x, titleTransform.anchoredPosition.y);
             }
 
             for (int i=0; i<_inpFields.Length; i++)
             {
-                RectTransform __transform = (RectTransform)_inpFields[i].transform;
-                __transform.pivot = new Vector2(1f, __transform.pivot.y);
-                __transform.anchoredPosition = new Vector2(((RectTransform)_fieldsHelperPos.transform).anchoredPosition.x, __transform.anchoredPosition.y);
+                RectTransform fieldTransform = (RectTransform)_inpFields[i].transform;
+                fieldTransform.pivot = new Vector2(1f, fieldTransform.pivot.y);
+                fieldTransform.anchoredPosition = new Vector2(((RectTransform)_fieldsHelperPos.transform).anchoredPosition.x, fieldTransform.anchoredPosition.y);
             }
 
             for (int i=0; i<_txtFieldsTexts.Length; i++)

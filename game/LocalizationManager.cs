@@ -70,24 +70,24 @@ public class LocalizationManager : MonoBehaviour {
 	/// </summary>
 	public void Initilization(Action loaded) {
 		localizationLoadFinished = loaded;
-		Languages lanTemp;
+		Languages language;
 		if (GameManager.instance.defualtLanguage != Languages.none) {
-			lanTemp = GameManager.instance.defualtLanguage;
+			language = GameManager.instance.defualtLanguage;
 		} else {
-			lanTemp = (Languages)Enum.Parse(typeof (Languages), GetDefaultLanguage());
+			language = (Languages)Enum.Parse(typeof (Languages), GetDefaultLanguage());
 		}
 		
 		string xmlString = string.Empty;
 		// Files are matched by asset name against the enum name, so the text assets must be named
 		// like "fa" or "en".
-		foreach (var lang in localizations) {
-			if (lang.name.Equals(lanTemp.ToString())) {
-				xmlString = lang.text;
+		foreach (var localization in localizations) {
+			if (localization.name.Equals(language.ToString())) {
+				xmlString = localization.text;
 			}
 		}
 		
 		if (!string.IsNullOrEmpty(xmlString)) {
-			InitLocalizationWithXML(lanTemp, xmlString);
+			InitLocalizationWithXML(language, xmlString);
 		} else {
 			Debug.LogError("Can't find localization to load ... !!!");
 		}
