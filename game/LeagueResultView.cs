@@ -176,11 +176,11 @@ public class LeagueResultView : BaseWindow
         _infoText.SetText(LocalizationManager.instance.GetString(localString,LocalizationManager.instance.GetString(_resultData.newLeague)));
     }
 
-    private void OnPrizeResultCome(bool result)
+    private void OnPrizeResultCome(bool succeeded)
     {
         _loadingObject.StopLoading();
         GUIManager.instance._closeButton.interactable = true;
-        if (result)
+        if (succeeded)
             GoToNextState();
         else
         {

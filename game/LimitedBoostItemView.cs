@@ -75,7 +75,7 @@ public class LimitedBoostItemView : BaseView
     public void UpdateCount(int count)
     {
         _txt_Count.text = count.ToString();
-        var index = 1;
+        var cardNumber = 1;
         // The first count cards stay visible and the rest are hidden, e.g. count 2 of 3 hides the
         // third.
         for (int i = 0; i < _img_cardBack.Length; i++)
@@ -84,8 +84,8 @@ public class LimitedBoostItemView : BaseView
             // them.
             if (count <= 0)
                 break;
-            _img_cardBack[i].gameObject.SetActive(index <= count);
-            index++;
+            _img_cardBack[i].gameObject.SetActive(cardNumber <= count);
+            cardNumber++;
         }
 
         if (count <= 0)
