@@ -81,9 +81,9 @@ public class ForgetPasswordView : BaseWindow
     }
 
     // When typed the email.
-    private void EmailFinished(string str)
+    private void EmailFinished(string enteredEmail)
     {
-        email = str;
+        email = enteredEmail;
     }
     #endregion
 

@@ -27,14 +27,14 @@ public class GochaBannerView : BaseView
             RegisterInChatRoom();
         }
     }
-    private void EarnedGocha(Gocha _gocha)
+    private void EarnedGocha(Gocha gocha)
     {
         // Ignores gochas for other targets, other factories, or ones marked not to show.
-        if (_gocha.GetTargetType() != BaseUpgrade.TargetType.FACTORY || !_gocha.GetTargetName().Equals(_factory.GetName()) || !_gocha.MustShow())
+        if (gocha.GetTargetType() != BaseUpgrade.TargetType.FACTORY || !gocha.GetTargetName().Equals(_factory.GetName()) || !gocha.MustShow())
         {
             return;
         }
-        _effectDescLabel.SetText(false, string.Format("{0}  {1}x", LocalizationManager.instance.GetString(_gocha.GetTargetEffect().ToString()), _gocha.GetMultiplier()));
+        _effectDescLabel.SetText(false, string.Format("{0}  {1}x", LocalizationManager.instance.GetString(gocha.GetTargetEffect().ToString()), gocha.GetMultiplier()));
         // The trigger fires only from Idle, so a banner already playing shows the new text without
         // restarting.
         if (_animator.GetCurrentAnimatorStateInfo(0).IsName("Idle"))
