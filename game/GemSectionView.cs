@@ -15,7 +15,7 @@ public class GemSectionView : BaseView
     /// <summary>
     /// The value currently displayed while animating toward targetValue.
     /// </summary>
-    private int addedShemsh;
+    private int shownShemsh;
 
     private int speed = 100;
     private bool needUpdate;
@@ -57,7 +57,7 @@ public class GemSectionView : BaseView
         else
         {
             // Spending jumps the counter straight to the new total with no animation.
-            addedShemsh = targetValue = GameManager.instance.GetShemshCount();
+            shownShemsh = targetValue = GameManager.instance.GetShemshCount();
             _gemCounter.SetText(false, GameManager.instance.GetShemshCount().ToString());
         }
     }
@@ -67,24 +67,24 @@ public class GemSectionView : BaseView
         if (needUpdate)
         {
             // A reached target or a drop snaps to the target and stops animating.
-            if (targetValue - addedShemsh <= 0)
+            if (targetValue - shownShemsh <= 0)
             {
-                addedShemsh = targetValue;
+                shownShemsh = targetValue;
                 needUpdate = false;
             }
-            else if (targetValue - addedShemsh > 60)
+            else if (targetValue - shownShemsh > 60)
             {
                 // Large gaps close at a rate proportional to the gap, e.g. a gap of 600 at 60 fps
                 // adds 10 per frame; at least 1 at any frame rate.
-                addedShemsh += Mathf.Max(1, (int)((targetValue - addedShemsh) * Time.deltaTime));
+                shownShemsh += Mathf.Max(1, (int)((targetValue - shownShemsh) * Time.deltaTime));
             }
             else
             {
                 // Small gaps add about speed*deltaTime, e.g. 100*0.016 truncates to 1 per frame
                 // (at least 1), never past the target.
-                addedShemsh = Mathf.Min(targetValue, addedShemsh + Mathf.Max(1, (int)(Time.deltaTime * speed)));
+                shownShemsh = Mathf.Min(targetValue, shownShemsh + Mathf.Max(1, (int)(Time.deltaTime * speed)));
             }
-            _gemCounter.SetText(false, addedShemsh.ToString());
+            _gemCounter.SetText(false, shownShemsh.ToString());
         }
     }
     #endregion

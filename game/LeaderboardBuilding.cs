@@ -13,7 +13,7 @@ public class LeaderboardBuilding : BaseView
     [SerializeField] private GameObject _disconnectObject;
     [SerializeField] private LoadingObject _loadingObject;
     private int targetValue;
-    private int addedGem;
+    private int shownGem;
     private bool needUpdate;
     private int speed = 50;
 
@@ -71,7 +71,7 @@ public class LeaderboardBuilding : BaseView
         {
             // On the first sync both values match, so Update has nothing to animate and the label
             // jumps straight to the count.
-            targetValue = addedGem = GameManager.instance.gemCount;
+            targetValue = shownGem = GameManager.instance.gemCount;
             _gemCounterLabel.SetText(false ,GameManager.instance.gemCount.ToString());
         }
         else
@@ -88,15 +88,15 @@ public class LeaderboardBuilding : BaseView
         {
             // The counter only counts upward, never past targetValue. A lower or reached target
             // snaps to targetValue and stops.
-            if (targetValue - addedGem <= 0)
+            if (targetValue - shownGem <= 0)
             {
-                addedGem = targetValue;
+                shownGem = targetValue;
                 needUpdate = false;
             }
             else
-                addedGem = Mathf.Min(targetValue, addedGem + Mathf.Max(1, (int)(Time.deltaTime * speed)));
+                shownGem = Mathf.Min(targetValue, shownGem + Mathf.Max(1, (int)(Time.deltaTime * speed)));
 
-            _gemCounterLabel.SetText(false, addedGem.ToString());
+            _gemCounterLabel.SetText(false, shownGem.ToString());
         }
     }
 
