@@ -546,7 +546,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 	private void SetCurActiveRow(int val)
 	{
 		this._curActiveRow = val;
-		(this.imgSelectedRow.transform as RectTransform).anchoredPosition = new Vector2((this.imgSelectedRow.transform as RectTransform).anchoredPosition.x, this.gridBotLeftPosRectTr.anchoredPosition.y + (float)this._curActiveRow * (float)this.blockLength);
+		(this.imgSelectedRow.transform as RectTransform).anchoredPosition = new Vector2((this.imgSelectedRow.transform as RectTransform).anchoredPosition.x, this.gridBotLeftPosRectTr.anchoredPosition.y + this._curActiveRow * (float)this.blockLength);
 	}
 
 	private void SetNumTxts(int startNum)

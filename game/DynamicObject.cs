@@ -225,7 +225,7 @@ public class DynamicObject : BaseView
 
     private void MakeGiftPrefab()
     {
-        _giftObject = Instantiate(_giftPrefab, _giftSource.transform.position, _giftSource.transform.rotation) as GameObject;
+        _giftObject = Instantiate(_giftPrefab, _giftSource.transform.position, _giftSource.transform.rotation);
         _giftObject.transform.SetParent(_giftSource.transform.parent);
         _giftObject.transform.localScale = _giftSource.transform.localScale;
         // The sprite on the gift source is hidden while the gift object stands in;

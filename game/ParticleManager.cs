@@ -241,7 +241,7 @@ public class ParticleManager : MonoBehaviour
 
         // The spawn position is overwritten right away by UseExistingParticle. Only the prefab's
         // rotation carries over.
-        particle = Instantiate(particle, target.transform.position, particle.transform.rotation) as ParticleSystem;
+        particle = Instantiate(particle, target.transform.position, particle.transform.rotation);
         wType = new ParticleWType(particle, targetType);
         UseExistingParticle(wType, target, position);
     }
