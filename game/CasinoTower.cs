@@ -435,8 +435,8 @@ public class CasinoTower : BaseWindow, IMiniGame
 	private void StartGameOver()
 	{
 		this._curGameState = CasinoTower.GameState.GameOver;
-		this.txtlGameOverScore.SetText(false, this._score.ToString(), new object[0]);
-		this.txtlGameOverBestScore.SetText(false, this._bestScore.ToString(), new object[0]);
+		this.txtlGameOverScore.SetText(false, this._score.ToString());
+		this.txtlGameOverBestScore.SetText(false, this._bestScore.ToString());
 		UserManager.instance.SendTowerHighScore("Tower", (int)this._score);
 		this.imgGameOver.gameObject.SetActive(true);
 		this.btnFinish.gameObject.SetActive(true);
@@ -527,7 +527,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 	private void SetScore(int val)
 	{
 		this._score = val;
-		this.txtlScore.SetText(false, this._score.ToString(), new object[0]);
+		this.txtlScore.SetText(false, this._score.ToString());
 		// Best score is saved to disk the moment the running score passes it, not only at game
 		// over.
 		if ((int)this._score > (int)this._bestScore)
@@ -540,7 +540,7 @@ public class CasinoTower : BaseWindow, IMiniGame
 	{
 		this._bestScore = val;
 		DataAccessManager.SaveStringToDisk(this._bestScore.ToString(), NAME__BEST_SCORE);
-		this.txtlBestScore.SetText(false, this._bestScore.ToString(), new object[0]);
+		this.txtlBestScore.SetText(false, this._bestScore.ToString());
 	}
 
 	private void SetCurActiveRow(int val)
@@ -553,8 +553,8 @@ public class CasinoTower : BaseWindow, IMiniGame
 	{
 		for (int i = 0; i < this.txtlsScoreRight.Count; i++)
 		{
-			this.txtlsScoreRight[i].SetText(false, (startNum + i).ToString(), new object[0]);
-			this.txtlsScoreLeft[i].SetText(false, (startNum + i).ToString(), new object[0]);
+			this.txtlsScoreRight[i].SetText(false, (startNum + i).ToString());
+			this.txtlsScoreLeft[i].SetText(false, (startNum + i).ToString());
 		}
 	}
 

@@ -43,11 +43,11 @@ public class GochaItemView : MonoBehaviour
     {
         // The effect enum's name is the localization key, so the label reads like "Speed  2x",
         // with two spaces before the multiplier.
-        _effectText.SetText(false, string.Format("{0}  {1}x", LocalizationManager.instance.GetString(_gocha.GetTargetEffect().ToString(), new object[0]), _gocha.GetMultiplier()), new object[0]);
+        _effectText.SetText(false, string.Format("{0}  {1}x", LocalizationManager.instance.GetString(_gocha.GetTargetEffect().ToString()), _gocha.GetMultiplier()));
     }
 
     void UpdateTriggerLabel()
     {
-        _triggerLevelLabel.SetText(false, _gocha.GetTriggerLevel().ToString(), new object[0]);
+        _triggerLevelLabel.SetText(false, _gocha.GetTriggerLevel().ToString());
     }
 }
