@@ -291,11 +291,9 @@ public class FactoryView : BaseView {
         }
     }
 
-    /// <summary>
-    /// This only records the flag on the cached argument, which is sent nowhere here.
-    /// </summary>
     private void SendLevelUpStatusChat() {
         _levelUpAffordChatArg.boolValue = _levelupButton.interactable;
+        ChatRoom.Chat(_levelUpAffordChatArg);
     }
 
     

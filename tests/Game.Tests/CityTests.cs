@@ -224,6 +224,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void J7_LevelUpIcon_FlashesOnceAFactoryCanAffordItsLevelUp()
+        {
+            StartCity();
+            var icon = SceneKit.Get<UnityEngine.UI.Image>(GUIManager.instance._levelUpSection, "_levelUpImage");
+            bool Flashes()
+            {
+                for (int i = 0; i < 70; i++, Game.Step(0.05f))
+                    if (icon.color != Color.white) return true;
+                return false;
+            }
+            Assert.False(Flashes());
+            Earn(City.GetFactoryObjectWithName("F1").GetFactoryLevelUpPrice(1));
+            Assert.True(Flashes());
+        }
+
+        [Fact]
         public void J8_GochaAtTriggerLevel_DoublesSpeed_AndShowsTheBanner()
         {
             StartCity();
